@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+
+namespace TALNEVEX.Mobile.Core.Models
+{
+    public class BaseResponseModel
+    {
+        /// <summary>
+        /// 出错消息
+        /// </summary>
+        public IList<string> Messages { set; get; }
+        /// <summary>
+        /// 是否成功
+        /// </summary>
+        public bool? Success { set; get; }
+        /// <summary>
+        /// 处理返回结果
+        /// </summary>
+        public ReturnCodes ReturnCode { set; get; }
+
+        public BaseResponseModel()
+        {
+            ReturnCode = ReturnCodes.Success;
+            Messages = new List<string>();
+        }
+
+        public static BaseResponseModel Build(ReturnCodes? returnCode = null)
+        {
+            return new BaseResponseModel()
+            {
+                ReturnCode = returnCode ?? ReturnCodes.Success,
+            };
+        }
+    }
+}
+
+namespace TALNEVEX.Mobile.Core
+{
+    public enum ReturnCodes
+    {
+        /// <summary>
+        /// 通过了
+        /// </summary>
+        Success = -1,
+        /// <summary>
+        /// 数据库错误
+        /// </summary>
+        DatabaseError = -2,
+        /// <summary>
+        /// 服务器错误
+        /// </summary>
+        ServerError = -3,
+    }
+}

@@ -1,0 +1,11 @@
+namespace TALNEVEX.Mobile.Core.Models
+{
+    public class GenerateAccessCodeModel : BaseModel
+    {
+        public long CaseCommonId { set; get; }
+    }
+
+    public class GenerateAccessCodeResponseModel : BaseResponseModel
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using KnowYourCustomer.Models;
+using Xamarin.Forms;
+
+namespace KnowYourCustomer.Infrastructure.Converters
+{
+    /// <summary>
+    /// True only for Success. Converting false back gives Default, not whatever status was set
+    /// before.
+    /// </summary>
+    public class CommonStatusSuccessToBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return (CommonStatus)value == CommonStatus.Success;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return (bool)value ? CommonStatus.Success : CommonStatus.Default;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace KnowYourCustomer.Views.Modular
+{
+    using KnowYourCustomer.ViewModels.Module;
+
+    /// <summary>
+    /// Non-generic base so XAML can derive from the generic bound page.
+    /// </summary>
+    public abstract class GeolocationTaggingPageXaml : 
+        Toolkit.ModelBoundContentPage<GeolocationTaggingViewModel>
+    {
+        protected GeolocationTaggingPageXaml()
+        {
+        }
+    }
+}
