@@ -46,7 +46,7 @@ namespace TALNEVEX.Mobile.Modules
         /// Builds the model with texts given directly, so no key is set and Localize keeps these
         /// values.
         /// </summary>
-        public static DocumentUploadModuleModel Generate(string id, string title, string descriptiveHtml, DocumentUploadModuleConfig config, bool isSkippable, string explanationImagePath = null, string additionalHelpHtml = null, string text = null)
+        public static DocumentUploadModuleModel Generate(string id, string title, string descriptiveHtml, DocumentUploadModuleConfig config, bool isSkippable = false, string explanationImagePath = null, string additionalHelpHtml = null, string text = null)
         {
             return new DocumentUploadModuleModel()
             {

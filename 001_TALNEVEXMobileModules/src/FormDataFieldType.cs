@@ -18,6 +18,8 @@ namespace TALNEVEX.Mobile.Modules
         YesNo,
         Monetary,
         BoolReverse,
-        Multiple
+        Multiple,
+        MultiLine,
+        Time
     }
 }

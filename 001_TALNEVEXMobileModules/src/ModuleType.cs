@@ -13,6 +13,7 @@ namespace TALNEVEX.Mobile.Modules
         Finish,
         Information,
         GeolocationTagging,
-        Status
+        Status,
+        Error
     }
 }

@@ -16,6 +16,8 @@ namespace TALNEVEX.Mobile.Core.Models
         BirthDateInvalid = 1,
         UnableConnectToServer = 2,
         OutdatedVersion = 3,
+        Undefined = 4,
+        ServiceException = 5,
     }
 
     public class IdentityLoginResponseModel : BaseResponseModel

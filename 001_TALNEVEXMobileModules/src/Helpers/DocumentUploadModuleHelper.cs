@@ -70,7 +70,7 @@ namespace TALNEVEX.Mobile.Modules.Helpers
             // is kept as given, unlike the proof-of-address and photo-ID steps.
             var descriptionText = descriptiveHtml ?? DocumentUploadModuleDescriptions.ResourceManager.GetString("SelfieModuleHtmlDescription");
 
-            var config = DocumentUploadModuleConfig.Generate(backCamera: false, galleryUpload: false, frontCamera: true, ocr: false, hasAutomatedCapture: true);
+            var config = DocumentUploadModuleConfig.Generate(autoCrop: true, allowLibrary: false, allowCamera: true, verifyIdentificationImmediately: false);
             var module = DocumentUploadModuleModel.Generate(SelfieModuleIdentifier, title, descriptionText, config);
             module.Name = name;
 
@@ -83,7 +83,7 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         /// </summary>
         private static DocumentUploadModuleModel GenerateProofOfAddressModule(bool isAdditionalModule, string title, string descriptiveHtml)
         {
-            var config = DocumentUploadModuleConfig.Generate(backCamera: true, galleryUpload: true, frontCamera: true, ocr: false, hasAutomatedCapture: true);
+            var config = DocumentUploadModuleConfig.Generate(autoCrop: true, allowLibrary: true, allowCamera: true, verifyIdentificationImmediately: false);
 
             var descriptionText = !string.IsNullOrWhiteSpace(descriptiveHtml) ? descriptiveHtml : (isAdditionalModule ? DocumentUploadModuleDescriptions.ResourceManager.GetString("AdditionalProofOfAddressModuleHtmlDescription") : DocumentUploadModuleDescriptions.ResourceManager.GetString("ProofOfAddressModuleHtmlDescription"));
 
@@ -98,7 +98,7 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         /// </summary>
         private static DocumentUploadModuleModel GenerateProofOfIdentityModule(bool isAdditionalModule, string title, string descriptiveHtml)
         {
-            var config = DocumentUploadModuleConfig.Generate(backCamera: false, galleryUpload: true, frontCamera: true, ocr: !isAdditionalModule, hasAutomatedCapture: true);
+            var config = DocumentUploadModuleConfig.Generate(autoCrop: true, allowLibrary: true, allowCamera: true, verifyIdentificationImmediately: !isAdditionalModule);
 
             var descriptionText = !string.IsNullOrWhiteSpace(descriptiveHtml) ? descriptiveHtml : (isAdditionalModule ? DocumentUploadModuleDescriptions.ResourceManager.GetString("AdditionalProofOfIdentityModuleHtmlDescription") : DocumentUploadModuleDescriptions.ResourceManager.GetString("ProofOfIdentityModuleHtmlDescription"));
 
@@ -111,7 +111,7 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         /// </summary>
         public static DocumentUploadModuleModel KeyGenerateProofOfAddressModule()
         {
-            var config = DocumentUploadModuleConfig.Generate(backCamera: true, galleryUpload: true, frontCamera: true, ocr: false, hasAutomatedCapture: true);
+            var config = DocumentUploadModuleConfig.Generate(autoCrop: true, allowLibrary: true, allowCamera: true, verifyIdentificationImmediately: false);
 
             var result = DocumentUploadModuleModel.Generate(ProofOfAddressModuleIdentifier, null, null, config);
             result.TitleKey = "TitleProofOfAddress";
@@ -131,7 +131,7 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         /// </summary>
         public static DocumentUploadModuleModel KeyGenerateProofOfIdentityModule()
         {
-            var config = DocumentUploadModuleConfig.Generate(backCamera: false, galleryUpload: true, frontCamera: true, ocr: true, hasAutomatedCapture: true);
+            var config = DocumentUploadModuleConfig.Generate(autoCrop: true, allowLibrary: true, allowCamera: true, verifyIdentificationImmediately: true);
 
             var result = DocumentUploadModuleModel.Generate(PhotoIdModuleIdentifier, null, null, config);
             result.TitleKey = "TitleProofOfIdentity";
@@ -146,7 +146,7 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         /// </summary>
         public static DocumentUploadModuleModel KeyGenerateSelfieModule()
         {
-            var config = DocumentUploadModuleConfig.Generate(backCamera: false, galleryUpload: false, frontCamera: true, ocr: false, hasAutomatedCapture: true);
+            var config = DocumentUploadModuleConfig.Generate(autoCrop: true, allowLibrary: false, allowCamera: true, verifyIdentificationImmediately: false);
 
             var result = DocumentUploadModuleModel.Generate(SelfieModuleIdentifier, null, null, config);
             result.TitleKey = "TitleSelfie";
