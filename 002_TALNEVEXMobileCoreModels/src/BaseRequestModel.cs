@@ -49,5 +49,10 @@ namespace TALNEVEX.Mobile.Core
         /// 服务器错误
         /// </summary>
         ServerError = -3,
+        /// <summary>
+        /// The sign-up case is ready and its access code was made; there is no mobile session to
+        /// continue, so the user logs in again with the new code.
+        /// </summary>
+        NoMobileSession = -4,
     }
 }

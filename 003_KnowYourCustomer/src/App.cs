@@ -3,29 +3,20 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Common.XamarinForms.Platform;
-using Common.XamarinForms.Toolkit;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
 using KnowYourCustomer.Infrastructure.AppResources.Countries;
-using KnowYourCustomer.Infrastructure.Enums;
-using KnowYourCustomer.Infrastructure.Iteractors;
-using KnowYourCustomer.Infrastructure.Languages;
 using KnowYourCustomer.Models;
 using KnowYourCustomer.ViewModels;
 using KnowYourCustomer.ViewModels.Wizard;
 using KnowYourCustomer.Views;
 using KnowYourCustomer.Views.Modular;
-using TALNEVEX.Mobile.Core.Business.Modular.Languages;
-using TALNEVEX.Mobile.Core.Models.Localization;
 using Newtonsoft.Json;
-using Plugin.Media;
-using Plugin.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace KnowYourCustomer
 {
-  [XamlFilePath("App.xaml")]
   public partial class App : Application
   {
     /// <summary>
@@ -41,6 +32,12 @@ namespace KnowYourCustomer
     
     public static string MyConfigStr { get; set; }
     public static MyConfig MyConfig { get; set; }
+
+    /// <summary>
+    /// Writes and reads type names everywhere, so cached module models come back as their own
+    /// classes.
+    /// </summary>
+    public static JsonSerializerSettings JsonSerializerSettingsAll { get; } = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
 
     public App()
     {
@@ -104,8 +101,16 @@ namespace KnowYourCustomer
     /// Replaces the whole navigation stack with a fresh login page; any wizard pages and their
     /// state are discarded.
     /// </summary>
-    public static void GoToRoot(bool needInit = false, bool compulsoryRefresh = false, string accessCode = null)
+    public static void GoToRoot(bool needInit = false, bool compulsoryRefresh = false, string accessCode = null, bool goBackOnBack = false)
     {
+      // Going back keeps the login page at the root of the stack, as the back button does, instead
+      // of building a new one.
+      if (goBackOnBack && Current.MainPage is MyNavigationPage navigationPage)
+      {
+        navigationPage.PopToRootAsync();
+        return;
+      }
+
       var loginPageXaml = LoginPageXaml.Build();
       loginPageXaml.BindingContext = new LoginViewModel
       {
@@ -205,6 +210,11 @@ namespace KnowYourCustomer
     public static Color ColorDanger => (Color)Current.Resources["ColorDanger"];
 
     public static bool IsDefaultStyle => IsTalnevex || IsZallenor;
+
+    /// <summary>
+    /// The default brand: any customer identifier other than LORVARA and Zallenor.
+    /// </summary>
+    public static bool IsTalnevex => !IsLorvara && !IsZallenor;
 
     public static bool IsLorvara => MyConfig?.CustomerIdentifier == "LORVARA";
 

@@ -399,7 +399,7 @@ namespace KnowYourCustomer.Businesses
             var baseResponse = model as TALNEVEX.Mobile.Core.Models.BaseResponseModel;
             if (baseResponse != null)
                 if (baseResponse.Success == false)
-                    baseResponse.ReturnCode = TALNEVEX.Mobile.Core.ReturnCodes.ServiceError;
+                    baseResponse.ReturnCode = TALNEVEX.Mobile.Core.ReturnCodes.ServerError;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace KnowYourCustomer.Businesses
             return await JsonPost<BaseResponseModel>(model.AccessCode, "document", "finish", model, true, null, true);
         }
 
-        public async Task<DocumentTelePrompterVideoGetDataResponseModel> TelePrompterVideoGetData(BaseModel model)
+        public async Task<DocumentTelePrompterVideoGetDataResponseModel> TelePrompterVideoGetData(TALNEVEX.Mobile.Core.Models.BaseModel model)
         {
             return await JsonPost<DocumentTelePrompterVideoGetDataResponseModel>(model.AccessCode, "document", "tele-prompter-video-get-data", model, true, null, false);
         }
@@ -94,7 +94,7 @@ namespace KnowYourCustomer.Businesses
                     LogHelper.LogError(new Exception($"Deserialization fails for {response.Message}"));
                 }
 
-                if (uploadResponseModel?.ReturnCode == -1)
+                if (uploadResponseModel?.ReturnCode == TALNEVEX.Mobile.Core.ReturnCodes.Success)
                 {
                     if (!_uploadParameterClass.UploadPartFinished)
                     {
@@ -151,7 +151,7 @@ namespace KnowYourCustomer.Businesses
                             LogHelper.LogError(ex);
                         }
 
-                        if (result?.ReturnCode == -1)
+                        if (result?.ReturnCode == TALNEVEX.Mobile.Core.ReturnCodes.Success)
                         {
                             // we send all to 100 instead of sending unsent to 100
                             _uploadParameterClass.UploadModel.UploadedSize = _uploadParameterClass.Length;

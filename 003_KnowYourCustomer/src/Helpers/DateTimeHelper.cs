@@ -24,7 +24,7 @@ namespace KnowYourCustomer.Helpers
             return dateTime;
         }
 
-        public static string FormatDate(DateTime dateTime)
+        public static string FormatDate(this DateTime dateTime)
         {
             return dateTime.ToString(DefaultFormat, CultureInfo.InvariantCulture);
         }

@@ -866,7 +866,7 @@ namespace KnowYourCustomer.Helpers
         private static IList<ModuleModel> FilterModulesWithCaseProperties(IList<ModuleModel> modules, IDictionary<string, string> casePropertyDic, IList<ModuleModelCasePropertyRule> casePropertyRules)
         {
             // get rule
-            var rules = casePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.Enable).ToList();
+            var rules = casePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideModule).ToList();
             if (rules.Count == 0)
             {
                 return modules;
@@ -909,7 +909,7 @@ namespace KnowYourCustomer.Helpers
 
                             if (equal)
                             {
-                                if (rule2.ActionType == ModuleModelCasePropertyRuleActionType.Enable)
+                                if (rule2.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideModule)
                                 {
                                     bool.TryParse(pair.Value, out var add2);
                                     add = add2;
@@ -1052,7 +1052,7 @@ namespace KnowYourCustomer.Helpers
                 var info = (await wizardBusiness.InfoGet(accessCode)).To(qualityCheckModel);
                 info.AccessCode = accessCode;
                 var create = await documentBusiness.CreatePackage(info);
-                if (create == null || create.ReturnCode != ReturnCode.Success)
+                if (create == null || create.ReturnCode != ReturnCodes.Success)
                 {
                     ModuleHelper.SetCurrentPackageId(-1);
                 }
@@ -1123,7 +1123,7 @@ namespace KnowYourCustomer.Helpers
                 PreviousTasks.Add(task);
                 resModel = await task;
 
-                if (resModel.ReturnCode == ReturnCode.Success)
+                if (resModel.ReturnCode == ReturnCodes.Success)
                 {
                     // The guid is recorded only after a successful response, so
                     // PhotoGuidCheckExist reports only accepted uploads.
@@ -1209,7 +1209,7 @@ namespace KnowYourCustomer.Helpers
                     PhotoGuidDic[type] = uploadModel;
 
                     var response = await documentBusiness.Submit(data, model);
-                    if (response.ReturnCode == ReturnCode.Success)
+                    if (response.ReturnCode == ReturnCodes.Success)
                     {
                         uploadModel.UploadedSize += size;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using KnowYourCustomer.Views.Modal;
-using Plugin.FileUploader.Abstractions;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using TALNEVEX.Mobile.Modules;

@@ -187,4 +187,15 @@ namespace KnowYourCustomer.Infrastructure
             return SupportCultureInfos.ToList();
         }
     }
+
+    /// <summary>
+    /// Lets code translate a key as "Key".Translate(), through TranslateExtension.Translate.
+    /// </summary>
+    public static class TranslateStringExtension
+    {
+        public static string Translate(this string key)
+        {
+            return TranslateExtension.Translate(key);
+        }
+    }
 }

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using KnowYourCustomer.Helpers;
-using Common.XamarinForms.Platform;
 using Common.XamarinForms.Toolkit;
 using Xamarin.Forms;
 using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;
-using TALNEVEX.Mobile.Core.Requests;
 
 namespace KnowYourCustomer.Models
 {

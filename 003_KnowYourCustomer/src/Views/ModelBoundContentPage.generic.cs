@@ -62,7 +62,7 @@ namespace KnowYourCustomer.Views
         #region 雜項
         protected void BackButtonPrepare()
         {
-            NavigationPage.SetBackButtonTitle(this, TranslateExtension.Translate("Back"));
+            Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, TranslateExtension.Translate("Back"));
         }
 
         void HelpButtonPrepare()
@@ -206,7 +206,7 @@ namespace KnowYourCustomer.Views
         /// </summary>
         public override void ProcessStart(object sender, bool? progress = null)
         {
-            if (sender is VisualElement element)
+            if (sender is Xamarin.Forms.VisualElement element)
                 element.IsEnabled = false;
             if (progress == false)
                 CommonActivityIndicatorShow();
@@ -220,7 +220,7 @@ namespace KnowYourCustomer.Views
         /// </summary>
         public override void ProcessEnd(object sender, bool? progress = null)
         {
-            if (sender is VisualElement element)
+            if (sender is Xamarin.Forms.VisualElement element)
                 element.IsEnabled = true;
             if (progress == false)
                 CommonActivityIndicatorHide();

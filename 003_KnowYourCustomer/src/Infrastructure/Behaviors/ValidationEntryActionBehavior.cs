@@ -42,7 +42,7 @@ namespace KnowYourCustomer.Infrastructure.Behaviors
             }
 
             var newText = text;
-            if (_actionType.HasFlag(PropertyFieldActionType.Trim))
+            if (_actionType.HasFlag(PropertyFieldActionType.NoDoubleSpace))
             {
                 newText = Regex.Replace(text, @"\s{2,}", " ");
             }
@@ -50,7 +50,7 @@ namespace KnowYourCustomer.Infrastructure.Behaviors
             {
                 newText = Regex.Replace(text, @"[^0-9]", "");
             }
-            if (_actionType.HasFlag(PropertyFieldActionType.UpperCase))
+            if (_actionType.HasFlag(PropertyFieldActionType.ToUpperCase))
             {
                 newText = newText.ToUpper();
             }

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace KnowYourCustomer.Infrastructure.Converters
 {
     /// <summary>
-    /// True only for Success. Converting false back gives Default, not whatever status was set
+    /// True only for Success. Converting false back gives Init, not whatever status was set
     /// before.
     /// </summary>
     public class CommonStatusSuccessToBoolConverter : IValueConverter
@@ -18,7 +18,7 @@ namespace KnowYourCustomer.Infrastructure.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (bool)value ? CommonStatus.Success : CommonStatus.Default;
+            return (bool)value ? CommonStatus.Success : CommonStatus.Init;
         }
     }
 }

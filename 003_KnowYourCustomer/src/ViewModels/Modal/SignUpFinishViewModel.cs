@@ -5,6 +5,7 @@ using KnowYourCustomer.Businesses;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Views.Modal;
 using Xamarin.Forms;
+using TALNEVEX.Mobile.Core;
 using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;
 
@@ -81,7 +82,7 @@ namespace KnowYourCustomer.ViewModels.Modal
 
             // This return code is treated as success: IsBusy is cleared only here, and any other
             // code, including a null response, shows the error state.
-            if (availableResponse?.ReturnCode == JourneyApiReturnCodes.C_NO_MOBILE_SESSION)
+            if (availableResponse?.ReturnCode == ReturnCodes.NoMobileSession)
             {
                 IsBusy = false;
                 // need to clean up the account.

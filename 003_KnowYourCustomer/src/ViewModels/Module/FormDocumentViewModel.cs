@@ -1,4 +1,3 @@
-using KnowYourCustomer.ViewModels.Document;
 using KnowYourCustomer.ViewModels.Wizard;
 using TALNEVEX.Mobile.Modules;
 using System.Runtime.CompilerServices;

@@ -2,7 +2,6 @@ using Common.XamarinForms.Platform;
 using KnowYourCustomer.Businesses;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Models;
-using KnowYourCustomer.Resx;
 using KnowYourCustomer.ViewModels.Wizard;
 using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;

@@ -1,6 +1,5 @@
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Models;
-using KnowYourCustomer.Models.VerifyEx;
 using TALNEVEX.Mobile.Modules;
 
 namespace KnowYourCustomer.ViewModels.Wizard

@@ -49,10 +49,10 @@ namespace KnowYourCustomer.Views.Control
             };
             BindingContext = ViewModel;
 
-            // Only a finished cached status is restored; None and InProgress are dropped so an
+            // Only a finished cached status is restored; Init and InProgress are dropped so an
             // interrupted run does not show as pending.
             CommonStatus commonStatus = await ViewModel.CacheRecover<CommonStatus>();
-            if (commonStatus != CommonStatus.None && commonStatus != CommonStatus.InProgress)
+            if (commonStatus != CommonStatus.Init && commonStatus != CommonStatus.InProgress)
             {
                 ViewModel.CommonStatus = commonStatus;
             }

@@ -1,5 +1,4 @@
 using System;
-using Common.XamarinForms.Platform;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

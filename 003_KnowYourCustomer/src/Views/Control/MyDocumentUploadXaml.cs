@@ -353,7 +353,7 @@ namespace KnowYourCustomer.Views.Control
                     // Consent and script text are fetched fresh before each recording and copied
                     // onto the module the video page reads.
                     DocumentTelePrompterVideoGetDataResponseModel responseModel =
-                        await _documentBusiness.TelePrompterVideoGetData(new BaseModel
+                        await _documentBusiness.TelePrompterVideoGetData(new TALNEVEX.Mobile.Core.Models.BaseModel
                         {
                             AccessCode = ViewModel.AccessCode,
                             CustomerIdentifier = App.MyConfig.CustomerIdentifier,
@@ -869,7 +869,7 @@ namespace KnowYourCustomer.Views.Control
                 if (resModel != null)
                 {
                     await NotifyHelper.TryNotifyError("MessageIdentityPhotoFailed",
-                        errors: resModel.Messages);
+                        details: resModel.Messages);
                 }
 
                 _page.IdentityVerifyAnimationHide();

@@ -1,5 +1,4 @@
 using System;
-using Common.XamarinForms.Platform;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure.Behaviors;
 using Xamarin.Forms;

@@ -17,11 +17,11 @@ namespace KnowYourCustomer.Views.Control
         /// control. So setting Title, Text or Value here also updates the inner entry or the
         /// picker.
         /// </summary>
-        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(ValidationEntryList.Title), typeof(string), typeof(MyValidationEntryList), null, BindingMode.OneWay, null, (bindable, oldValue, newValue) => ((MyValidationEntryList)bindable).MyValidationEntryValue.Title = (string)newValue);
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(MyValidationEntryList.Title), typeof(string), typeof(MyValidationEntryList), null, BindingMode.OneWay, null, (bindable, oldValue, newValue) => ((MyValidationEntryList)bindable).MyValidationEntryValue.Title = (string)newValue);
 
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(ValidationEntryList.Text), typeof(string), typeof(MyValidationEntryList), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => ((MyValidationEntryList)bindable).MyValidationEntryValue.Text = (string)newValue);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(MyValidationEntryList.Text), typeof(string), typeof(MyValidationEntryList), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => ((MyValidationEntryList)bindable).MyValidationEntryValue.Text = (string)newValue);
 
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(ValidationEntryList.Value), typeof(string), typeof(MyValidationEntryList), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => ((MyValidationEntryList)bindable).PickerDisplay.SelectedItem = newValue);
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(MyValidationEntryList.Value), typeof(string), typeof(MyValidationEntryList), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => ((MyValidationEntryList)bindable).PickerDisplay.SelectedItem = newValue);
 
         /// <summary>
         /// These two properties are registered with ValidationEntryListCheckable as owner, not

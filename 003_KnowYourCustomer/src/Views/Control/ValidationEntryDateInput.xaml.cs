@@ -2,8 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure.Behaviors;
-using KnowYourCustomer.Models.General;
-using KnowYourCustomer.Models.Interface;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -105,7 +105,7 @@ namespace KnowYourCustomer.Views.Modal
 
 		private void ListViewCountry_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
 		{
-			var item = ((ListView) sender).SelectedItem as ItemsSourceItem;
+			var item = ((Xamarin.Forms.ListView) sender).SelectedItem as ItemsSourceItem;
 			ButtonChoose.IsEnabled = item != null;
 			if (ButtonChoose.IsEnabled && EntryFilter.IsFocused)
 			{

@@ -4,7 +4,6 @@ using KnowYourCustomer.Helpers;
 using KnowYourCustomer.ViewModels.Control;
 using TALNEVEX.Mobile.Modules;
 using KnowYourCustomer.Views.Control;
-using Common.XamarinForms.Toolkit;
 using KnowYourCustomer.Infrastructure;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

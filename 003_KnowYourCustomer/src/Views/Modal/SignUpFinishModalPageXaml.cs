@@ -29,7 +29,7 @@ namespace KnowYourCustomer.Views.Modal
 
         private void Init(FinishModuleModel finishModuleModel, SignUpSubmitResponseModel signUpSubmitResponseModel)
         {
-            Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
 
             BindingContext = ViewModel = new SignUpFinishViewModel(this, finishModuleModel, signUpSubmitResponseModel);
 

@@ -5,10 +5,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Common.XamarinForms.Platform;
 using Common.XamarinForms.Toolkit;
-using KnowYourCustomer.Constants;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
-using KnowYourCustomer.Infrastructure.Dependency;
 using KnowYourCustomer.Models;
 using KnowYourCustomer.ViewModels.Wizard;
 using KnowYourCustomer.Views.Control;
@@ -21,62 +19,6 @@ namespace KnowYourCustomer.Views.Modular
 {
     public partial class FinishDocumentPage : FinishDocumentPageXaml
     {
-        private Task<bool> DocumentFinish(CancellationToken cancelToken)
-        {
-            // The body runs on a thread-pool task, so the busy message goes out before any saving
-            // starts. The cancel token only stops the task if it fires before the task begins;
-            // once the body runs it never checks the token.
-            return Task.Run(async () =>
-            {
-                MessagingCenter.Send(new UiMessage { Message = TranslateExtension.Translate(ResourceConstants.MessageGenerating), IsBusy = true }, MessageTo.AppController);
-
-                var points = new List<KeyValuePair<string, string>>();
-                foreach (var myDocumentUpload in _myDocumentUploads)
-                {
-                    points.AddRange(myDocumentUpload.PointsPhoto());
-                    points.AddRange(myDocumentUpload.PointsVideos());
-                }
-
-                foreach (var viewModel in _commonStatusControls.Select(x => x.ViewModel))
-                {
-                    points.AddRange(viewModel.PointUploadCommonStatus());
-                }
-
-                // Points from every upload (photos, then videos) and every status control are sent
-                // in one save. Navigation happens only when that save reports success.
-                var success = await JourneyManager.DocumentSave(points);
-
-                if (success)
-                {
-                    await JourneyManager.ModuleComplete(onSync: NotificationHandeler);
-
-                    if (Config.IsDemo)
-                    {
-                        await DependencyService.Get<IAlertService>().Short(TranslateExtension.Translate(ResourceConstants.MessageUpToYouToContinue));
-                    }
-
-                    // The step moves to the next page only when syncing is allowed and the upload
-                    // service can sync now. Otherwise the wizard jumps to the finish-option page
-                    // and clears its history, so the user cannot go back into the wizard.
-                    if (Config.IsSyncIfAllowed && await DependencyService.Get<IUploadService>().CanSyncAsync())
-                    {
-                        Wizard.NavigateNext(this);
-                    }
-                    else
-                    {
-                        Wizard.NavigateEnd(FinishOptionPage.Create());
-                        Wizard.ClearNavigation();
-                    }
-                }
-
-                // The busy flag is cleared whether or not the save succeeded. If DocumentSave or
-                // ModuleComplete throws, this line is skipped and the busy message stays up.
-                MessagingCenter.Send(new UiMessage { IsBusy = false }, MessageTo.AppController);
-
-                return success;
-            }, cancelToken);
-        }
-
         private async Task WaitBeforeFinish(CancellationToken cancelToken)
         {
             while (_myDocumentUploads.Any(x => x.Status == CommonStatus.InProgress) || _commonStatusControls.Any(x => x.ViewModel.CommonStatus == CommonStatus.InProgress))

@@ -1,19 +1,53 @@
 using FormsVideoLibrary;
 using KnowYourCustomer.Infrastructure;
 using KnowYourCustomer.Models;
-using KnowYourCustomer.Modular;
 using KnowYourCustomer.Services;
 using KnowYourCustomer.ViewModels;
 using KnowYourCustomer.Views.Control;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CameraSetting = KnowYourCustomer.Models.CameraSetting;
 
 namespace KnowYourCustomer.Views.Modular
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FinishDocumentPage : FinishDocumentPageXaml
     {
+        // The page's elements, built in InitializeComponent below; a .xaml would have generated
+        // these fields.
+        private StackLayout StackLayoutProgressHeader;
+        private MyCameraSetting MyCameraSetting;
+        private Label LabelDocumentText;
+        private StackLayout StackLayoutDocuments;
+        private Button ButtonAcceptableDocumentTypes;
+        private StackLayout StackLayoutTermAndCondtionTexts;
+        private Button ButtonUpload;
+        private Button ButtonPopupTermAndCondtion;
+        private Image ImageDisplay;
+        private ContentView ContentViewImageDisplay;
+        private VideoPlayer VideoPlayer;
+        private ContentView ContentViewVideoDisplay;
+        private Grid GridAcceptableDocumentTypes;
+        private ContentView ContentViewAcceptableDocumentTypes;
+        private Image ImageSelfie;
+        private Image ImageExplanation;
+        private WebView WebViewDescriptiveTextHtml;
+        private ContentView ContentViewTip;
+        private Label LabelTipVideo;
+        private ContentView ContentViewTipVideo;
+        private Label LabelPopupTermAndConditionTitle;
+        private Image ImageHelpIcon;
+        private Label LabelPopupTermAndCondition;
+        private StackLayout StackLayoutPopupTermAndCondition;
+        private Button ButtonPopupTermAndConditionSubmit;
+        private ScrollView ScrollViewPopupTermAndCondition;
+        private WebView WebViewAdditionalHelpHtml;
+        private Button ButtonHelpOk;
+        private ScrollView ScrollViewAdditionalHelpHtml;
+        private Image ImageIdentityVerifyLoop;
+        private Image ImageIdentityVerifyDone;
+        private WebView WebViewIdentityVerify;
+        private Label LabelIdentityVerify;
+        private ScrollView ScrollViewIdentityVerify;
+
         /// <summary>
         /// Casts without a check, so a missing key or a resource of another type throws here; the
         /// keys used below must exist in the application resources before the page is built.

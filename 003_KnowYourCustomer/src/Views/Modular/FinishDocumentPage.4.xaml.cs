@@ -1,8 +1,6 @@
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
 using KnowYourCustomer.Models;
-using KnowYourCustomer.Resources;
-using KnowYourCustomer.ViewModels.Base;
 using KnowYourCustomer.Views.Control;
 using TALNEVEX.Mobile.Modules;
 using System;
@@ -11,36 +9,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TALNEVEX.Mobile.Core.PageRouter;
-using TALNEVEX.Mobile.Modules.Basic.Models;
 
 namespace KnowYourCustomer.Views.Modular
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FinishDocumentPage : FinishDocumentPageXaml
     {
-        protected async override Task<bool> FinishPhotoUploadStage()
-        {
-            // Lets the user cancel while the photo upload stage is finishing.
-            ContentViewCommonProgressBar?.Cancellable(true);
-
-            // Re-runs the module so the page works on the server's current module model before
-            // marking it in progress.
-            var moduleData = await PageRouterService.RunModuleAsync(ViewModel.ModuleModel.ModuleIdentifier);
-            if (moduleData.BaseResponseModel == null || moduleData.BaseResponseModel.ReturnCode != EnumResponseCode.SUCCESS)
-            {
-                await NotifyHelper.TryNotifyError();
-                return false;
-            }
-
-            ViewModel.ModuleModel = moduleData.ModuleModel;
-            ModuleHelper.UpdateModuleStatusInProgress(ViewModel.ModuleModel);
-
-            RefreshPreviewModuleBasic(DocumentPreviewDataTypeEnum.Upload, ViewModel.ModuleModel);
-            return true;
-        }
-
-        protected override Task<bool> Finish(CancellationToken cancelToken)
+        protected Task<bool> Finish(CancellationToken cancelToken)
         {
             return Task.Run(async () =>
             {
@@ -149,7 +123,7 @@ namespace KnowYourCustomer.Views.Modular
                         isEnd = true;
                         currentProgress = 1;
 
-                        if (result.ReturnCode != TALNEVEX.Mobile.Core.Enums.EnumResponseCode.SUCCESS)
+                        if (result.ReturnCode != TALNEVEX.Mobile.Core.ReturnCodes.Success)
                         {
                             throw new Exception();
                         }

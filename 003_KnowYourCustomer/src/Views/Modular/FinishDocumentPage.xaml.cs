@@ -5,8 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Common.XamarinForms.Toolkit;
 using FormsVideoLibrary;
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
 using KnowYourCustomer.Businesses;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
@@ -17,7 +15,6 @@ using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Plugin.Media.Abstractions;
 using Newtonsoft.Json;
 using KnowYourCustomer.Views.Modular;
 
@@ -373,7 +370,7 @@ namespace KnowYourCustomer.Views.Modular
 				// The progress bar becomes cancellable and is given the 120-second limit for this
 				// upload.
 				ContentViewCommonProgressBar?.Cancellable(true, timeLimitationSeconds);
-				success = await DocumentFinish(_cancelTokenSource.Token);
+				success = await Finish(_cancelTokenSource.Token);
 				_cancelTokenSource = null;
 			}
 			catch (OperationCanceledException ex)

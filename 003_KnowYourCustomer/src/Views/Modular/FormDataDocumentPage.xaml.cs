@@ -10,6 +10,7 @@ using KnowYourCustomer.Infrastructure.AppResources.Countries;
 using KnowYourCustomer.Infrastructure.Behaviors;
 using KnowYourCustomer.Views.Control;
 using KnowYourCustomer.Views.Modal;
+using TALNEVEX.Mobile.Core;
 using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;
 using Xamarin.Forms;
@@ -71,7 +72,7 @@ namespace KnowYourCustomer.Views.Modular
 					NeedFillData = !isOnlyVal
 				});
 
-				if (null == data || data.ReturnCode != BaseResponseReturnCode.Success)
+				if (null == data || data.ReturnCode != ReturnCodes.Success)
 				{
 					// Any failed or null response retries immediately and without limit; Init only
 					// completes once GetData returns Success.
@@ -181,7 +182,7 @@ namespace KnowYourCustomer.Views.Modular
 							NationalityName = await CountryHelper.GetName(fieldModel.Value, true)
 						};
 						break;
-					case FormDataFieldType.Int:
+					case FormDataFieldType.Number:
 						val = new MyValidationEntry(true);
 						validations.Add(new ValidationEntryNumberBehavior());
 						break;
@@ -451,7 +452,7 @@ namespace KnowYourCustomer.Views.Modular
 				SpecialFields = ViewModel.SpecialFields
 			});
 
-			if (submitResult == null || submitResult.ReturnCode != BaseResponseReturnCode.Success)
+			if (submitResult == null || submitResult.ReturnCode != ReturnCodes.Success)
 			{
 				ProcessEnd(sender);
 

@@ -10,6 +10,7 @@ using KnowYourCustomer.Infrastructure.AppResources.Countries;
 using KnowYourCustomer.Infrastructure.Behaviors;
 using KnowYourCustomer.Views.Control;
 using KnowYourCustomer.Views.Modal;
+using TALNEVEX.Mobile.Core;
 using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;
 using Xamarin.Forms;
@@ -107,7 +108,7 @@ namespace KnowYourCustomer.Views.Modular
                 // On a null or failed response the whole of Init runs again, including the button
                 // text and the cache lookup. There is no delay and no limit on how many times it
                 // retries.
-                if (responseModel == null || responseModel.ReturnCode != ReturnCode.Success)
+                if (responseModel == null || responseModel.ReturnCode != ReturnCodes.Success)
                 {
                     await Init();
                     return;
@@ -127,10 +128,10 @@ namespace KnowYourCustomer.Views.Modular
             var alwaysOptionalList = ModuleHelper.CurrentMobileConfigDto.CasePropertyValidations.Where(x => x.ActionType == ModuleModelCasePropertyValidationActionType.AlwaysOptional).SelectMany(x => x.Sources).ToList();
             // Fields targeted by any visibility rule start hidden (see below). The rules then
             // decide whether to show them.
-            var optionallyTargets = ModuleHelper.CurrentMobileConfigDto.CasePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.FieldVisibility).SelectMany(x => x.Targets).ToList();
+            var optionallyTargets = ModuleHelper.CurrentMobileConfigDto.CasePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideTarget).SelectMany(x => x.Targets).ToList();
             // Sources of a forbidden-combination check become required, except those that are
             // always optional.
-            var mandatoryConditionTargets = ModuleHelper.CurrentMobileConfigDto.CasePropertyValidations.Where(x => x.ActionType == ModuleModelCasePropertyValidationActionType.ValidationForbiddenCombinationValues).SelectMany(x => x.Sources).Where(x => alwaysOptionalList.All(y => !y.EqualsIngoreCase(x))).ToList();
+            var mandatoryConditionTargets = ModuleHelper.CurrentMobileConfigDto.CasePropertyValidations.Where(x => x.ActionType == ModuleModelCasePropertyValidationActionType.ExpectAtLeastOneFieldHasGivenValue).SelectMany(x => x.Sources).Where(x => alwaysOptionalList.All(y => !y.EqualsIngoreCase(x))).ToList();
             var pairs = new Dictionary<MyValidationEntryBase, string>();
 
             foreach (var formDataFieldModel in ViewModel.ModuleModel.Fields)
@@ -207,11 +208,11 @@ namespace KnowYourCustomer.Views.Modular
                     // shown.
                     formDataFieldModel.Value = NumberHelper.FormatMonetaryEdit(formDataFieldModel.Value);
                 }
-                else if (formDataFieldModel.FieldType == FormDataFieldType.Boolean)
+                else if (formDataFieldModel.FieldType == FormDataFieldType.Bool)
                 {
                     myValidationEntryBase = new MyValidationEntryBool();
                 }
-                else if (formDataFieldModel.FieldType == FormDataFieldType.BooleanReverse)
+                else if (formDataFieldModel.FieldType == FormDataFieldType.BoolReverse)
                 {
                     myValidationEntryBase = new MyValidationEntryBoolReverse();
                 }
@@ -219,9 +220,9 @@ namespace KnowYourCustomer.Views.Modular
                 {
                     myValidationEntryBase = new MyValidationEntryYesNo();
                 }
-                else if (formDataFieldModel.FieldType == FormDataFieldType.FixedList)
+                else if (formDataFieldModel.FieldType == FormDataFieldType.List)
                 {
-                    if (formDataFieldModel.FieldTypeSub == FieldTypeSub.Checkable)
+                    if (formDataFieldModel.FieldTypeSub == FieldTypeSub.ListCheckable)
                     {
                         myValidationEntryBase = new ValidationEntryListCheckable(formDataFieldModel, false, formDataFieldModel.ValueList);
                     }
@@ -230,7 +231,7 @@ namespace KnowYourCustomer.Views.Modular
                         myValidationEntryBase = new MyValidationEntryList(formDataFieldModel, formDataFieldModel.ValueList);
                     }
                 }
-                else if (formDataFieldModel.FieldType == FormDataFieldType.ListCheckable)
+                else if (formDataFieldModel.FieldType == FormDataFieldType.Multiple)
                 {
                     myValidationEntryBase = new ValidationEntryListCheckable(formDataFieldModel, true, formDataFieldModel.ValueList);
                 }
@@ -306,12 +307,12 @@ namespace KnowYourCustomer.Views.Modular
                         ((ValidationEntryDateInput) myValidationEntryBase).Date = formDataFieldModel.Value;
                     }
                 }
-                else if (formDataFieldModel.FieldType == FormDataFieldType.Boolean)
+                else if (formDataFieldModel.FieldType == FormDataFieldType.Bool)
                 {
                     bool.TryParse(formDataFieldModel.Value, out var bol);
                     ((MyValidationEntryBool) myValidationEntryBase).Value = bol;
                 }
-                else if (formDataFieldModel.FieldType == FormDataFieldType.BooleanReverse)
+                else if (formDataFieldModel.FieldType == FormDataFieldType.BoolReverse)
                 {
                     // The reverse checkbox shows the negation of the stored value. A missing or
                     // unparsable value becomes false, so the box shows as ticked.
@@ -478,7 +479,7 @@ namespace KnowYourCustomer.Views.Modular
                 {
                     var responseModel = await _signUpBusiness.Submit(new SignUpSubmitModel {Fields = ViewModel.ModuleModel.Fields});
                     ProcessEnd(sender, false);
-                    if (responseModel != null && responseModel.ReturnCode == ReturnCode.Success)
+                    if (responseModel != null && responseModel.ReturnCode == ReturnCodes.Success)
                     {
                         var page = SignUpFinishModalPageXaml.Build(ModuleHelper.CurrentMobileConfigDto.SignUpFinishModule, responseModel);
                         await Navigation.PushModalAsync(page);
@@ -519,7 +520,7 @@ namespace KnowYourCustomer.Views.Modular
                     CustomerId = ModuleHelper.CurrentCustomerId,
                     PackageId = ModuleHelper.CurrentPackageId
                 });
-                if (formDataSubmitResponseModel == null || formDataSubmitResponseModel.ReturnCode != ReturnCode.Success)
+                if (formDataSubmitResponseModel == null || formDataSubmitResponseModel.ReturnCode != ReturnCodes.Success)
                 {
                     ProcessEnd(sender, false);
                     return;
@@ -596,18 +597,18 @@ namespace KnowYourCustomer.Views.Modular
                 }
             }
 
-            if (validation.ActionType == ModuleModelCasePropertyValidationActionType.ValidationCondition)
+            if (validation.ActionType == ModuleModelCasePropertyValidationActionType.FillOneOfMultiple)
             {
                 // Passes only when exactly one of the source fields is filled. For example, with
                 // three sources and two filled, it fails.
                 res = controls.Count(x => !string.IsNullOrEmpty(x.Text)) == 1;
             }
-            else if (validation.ActionType == ModuleModelCasePropertyValidationActionType.ValidationForbiddenValues)
+            else if (validation.ActionType == ModuleModelCasePropertyValidationActionType.BanOptions)
             {
                 // Fails if any source value equals a forbidden key, ignoring case.
                 res = controls.All(x => validation.ActionDetails.All(y => !y.Key.EqualsIngoreCase(x.Text)));
             }
-            else if (validation.ActionType == ModuleModelCasePropertyValidationActionType.ValidationForbiddenCombinationValues)
+            else if (validation.ActionType == ModuleModelCasePropertyValidationActionType.ExpectAtLeastOneFieldHasGivenValue)
             {
                 // This result is true when at least one source holds its listed value. The message
                 // is only shown once every source is filled, so a half-filled form does not
@@ -699,14 +700,14 @@ namespace KnowYourCustomer.Views.Modular
                     {
                         foreach (var control in controls)
                         {
-                            if (rule.ActionType == ModuleModelCasePropertyRuleActionType.FieldOptionsReset)
+                            if (rule.ActionType == ModuleModelCasePropertyRuleActionType.UpdateTargetOptionGroup)
                             {
                                 control.Refresh(item.Value);
                                 // After the option set changes, the stored field value is applied
                                 // again, so it shows if it is still among the new options.
                                 control.SetValue(control.FieldModel.Value, false);
                             }
-                            else if (rule.ActionType == ModuleModelCasePropertyRuleActionType.FieldVisibility)
+                            else if (rule.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideTarget)
                             {
                                 bool.TryParse(item.Value, out var visibility);
                                 control.IsVisible = visibility;

@@ -2,6 +2,7 @@ using KnowYourCustomer.Businesses;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
 using KnowYourCustomer.Views.Control;
+using TALNEVEX.Mobile.Core;
 using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;
 using System;
@@ -185,7 +186,7 @@ namespace KnowYourCustomer.Views.Modular
 
         private async void ButtonNext_OnClicked(object sender, System.EventArgs e)
         {
-            ProcessStart();
+            ProcessStart(sender);
             var moduleIdentifier = ViewModel.ModuleModel.ModuleIdentifier;
             // When the step does not need submitting, the whole submit block is skipped and the
             // wizard only moves on.
@@ -199,7 +200,7 @@ namespace KnowYourCustomer.Views.Modular
                 // to continue without location.
                 if (locationResult == null)
                 {
-                    ProcessEnd();
+                    ProcessEnd(sender);
                     return;
                 }
 
@@ -213,7 +214,7 @@ namespace KnowYourCustomer.Views.Modular
                     }
                     else
                     {
-                        ProcessEnd();
+                        ProcessEnd(sender);
                         return;
                     }
                 }
@@ -246,7 +247,7 @@ namespace KnowYourCustomer.Views.Modular
                             ModuleHelper.SetCurrentCaseStepId(binaryList.CaseStepId);
                         }
 
-                        if (binaryList.ReturnCode == ReturnCode.Success)
+                        if (binaryList.ReturnCode == ReturnCodes.Success)
                         {
                             ModuleHelper.ModuleStatusSetSuccess(moduleIdentifier);
                         }
@@ -255,7 +256,7 @@ namespace KnowYourCustomer.Views.Modular
                             // On failure the status is set to fail and the method returns before
                             // CleanUp and Next, so the customer stays on this step and can retry.
                             ModuleHelper.ModuleStatusSetFail(moduleIdentifier);
-                            ProcessEnd();
+                            ProcessEnd(sender);
                             await NotifyHelper.TryNotifyError();
                             return;
                         }
@@ -264,7 +265,7 @@ namespace KnowYourCustomer.Views.Modular
                     {
                         LogHelper.LogError(ex);
                         ModuleHelper.ModuleStatusSetFail(moduleIdentifier);
-                        ProcessEnd();
+                        ProcessEnd(sender);
                         await NotifyHelper.TryNotifyError();
                         return;
                     }
@@ -277,7 +278,7 @@ namespace KnowYourCustomer.Views.Modular
 
             await ModuleHelper.Next(WizardBusiness, moduleIdentifier);
 
-            ProcessEnd();
+            ProcessEnd(sender);
         }
 
         /// <inheritdoc />

@@ -6,7 +6,7 @@ namespace KnowYourCustomer.Views.Modular
     /// Non-generic base so XAML can derive from the generic bound page.
     /// </summary>
     public abstract class GeolocationTaggingPageXaml : 
-        Toolkit.ModelBoundContentPage<GeolocationTaggingViewModel>
+        ModelBoundContentPage<GeolocationTaggingViewModel>
     {
         protected GeolocationTaggingPageXaml()
         {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using KnowYourCustomer.Infrastructure;
-using KnowYourCustomer.ViewModels.Modular;
 
 namespace KnowYourCustomer.Views.Modular
 {

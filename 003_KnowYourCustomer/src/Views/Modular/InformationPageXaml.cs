@@ -1,5 +1,3 @@
-using KnowYourCustomer.ViewModels.Base;
-using Common.XamarinForms.Navigation;
 
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -1,6 +1,5 @@
 namespace KnowYourCustomer.Views.Modular
 {
-    using Common.XamarinForms.Toolkit.Controls;
     using Helpers;
     using TALNEVEX.Mobile.Core;
     using TALNEVEX.Mobile.Core.Models;
@@ -345,7 +344,7 @@ namespace KnowYourCustomer.Views.Modular
 
                 var accessCode = SignUpHelper.GenerateAccessCode(prefix, App.MyConfig.CustomerIdentifier);
                 var loginResponse = await SignUpBusiness.GetJourney(accessCode);
-                if (loginResponse.ReturnCode != IdentityLoginResponseErrorType.Success)
+                if (loginResponse.ReturnCode != TALNEVEX.Mobile.Core.ReturnCodes.Success)
                 {
                     throw new Exception("An error happens when initializing sign up journey");
                 }

@@ -7,7 +7,7 @@ namespace KnowYourCustomer.Views.Modular
     /// Abstract non-generic base so XAML can derive from a closed
     /// ModelBoundContentPage&lt;PhotoViewModel&gt;.
     /// </summary>
-    public abstract class PhotoPageXaml : Common.XamarinForms.Toolkit.Views.ModelBoundContentPage<PhotoViewModel>
+    public abstract class PhotoPageXaml : ModelBoundContentPage<PhotoViewModel>
     {
         protected PhotoPageXaml()
         {

@@ -9,12 +9,11 @@ using KnowYourCustomer.Infrastructure;
 using KnowYourCustomer.Businesses;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Models;
-using KnowYourCustomer.ModuleResponses;
 
 using Common.XamarinForms.Platform;
+using KnowYourCustomer.Infrastructure.AppResources;
+using TALNEVEX.Mobile.Core;
 using TALNEVEX.Mobile.Core.Models;
-using TALNEVEX.Mobile.Modules.Photo;
-using TALNEVEX.Mobile.Modules.IdentityDocument;
 using Common.XamarinForms.Toolkit;
 
 namespace KnowYourCustomer.Views.Modular
@@ -143,7 +142,7 @@ namespace KnowYourCustomer.Views.Modular
                 }
                 else if (false == isLocationAuthorized)
                 {
-                    bool res = await NotifyHelper.TryNotifyYesOrNo(Loc.MessageErrorNoLocation, null, null);
+                    bool res = await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null);
                     if (!res)
                     {
                         return;
@@ -178,7 +177,7 @@ namespace KnowYourCustomer.Views.Modular
                 if (verifyIdentificationImmediately && !string.IsNullOrEmpty(infoPhotoStatus)
                     && !PhotoStatus.Confirmed.ToString().EqualsIngoreCase(infoPhotoStatus))
                 {
-                    bool res = await NotifyHelper.TryNotifyYesOrNo(Loc.MessageIdentityPhotoTryAgain, null, null);
+                    bool res = await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageIdentityPhotoTryAgain), null, null);
                     if (res)
                     {
                         await this.ProcessConfirm(sender);
@@ -249,7 +248,7 @@ namespace KnowYourCustomer.Views.Modular
                     }
                     else if (false == isLocationAuthorized)
                     {
-                        bool res = await NotifyHelper.TryNotifyYesOrNo(Loc.MessageErrorNoLocation, null, null);
+                        bool res = await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null);
                         if (!res)
                         {
                             return;
@@ -284,9 +283,9 @@ namespace KnowYourCustomer.Views.Modular
             }
             this._cancelTokenSource = null;
 
-            // Only ReturnCodeFull counts as a verified identity. Any other code, or no response at
+            // Only Success counts as a verified identity. Any other code, or no response at
             // all, is treated as a failure.
-            if (resModel != null && resModel.ReturnCode == BaseResponseModel.ReturnCodeFull)
+            if (resModel != null && resModel.ReturnCode == ReturnCodes.Success)
             {
                 if (this.CheckIsPhotoId())
                 {
@@ -314,7 +313,7 @@ namespace KnowYourCustomer.Views.Modular
                 // generic error prompt has already been shown.
                 if (resModel != null)
                 {
-                    await NotifyHelper.TryNotifyError(Loc.MessageIdentityPhotoFailed, null, resModel.Messages);
+                    await NotifyHelper.TryNotifyError(nameof(AppResource.MessageIdentityPhotoFailed), null, resModel.Messages);
                 }
 
                 this.IdentityVerifyAnimationHide();
@@ -326,14 +325,14 @@ namespace KnowYourCustomer.Views.Modular
         void IdentityVerifyAnimationConfirming()
         {
             this.WebViewIdentityVerify.Source = EncapsulateWebViewSource("identity_verifying.gif");
-            this.LabelIdentityVerify.Text = TranslateExtension.Translate(Loc.MessageIdentityPhotoConfirming);
+            this.LabelIdentityVerify.Text = TranslateExtension.Translate(nameof(AppResource.MessageIdentityPhotoConfirming));
             this.ScrollViewIdentityVerify.IsVisible = true;
         }
 
         void IdentityVerifyAnimationConfirmed()
         {
             this.WebViewIdentityVerify.Source = EncapsulateWebViewSource("identity_verified.gif");
-            this.LabelIdentityVerify.Text = TranslateExtension.Translate(Loc.MessageIdentityPhotoConfirmed);
+            this.LabelIdentityVerify.Text = TranslateExtension.Translate(nameof(AppResource.MessageIdentityPhotoConfirmed));
             this.ScrollViewIdentityVerify.IsVisible = true;
         }
 

@@ -15,7 +15,7 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
     /// Builds localized country and nationality lists from embedded XML resources, keyed by
     /// uppercase alpha-3 codes and limited to the allowed lists.
     /// </summary>
-    public class CountryHelper
+    public static class CountryHelper
     {
         private static readonly Meta MetaObject;
 
@@ -293,7 +293,7 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
         /// Accepts alpha-2 or alpha-3 in any case. When no name is found it returns the uppercased
         /// code, or a single space for blank input so bound labels never collapse.
         /// </summary>
-        public static async Task<string> GetName(string alpha, bool isNationality)
+        public static async Task<string> GetName(this string alpha, bool isNationality = false)
         {
             if (!string.IsNullOrEmpty(alpha))
             {

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
 using KnowYourCustomer.Models;
-using KnowYourCustomer.Models.FixedListItems;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

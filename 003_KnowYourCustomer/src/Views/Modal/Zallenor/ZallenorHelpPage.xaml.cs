@@ -1,6 +1,4 @@
 using KnowYourCustomer.Models;
-using KnowYourCustomer.Services.MediaListStream;
-using KnowYourCustomer.ViewModels.Category;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using KnowYourCustomer.Helpers;
