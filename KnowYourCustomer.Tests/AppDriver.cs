@@ -103,6 +103,37 @@ namespace KnowYourCustomer.Tests
             return Phone.Find<T>(name);
         }
 
+        /// <summary>
+        /// The first view on the page with a tap handler whose text reads as given, e.g. the
+        /// default login page's "Login".
+        /// </summary>
+        public View Tappable(string text)
+        {
+            return Phone.FindAll<View>(v => v.GestureRecognizers.Count > 0 && Phone.FindAll<Label>().Any(l => l.Text == text && IsWithin(l, v))).Last();
+        }
+
+        /// <summary>
+        /// Types the code on the default brand's login page and taps Login.
+        /// </summary>
+        public void LogIn(string accessCode)
+        {
+            Phone.EnterText(Find<Entry>("EntryAccessCode"), accessCode);
+            Phone.Tap(Tappable("Login"));
+        }
+
+        private static bool IsWithin(Element element, Element ancestor)
+        {
+            for (var e = element; e != null; e = e.Parent)
+            {
+                if (e == ancestor)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
         public void Dispose()
         {
             Phone?.Dispose();
