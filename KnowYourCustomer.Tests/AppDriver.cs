@@ -49,7 +49,7 @@ namespace KnowYourCustomer.Tests
         /// Starts the app again, as a phone does in a new process: the brand registry is empty
         /// and the app reads its saved files anew.
         /// </summary>
-        public void Restart()
+        public void Restart(Func<bool> started = null)
         {
             Phone?.Dispose();
             var typeDictionary = typeof(TypeHelper).GetField("TypeDictionary", BindingFlags.NonPublic | BindingFlags.Static);
@@ -70,7 +70,7 @@ namespace KnowYourCustomer.Tests
             App app = null;
             Phone.Dispatcher.Invoke(() => app = new App());
             Phone.LoadApplication(app);
-            WaitFor(() => !string.IsNullOrEmpty(ViewModel<ViewModels.Wizard.LoginViewModel>()?.Description));
+            WaitFor(started ?? (() => !string.IsNullOrEmpty(ViewModel<ViewModels.Wizard.LoginViewModel>()?.Description)));
         }
 
         public T ViewModel<T>() where T : class
@@ -143,6 +143,17 @@ namespace KnowYourCustomer.Tests
             {
                 Directory.Delete(DataFolder, true);
             }
+        }
+
+        /// <summary>
+        /// Starts the app of the brand and runs it until the condition holds, for a start that
+        /// stops before its login-init (location off, a permission refused).
+        /// </summary>
+        public static AppDriver StartUntil(string customerIdentifier, Func<bool> started)
+        {
+            var driver = new AppDriver(customerIdentifier);
+            driver.Restart(started);
+            return driver;
         }
     }
 }
