@@ -201,6 +201,11 @@ namespace KycServer
         public string TransactionId { get; init; }
 
         /// <summary>
+        /// The Language the last login was sent.
+        /// </summary>
+        public string Language { get; set; }
+
+        /// <summary>
         /// The date of birth (dd/MM/yyyy) formdata/submit last returned; accepted as a credential
         /// beside the record's.
         /// </summary>

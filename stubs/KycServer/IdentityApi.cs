@@ -92,6 +92,7 @@ namespace KycServer
             var c = store.Open(code, match);
             lock (c.Sync)
             {
+                c.Language = model.Language;
                 var journey = Wire.Copy(store.JourneyOf(c));
                 if (c.Finished)
                 {
