@@ -36,7 +36,7 @@ namespace KnowYourCustomer.ViewModels.Modal
             IsBusy = true;
         }
 
-        public ICommand OkCommand => new Command(() => { App.GoToRoot(); });
+        public ICommand OkCommand => new Command(() => { App.GoToRoot(true); });
 
         public ICommand RetryCommand { get; }
 

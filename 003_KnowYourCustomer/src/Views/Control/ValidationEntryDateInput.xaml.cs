@@ -113,6 +113,9 @@ namespace KnowYourCustomer.Views.Control {
           Date = newValue;
           EntryDate.TextColor = App.ColorDark;
           HasError = false;
+          // The server validator listens to the hidden entry, which never loses focus: a whole
+          // date, typed or restored, is checked here.
+          TriggerValidates();
         } else {
           if(!FieldModel.IsMandatory) {
             MyValidationEntryValue.ShowErrorMessage("ValidationInvalidFormat");
