@@ -144,5 +144,27 @@ namespace KnowYourCustomer.Tests
                 Directory.Delete(DataFolder, true);
             }
         }
+
+        /// <summary>
+        /// Types into the entry of the form field (by identifier) that the user sees.
+        /// </summary>
+        public void Fill(string field, string text)
+        {
+            var control = Phone.FindAll<Views.Control.MyValidationEntryBase>(c => c.FieldModel?.Identifier == field).Single();
+            Phone.EnterText(Phone.FindAll<Entry>(e => IsShownWithin(e, control)).First(), text);
+        }
+
+        private static bool IsShownWithin(Element element, Element ancestor)
+        {
+            for (var e = element; e != ancestor; e = e.Parent)
+            {
+                if (!(e is VisualElement v) || !v.IsVisible)
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
     }
 }

@@ -18,10 +18,10 @@ namespace KnowYourCustomer.Tests
 
             app.Phone.Click(app.Find<Button>("ButtonSignUp"));
             app.WaitForPage<FormDataPage>();
-            Fill(app, "FirstName", "Dana");
-            Fill(app, "LastName", "Reyes");
-            Fill(app, "Email", "dana@example.com");
-            Fill(app, "DateOfBirth", "02/03/1990");
+            app.Fill("FirstName", "Dana");
+            app.Fill("LastName", "Reyes");
+            app.Fill("Email", "dana@example.com");
+            app.Fill("DateOfBirth", "02/03/1990");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
 
             var modal = app.WaitForPage<SignUpFinishModalPageXaml>();
@@ -37,28 +37,6 @@ namespace KnowYourCustomer.Tests
             app.Phone.Click(app.Find<Button>("ButtonLogin"));
             Assert.Equal("Check your details", app.WaitForPage<FormDataPage>().Title);
             app.WaitFor(() => app.Phone.FindAll<MyValidationEntryBase>(c => c.FieldModel?.Identifier == "FirstName").SingleOrDefault()?.Text == "Dana");
-        }
-
-        /// <summary>
-        /// Types into the field's entry that the user sees.
-        /// </summary>
-        private static void Fill(AppDriver app, string field, string text)
-        {
-            var control = app.Phone.FindAll<MyValidationEntryBase>(c => c.FieldModel?.Identifier == field).Single();
-            app.Phone.EnterText(app.Phone.FindAll<Entry>(e => IsShownWithin(e, control)).First(), text);
-        }
-
-        private static bool IsShownWithin(Element element, Element ancestor)
-        {
-            for (var e = element; e != ancestor; e = e.Parent)
-            {
-                if (!(e is VisualElement v) || !v.IsVisible)
-                {
-                    return false;
-                }
-            }
-
-            return true;
         }
     }
 }

@@ -528,9 +528,9 @@ namespace KnowYourCustomer.Helpers
             // Each status report is chained after the previous one, so updates reach the server in
             // the order the user moved through modules. Failures are logged and never surface to
             // the caller.
-            _previousTask.ContinueWith((task1) =>
+            _previousTask = _previousTask.ContinueWith((task1) =>
             {
-                _previousTask = Task.Run(
+                return Task.Run(
                     async () =>
                     {
                         try
@@ -543,7 +543,7 @@ namespace KnowYourCustomer.Helpers
                             LogHelper.LogError(e);
                         }
                     });
-            });
+            }).Unwrap();
         }
 
         public static async Task<bool> ProcessGroup(string identifier, bool dataFilled)
