@@ -115,7 +115,11 @@ namespace KnowYourCustomer.Views.Control {
           HasError = false;
           // The server validator listens to the hidden entry, which never loses focus: a whole
           // date, typed or restored, is checked here.
-          TriggerValidates();
+          foreach(ValidationEntryBaseBehavior behavior in ValidationEntryBaseBehaviors) {
+            if(behavior is ValidationEntryValidatorBehavior) {
+              behavior.TriggerValidate(MyValidationEntryValue.MyEntryText);
+            }
+          }
         } else {
           if(!FieldModel.IsMandatory) {
             MyValidationEntryValue.ShowErrorMessage("ValidationInvalidFormat");
