@@ -57,7 +57,7 @@ namespace KnowYourCustomer.Businesses
 
         public string FileNameConcate(string accessCode, string type)
         {
-            return $"{accessCode}_WizardInfoModel.{type}".ReplaceInvalidIoCharacters();
+            return $"{accessCode}_WizardInfoModel.{type?.ToUpper()}".ReplaceInvalidIoCharacters();
         }
 
         public async Task<BaseResponseModel> IdentityUploadAndVerify(string accessCode, string guid, byte[] bytes, string firstName, string lastName, DateTime birthDate)

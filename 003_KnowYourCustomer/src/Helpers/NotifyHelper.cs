@@ -109,7 +109,7 @@ namespace KnowYourCustomer.Helpers
 
         public static async Task TryNotifyErrorNoCamera()
         {
-            await TryNotifyError("MessageErrorNoCamera".Translate());
+            await TryNotifyError("MessageErrorNoCamera");
         }
 
         /// <summary>
