@@ -51,6 +51,15 @@ namespace KnowYourCustomer.Tests
                 using var app = AppDriver.Start();
                 app.LogIn("FINDOC");
                 app.WaitForPage<FinishDocumentPage>();
+                app.Phone.Click(app.Phone.FindAll<Button>(b => b.Text == "View acceptable document types").Single());
+                var grid = app.Phone.FindAll<Grid>(g => g.Children.OfType<MyCircleView>().Any()).Single();
+                Assert.True(Shown(grid));
+                string Cell(int row, int column) => grid.Children.OfType<Label>().Single(l => Grid.GetRow(l) == row && Grid.GetColumn(l) == column).Text;
+                var ticks = grid.Children.OfType<MyCircleView>().Select(x => $"{Cell(Grid.GetRow(x), 0)}: {Cell(0, Grid.GetColumn(x))}");
+                Assert.Equal(new[] { "Passport: Your Identification", "National identity card: Your Identification", "Driving licence: Your Identification", "Driving licence: Your address", "Utility bill: Your address", "Bank statement: Your address" }, ticks);
+                app.Phone.Click(app.Phone.FindAll<Button>(b => b.Text == "Close").Single());
+                Assert.False(Shown(grid));
+
                 var upload = app.Phone.FindAll<Button>(b => b.Text == "Submit" && Shown(b)).Single();
                 Assert.False(upload.IsEnabled);
                 Agree(app);
