@@ -125,9 +125,13 @@ namespace KnowYourCustomer.Stubs.Platform
     {
         private static long _backgroundTaskId;
 
+        /// <summary>
+        /// A phone always has a language: a process without one (the invariant culture, as under
+        /// LANG=C) reports English.
+        /// </summary>
         public CultureInfo GetCurrentCultureInfo()
         {
-            return CultureInfo.CurrentUICulture;
+            return CultureInfo.CurrentUICulture.Name.Length == 0 ? new CultureInfo("en") : CultureInfo.CurrentUICulture;
         }
 
         /// <summary>

@@ -36,11 +36,16 @@ namespace KnowYourCustomer.Stubs.Platform
             OnMain(() => taps.ForEach(tap => tap.SendTapped(view)));
         }
 
-        /// <summary>Types <paramref name="text"/> into an Entry or Editor, replacing its text, as the keyboard does.</summary>
+        /// <summary>Types <paramref name="text"/> into an Entry or Editor, replacing its text, as the keyboard does: the view takes the focus, then leaves it (the keyboard's Done).</summary>
         public void EnterText(InputView view, string text)
         {
             EnsureUsable(view);
-            OnMain(() => view.SetValueFromRenderer(InputView.TextProperty, text));
+            OnMain(() =>
+            {
+                view.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                view.SetValueFromRenderer(InputView.TextProperty, text);
+                view.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            });
         }
 
         /// <summary>The element with this x:Name on the current page (its name scope, then nested ones, such as a XAML ContentView's); throws if there is none.</summary>

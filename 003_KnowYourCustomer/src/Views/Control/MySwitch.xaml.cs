@@ -121,9 +121,10 @@ namespace KnowYourCustomer.Views.Control
 			    FrameCheckboxContainer.CornerRadius = 16;
 			    FrameCheckbox.CornerRadius = 14;
 			}
-			// The label's TextColor binding reads IsEnabled from this control, so the binding
-			// context must be the control itself and not an outer page model.
-			BindingContext = this;
+			// The label's TextColor binding reads IsEnabled from this control, so the label's
+			// binding context is the control itself; the switch keeps its owner's, which its
+			// IsChecked binding reads.
+			TextLabel.BindingContext = this;
 		}
 
         public MySwitch(bool isOption):this()

@@ -14,7 +14,7 @@ namespace KnowYourCustomer.Views.Control
             propertyChanged: (bindable, oldValue, newValue) => ((MyValidationEntryBoolReverse)bindable).MyValidationEntryValue.Text = (string)newValue, defaultBindingMode: BindingMode.TwoWay);
 
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(propertyName: nameof(Value), returnType: typeof(bool), declaringType: typeof(MyValidationEntryBoolReverse), defaultValue: false,
-            propertyChanged: (bindable, oldValue, newValue) => ((MyValidationEntryBoolReverse)bindable).SwitchDisplay.IsChecked = !(bool)newValue, defaultBindingMode: BindingMode.TwoWay);
+            propertyChanged: (bindable, oldValue, newValue) => ((MyValidationEntryBoolReverse)bindable).SwitchDisplay.IsChecked = (bool)newValue, defaultBindingMode: BindingMode.TwoWay);
 
         public override string Title
         {
@@ -34,9 +34,7 @@ namespace KnowYourCustomer.Views.Control
             {
                 SetValue(ValueProperty, value);
                 // Text holds the inverse of Value as text so the hidden entry's validation sees
-                // the switch state: Value true gives "False". Bindings that set ValueProperty do
-                // not pass through this setter, so Text is only refreshed when Value is assigned
-                // in code.
+                // the switch state: Value true gives "False".
                 Text = (!value).ToString();
             }
             get { return (bool)GetValue(ValueProperty); }

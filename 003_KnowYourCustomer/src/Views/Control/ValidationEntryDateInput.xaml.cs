@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure.Behaviors;
@@ -87,6 +88,20 @@ namespace KnowYourCustomer.Views.Control {
 
     public override void SetValue(string val, bool isInitial) {
       Date = val;
+    }
+
+    /// <summary>
+    /// The behaviours sit on the hidden value entry, which never has the focus, so the server
+    /// validator runs from here: on first appearance and when the typed date loses the focus.
+    /// </summary>
+    public override void TryTriggerFieldValidator() {
+      foreach(ValidationEntryValidatorBehavior behavior in MyValidationEntryValue.Behaviors.OfType<ValidationEntryValidatorBehavior>()) {
+        behavior.TriggerValidate(MyValidationEntryValue.MyEntryText);
+      }
+    }
+
+    private void EntryDate_OnUnfocused(object sender, FocusEventArgs e) {
+      TryTriggerFieldValidator();
     }
 
     private void EntryDate_OnTextChanged(object sender, TextChangedEventArgs e) {

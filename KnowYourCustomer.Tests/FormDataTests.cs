@@ -1,0 +1,273 @@
+using System.Linq;
+using Common.XamarinForms.Platform;
+using KnowYourCustomer.Infrastructure.AppResources.Countries;
+using KnowYourCustomer.ViewModels.Control;
+using KnowYourCustomer.Views.Control;
+using KnowYourCustomer.Views.Modal;
+using KnowYourCustomer.Views.Modular;
+using Xamarin.Forms;
+using Xunit;
+
+namespace KnowYourCustomer.Tests
+{
+    /// <summary>
+    /// J6, J16, J17: the data form of FORMS1 (every field type, the validators, rules and
+    /// case-property validations of the "forms" journey in journeys.json).
+    /// </summary>
+    public class FormDataTests
+    {
+        [Fact]
+        public void UserFillsEveryFieldType_AndSubmits_TheServerKeepsTheAnswers()
+        {
+            using var app = Open();
+
+            FillIn(app, isPep: true);
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+
+            // IsPep "True" enables the information module on the PEP rules.
+            app.WaitForPage<InformationPage>();
+            var c = app.Server.Store.Case("FORMS1");
+            var expected = new[]
+            {
+                ("FullName", "Jane Doe"), ("ContactEmail", "jane@example.com"), ("DateOfBirth", "01/02/1990"),
+                ("Postcode", "AB12CD"), ("PassportNumber", "P1234"), ("NationalIdNumber", ""), ("Dependants", "2"),
+                ("AnnualIncome", "50000.00"), ("CountryOfResidence", "FRA"), ("Nationality", "FRA"),
+                ("ConfirmAccurate", "True"), ("NoMarketing", "True"), ("IsPep", "True"), ("PepPosition", "Minister"),
+                ("Employment", "Employed"), ("EmployerName", "Acme"), ("IncomeSource", "Salary"),
+                ("Interests", "Savings account"), ("CustomerSegment", "Retail"),
+            };
+            Assert.Equal(expected, expected.Select(x => (x.Item1, c.Answers[x.Item1])));
+            Assert.True(c.PackageId > 0);
+            Assert.Equal("01/02/1990", Helpers.ModuleHelper.CurrentBirthDate);
+        }
+
+        [Fact]
+        public void FieldChecks_ShowTheirMessages_AndTidyTheText()
+        {
+            using var app = Open();
+
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+            Assert.Equal("Missing fields.\nPlease complete the required fields.", app.WaitForAlert(0));
+            Assert.Equal("Validation failed", app.Phone.Dialogs[0].Title);
+
+            Type(app, "FullName", "x");
+            Type(app, "FullName", "");
+            Assert.Equal("Please enter your Full name", Message(app, "FullName"));
+            Type(app, "ContactEmail", "jane@");
+            Assert.Equal("Invalid Format", Message(app, "ContactEmail"));
+            Type(app, "Dependants", "2");
+            Type(app, "Dependants", "2x");
+            Type(app, "AnnualIncome", "12.5");
+            Assert.Equal(("2", "12.50"), (Field(app, "Dependants").Text, Field(app, "AnnualIncome").Text));
+
+            // The server validators: a regular expression, and an age it computes from the date.
+            Type(app, "Postcode", "a!");
+            app.WaitFor(() => Message(app, "Postcode") != null);
+            Assert.Equal(app.Server.Store.Data.Validators["Postcode"].Error, Message(app, "Postcode"));
+            Type(app, "DateOfBirth", "01/01/2020");
+            app.WaitFor(() => Message(app, "DateOfBirth") != null);
+            Assert.Equal("You must be at least 18 years old.", Message(app, "DateOfBirth"));
+
+            // Trim, upper case, only numbers; then exactly one of passport and national ID.
+            Type(app, "FullName", "Jane   Doe");
+            Type(app, "PassportNumber", "ab12");
+            Type(app, "NationalIdNumber", "12-34 a");
+            Assert.Equal(new[] { "Jane Doe", "AB12", "1234" }, new[] { "FullName", "PassportNumber", "NationalIdNumber" }.Select(x => Field(app, x).Text));
+            Assert.Equal("Enter either your passport number or your national ID number, not both.", app.WaitForAlert(1));
+        }
+
+        [Fact]
+        public void CasePropertyValidations_BlockNext_UntilMet()
+        {
+            using var app = Open();
+            FillIn(app, isPep: false);
+
+            PickCountry(app, "CountryOfResidence", "North", "North Korea");
+            Assert.Equal("We cannot accept customers resident in this country.", app.WaitForAlert(0));
+            PickCountry(app, "CountryOfResidence", "Fra", "France");
+            Tap(app, "ConfirmAccurate");
+            Assert.Equal("Please confirm that your details are accurate.", app.WaitForAlert(1));
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+            Assert.Equal("Please confirm that your details are accurate.", app.WaitForAlert(2));
+            Tap(app, "ConfirmAccurate");
+            Choose(app, "Employment", "Other");
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+            Assert.Equal("Please specify your Employment status", app.WaitForAlert(3));
+            Type(app, "Employment", "Carer");
+            Choose(app, "IncomeSource", "Allowance");
+
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+
+            // IsPep "False" leaves the PEP information module out.
+            app.WaitForPage<FinishPage>();
+            Assert.Equal(("Carer", "Allowance"), (app.Server.Store.Case("FORMS1").Answers["Employment"], app.Server.Store.Case("FORMS1").Answers["IncomeSource"]));
+        }
+
+        [Fact]
+        public void Rules_ShowHideFields_AndSwapOptionGroups()
+        {
+            using var app = Open();
+            Assert.False(Field(app, "EmployerName").IsVisible);
+            Assert.False(Field(app, "PepPosition").IsVisible);
+
+            Choose(app, "Employment", "Employed");
+            Type(app, "EmployerName", "Acme");
+            Assert.True(Field(app, "EmployerName").IsVisible);
+            Assert.Equal(new[] { "Salary", "Business profits" }, Options(app, "IncomeSource"));
+
+            Choose(app, "Employment", "Retired");
+            Assert.False(Field(app, "EmployerName").IsVisible);
+            Assert.Equal("", Field(app, "EmployerName").Text);
+            Assert.Equal(new[] { "Pension", "Savings" }, Options(app, "IncomeSource"));
+
+            // A shown target is required unless it is always optional (PepPosition).
+            FillIn(app, isPep: true);
+            Type(app, "PepPosition", "");
+            Type(app, "EmployerName", "");
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+            Assert.Equal("Missing fields.\nPlease complete the required fields.", app.WaitForAlert(0));
+            Choose(app, "Employment", "Student");
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+            app.WaitForPage<InformationPage>();
+        }
+
+        [Fact]
+        public void CountryPicker_FiltersTheAllowedCountries_AndShowsTheChosenName()
+        {
+            using var app = AppDriver.Start();
+            try
+            {
+                App.MyConfig.AllowedCountries = new[] { "FRA", "DEU", "GBR" };
+                ClearCountryCache();
+                app.LogIn("FORMS1");
+                app.WaitForPage<FormDataPage>();
+
+                Tap(app, "CountryOfResidence");
+                var list = app.WaitForPage<CountryPage>().FindByName<ListView>("ListViewCountry");
+                app.WaitFor(() => list.ItemsSource != null);
+                Assert.Equal(new[] { "France", "Germany", "United Kingdom" }, Rows(list).Select(x => x.Text));
+                app.Phone.EnterText(app.Find<Entry>("EntryFilter"), "ge");
+                Assert.Equal("DEU", Rows(list).Single().Value);
+                Assert.False(app.Find<Button>("ButtonChoose").IsEnabled);
+                app.Phone.Dispatcher.Invoke(() => list.SetValueFromRenderer(ListView.SelectedItemProperty, Rows(list).Single()));
+                app.Phone.Click(app.Find<Button>("ButtonChoose"));
+
+                app.WaitForPage<FormDataPage>();
+                Assert.Equal("DEU", Field(app, "CountryOfResidence").Text);
+                Assert.Contains(((IElementController)Field(app, "CountryOfResidence")).Descendants().OfType<MyFrameEntry>(), x => x.Text == "Germany");
+            }
+            finally
+            {
+                ClearCountryCache();
+            }
+        }
+
+        private static AppDriver Open()
+        {
+            var app = AppDriver.Start();
+            app.LogIn("FORMS1");
+            app.WaitForPage<FormDataPage>();
+            return app;
+        }
+
+        private static void FillIn(AppDriver app, bool isPep)
+        {
+            Type(app, "FullName", "Jane  Doe");
+            Type(app, "ContactEmail", "jane@example.com");
+            Type(app, "DateOfBirth", "01/02/1990");
+            Type(app, "Postcode", "AB12CD");
+            Type(app, "PassportNumber", "p1234");
+            Type(app, "Dependants", "2");
+            Type(app, "AnnualIncome", "50000");
+            PickCountry(app, "CountryOfResidence", "Fra", "France");
+            PickCountry(app, "Nationality", "Fre", "French");
+            Tap(app, "ConfirmAccurate");
+            Tap(app, "NoMarketing");
+            Tap(app, "IsPep", isPep ? "Yes" : "No");
+            if (isPep)
+            {
+                Type(app, "PepPosition", "Minister");
+            }
+
+            Choose(app, "Employment", "Employed");
+            Type(app, "EmployerName", "Acme");
+            Choose(app, "IncomeSource", "Salary");
+            Tap(app, "Interests", "Savings account");
+        }
+
+        private static MyValidationEntryBase Field(AppDriver app, string id)
+        {
+            return app.Phone.FindAll<MyValidationEntryBase>(x => x.FieldModel?.Identifier == id).First();
+        }
+
+        private static bool IsShown(Element element)
+        {
+            return element is Page || (element is VisualElement v && v.IsVisible && IsShown(element.Parent));
+        }
+
+        /// <summary>
+        /// Types into the field's input the user sees (the "Other" free text of a list).
+        /// </summary>
+        private static void Type(AppDriver app, string id, string text)
+        {
+            app.Phone.EnterText(((IElementController)Field(app, id)).Descendants().OfType<Entry>().Last(IsShown), text);
+        }
+
+        /// <summary>
+        /// Taps the field's first tappable view, or the one showing the text: a switch, Yes or No, an option, the country.
+        /// </summary>
+        private static void Tap(AppDriver app, string id, string text = null)
+        {
+            app.Phone.Tap(((IElementController)Field(app, id)).Descendants().OfType<View>().First(x => x.GestureRecognizers.Count > 0 && IsShown(x)
+                && (text == null || new[] { x }.Concat(((IElementController)x).Descendants()).OfType<Label>().Any(l => l.Text == text))));
+        }
+
+        private static Picker Picker(AppDriver app, string id)
+        {
+            return ((IElementController)Field(app, id)).Descendants().OfType<Picker>().Single();
+        }
+
+        private static string[] Options(AppDriver app, string id)
+        {
+            return Picker(app, id).Items.ToArray();
+        }
+
+        /// <summary>
+        /// Picks an option in the field's picker, as the phone's picker dialog reports it.
+        /// </summary>
+        private static void Choose(AppDriver app, string id, string option)
+        {
+            var picker = Picker(app, id);
+            app.Phone.Dispatcher.Invoke(() => picker.SetValueFromRenderer(Xamarin.Forms.Picker.SelectedIndexProperty, picker.Items.IndexOf(option)));
+        }
+
+        private static string Message(AppDriver app, string id)
+        {
+            return ((IElementController)Field(app, id)).Descendants().OfType<Label>().FirstOrDefault(x => x.StyleClass?.Contains("StyleLabelValidationMessage") == true && !string.IsNullOrEmpty(x.Text))?.Text;
+        }
+
+        private static ItemsSourceItem[] Rows(ListView list)
+        {
+            return list.ItemsSource.Cast<ItemsSourceItem>().ToArray();
+        }
+
+        private static void PickCountry(AppDriver app, string id, string filter, string name)
+        {
+            Tap(app, id);
+            var list = app.WaitForPage<CountryPage>().FindByName<ListView>("ListViewCountry");
+            app.WaitFor(() => list.ItemsSource != null);
+            app.Phone.EnterText(app.Find<Entry>("EntryFilter"), filter);
+            app.Phone.Dispatcher.Invoke(() => list.SetValueFromRenderer(ListView.SelectedItemProperty, Rows(list).First(x => x.Text == name)));
+            app.Phone.Click(app.Find<Button>("ButtonChoose"));
+            app.WaitForPage<FormDataPage>();
+        }
+
+        /// <summary>
+        /// The country list is kept for the process; a new config needs it built again.
+        /// </summary>
+        private static void ClearCountryCache()
+        {
+            typeof(CountryHelper).GetField("_cache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+    }
+}
