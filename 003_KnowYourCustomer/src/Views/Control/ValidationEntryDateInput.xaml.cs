@@ -128,13 +128,6 @@ namespace KnowYourCustomer.Views.Control {
           Date = newValue;
           EntryDate.TextColor = App.ColorDark;
           HasError = false;
-          // The server validator listens to the hidden entry, which never loses focus: a whole
-          // date, typed or restored, is checked here.
-          foreach(ValidationEntryBaseBehavior behavior in ValidationEntryBaseBehaviors) {
-            if(behavior is ValidationEntryValidatorBehavior) {
-              behavior.TriggerValidate(MyValidationEntryValue.MyEntryText);
-            }
-          }
         } else {
           if(!FieldModel.IsMandatory) {
             MyValidationEntryValue.ShowErrorMessage("ValidationInvalidFormat");
