@@ -195,7 +195,7 @@ namespace KnowYourCustomer.Tests
             Tap(app, "Interests", "Savings account");
         }
 
-        private static MyValidationEntryBase Field(AppDriver app, string id)
+        internal static MyValidationEntryBase Field(AppDriver app, string id)
         {
             return app.Phone.FindAll<MyValidationEntryBase>(x => x.FieldModel?.Identifier == id).First();
         }
@@ -208,7 +208,7 @@ namespace KnowYourCustomer.Tests
         /// <summary>
         /// Types into the field's input the user sees (the "Other" free text of a list).
         /// </summary>
-        private static void Type(AppDriver app, string id, string text)
+        internal static void Type(AppDriver app, string id, string text)
         {
             app.Phone.EnterText(((IElementController)Field(app, id)).Descendants().OfType<Entry>().Last(IsShown), text);
         }
@@ -216,7 +216,7 @@ namespace KnowYourCustomer.Tests
         /// <summary>
         /// Taps the field's first tappable view, or the one showing the text: a switch, Yes or No, an option, the country.
         /// </summary>
-        private static void Tap(AppDriver app, string id, string text = null)
+        internal static void Tap(AppDriver app, string id, string text = null)
         {
             app.Phone.Tap(((IElementController)Field(app, id)).Descendants().OfType<View>().First(x => x.GestureRecognizers.Count > 0 && IsShown(x)
                 && (text == null || new[] { x }.Concat(((IElementController)x).Descendants()).OfType<Label>().Any(l => l.Text == text))));
@@ -251,7 +251,7 @@ namespace KnowYourCustomer.Tests
             return list.ItemsSource.Cast<ItemsSourceItem>().ToArray();
         }
 
-        private static void PickCountry(AppDriver app, string id, string filter, string name)
+        internal static void PickCountry(AppDriver app, string id, string filter, string name)
         {
             Tap(app, id);
             var list = app.WaitForPage<CountryPage>().FindByName<ListView>("ListViewCountry");
@@ -259,7 +259,7 @@ namespace KnowYourCustomer.Tests
             app.Phone.EnterText(app.Find<Entry>("EntryFilter"), filter);
             app.Phone.Dispatcher.Invoke(() => list.SetValueFromRenderer(ListView.SelectedItemProperty, Rows(list).First(x => x.Text == name)));
             app.Phone.Click(app.Find<Button>("ButtonChoose"));
-            app.WaitForPage<FormDataPage>();
+            app.WaitFor(() => !(app.Page is CountryPage));
         }
 
         /// <summary>

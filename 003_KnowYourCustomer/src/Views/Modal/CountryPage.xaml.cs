@@ -118,9 +118,10 @@ namespace KnowYourCustomer.Views.Modal
 			var item = ListViewCountry.SelectedItem as ItemsSourceItem;
 			if (item != null)
 			{
-				// Subscribers receive the chosen entry before the modal closes.
-				ModalDataReady?.Invoke(this, item);
+				// Subscribers receive the chosen entry once the modal has closed, so a page one
+				// opens on it (a field's help) is not the one closed here.
 				await Navigation.PopModalAsync();
+				ModalDataReady?.Invoke(this, item);
 			}
 			
 		}
