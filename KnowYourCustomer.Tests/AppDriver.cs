@@ -157,25 +157,21 @@ namespace KnowYourCustomer.Tests
         }
 
         /// <summary>
-        /// Types into the entry of the form field (by identifier) that the user sees.
+        /// Types into the form field (by identifier) through the entry the user sees; for a list
+        /// that is the "Other" free text.
         /// </summary>
         public void Fill(string field, string text)
         {
-            var control = Phone.FindAll<Views.Control.MyValidationEntryBase>(c => c.FieldModel?.Identifier == field).Single();
-            Phone.EnterText(Phone.FindAll<Entry>(e => IsShownWithin(e, control)).First(), text);
+            var control = Phone.FindAll<Views.Control.MyValidationEntryBase>(c => c.FieldModel?.Identifier == field).First();
+            Phone.EnterText(((IElementController)control).Descendants().OfType<Entry>().Last(IsShown), text);
         }
 
-        private static bool IsShownWithin(Element element, Element ancestor)
+        /// <summary>
+        /// True when the element and every parent up to its page are visible.
+        /// </summary>
+        internal static bool IsShown(Element element)
         {
-            for (var e = element; e != ancestor; e = e.Parent)
-            {
-                if (!(e is VisualElement v) || !v.IsVisible)
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            return element is Page || (element is VisualElement v && v.IsVisible && IsShown(element.Parent));
         }
     }
 }

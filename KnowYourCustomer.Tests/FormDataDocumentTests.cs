@@ -19,7 +19,7 @@ namespace KnowYourCustomer.Tests
             using var app = Open();
             Assert.Contains(app.Phone.FindAll<Label>(), x => x.Text == "If you are a US person, we also need your tax identification number.");
 
-            Type(app, "TaxFullName", "Jane Doe");
+            app.Fill("TaxFullName", "Jane Doe");
             PickCountry(app, "TaxCountry", "United S", "United States");
             // The country's trigger value opens its help.
             app.WaitForPage<HelpPage>();
@@ -27,7 +27,7 @@ namespace KnowYourCustomer.Tests
             app.Phone.Click(app.Phone.FindAll<Button>().Single());
             app.WaitForPage<FormDataDocumentPage>();
             Tap(app, "UsPerson");
-            Type(app, "Tin", "123-456-789");
+            app.Fill("Tin", "123-456-789");
             // The user waits a moment for the TIN check; Next does not wait for it.
             var paused = false;
             app.Phone.Dispatcher.StartTimer(System.TimeSpan.FromSeconds(2), () => { paused = true; return false; });
@@ -47,7 +47,7 @@ namespace KnowYourCustomer.Tests
         public void OptingOut_HidesTheBody_SkipsItsChecks_AndSubmitsOnlyTheOptOut()
         {
             using var app = Open();
-            Type(app, "Tin", "12");
+            app.Fill("Tin", "12");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
             Assert.Equal("Missing fields.\nPlease complete the required fields.", app.WaitForAlert(0));
 

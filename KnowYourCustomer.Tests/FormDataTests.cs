@@ -50,28 +50,28 @@ namespace KnowYourCustomer.Tests
             Assert.Equal("Missing fields.\nPlease complete the required fields.", app.WaitForAlert(0));
             Assert.Equal("Validation failed", app.Phone.Dialogs[0].Title);
 
-            Type(app, "FullName", "x");
-            Type(app, "FullName", "");
+            app.Fill("FullName", "x");
+            app.Fill("FullName", "");
             Assert.Equal("Please enter your Full name", Message(app, "FullName"));
-            Type(app, "ContactEmail", "jane@");
+            app.Fill("ContactEmail", "jane@");
             Assert.Equal("Invalid Format", Message(app, "ContactEmail"));
-            Type(app, "Dependants", "2");
-            Type(app, "Dependants", "2x");
-            Type(app, "AnnualIncome", "12.5");
+            app.Fill("Dependants", "2");
+            app.Fill("Dependants", "2x");
+            app.Fill("AnnualIncome", "12.5");
             Assert.Equal(("2", "12.50"), (Field(app, "Dependants").Text, Field(app, "AnnualIncome").Text));
 
             // The server validators: a regular expression, and an age it computes from the date.
-            Type(app, "Postcode", "a!");
+            app.Fill("Postcode", "a!");
             app.WaitFor(() => Message(app, "Postcode") != null);
             Assert.Equal(app.Server.Store.Data.Validators["Postcode"].Error, Message(app, "Postcode"));
-            Type(app, "DateOfBirth", "01/01/2020");
+            app.Fill("DateOfBirth", "01/01/2020");
             app.WaitFor(() => Message(app, "DateOfBirth") != null);
             Assert.Equal("You must be at least 18 years old.", Message(app, "DateOfBirth"));
 
             // Trim, upper case, only numbers; then exactly one of passport and national ID.
-            Type(app, "FullName", "Jane   Doe");
-            Type(app, "PassportNumber", "ab12");
-            Type(app, "NationalIdNumber", "12-34 a");
+            app.Fill("FullName", "Jane   Doe");
+            app.Fill("PassportNumber", "ab12");
+            app.Fill("NationalIdNumber", "12-34 a");
             Assert.Equal(new[] { "Jane Doe", "AB12", "1234" }, new[] { "FullName", "PassportNumber", "NationalIdNumber" }.Select(x => Field(app, x).Text));
             Assert.Equal("Enter either your passport number or your national ID number, not both.", app.WaitForAlert(1));
         }
@@ -93,7 +93,7 @@ namespace KnowYourCustomer.Tests
             Choose(app, "Employment", "Other");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
             Assert.Equal("Please specify your Employment status", app.WaitForAlert(3));
-            Type(app, "Employment", "Carer");
+            app.Fill("Employment", "Carer");
             Choose(app, "IncomeSource", "Allowance");
 
             app.Phone.Click(app.Find<Button>("ButtonNext"));
@@ -111,7 +111,7 @@ namespace KnowYourCustomer.Tests
             Assert.False(Field(app, "PepPosition").IsVisible);
 
             Choose(app, "Employment", "Employed");
-            Type(app, "EmployerName", "Acme");
+            app.Fill("EmployerName", "Acme");
             Assert.True(Field(app, "EmployerName").IsVisible);
             Assert.Equal(new[] { "Salary", "Business profits" }, Options(app, "IncomeSource"));
 
@@ -122,8 +122,8 @@ namespace KnowYourCustomer.Tests
 
             // A shown target is required unless it is always optional (PepPosition).
             FillIn(app, isPep: true);
-            Type(app, "PepPosition", "");
-            Type(app, "EmployerName", "");
+            app.Fill("PepPosition", "");
+            app.Fill("EmployerName", "");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
             Assert.Equal("Missing fields.\nPlease complete the required fields.", app.WaitForAlert(0));
             Choose(app, "Employment", "Student");
@@ -172,13 +172,13 @@ namespace KnowYourCustomer.Tests
 
         private static void FillIn(AppDriver app, bool isPep)
         {
-            Type(app, "FullName", "Jane  Doe");
-            Type(app, "ContactEmail", "jane@example.com");
-            Type(app, "DateOfBirth", "01/02/1990");
-            Type(app, "Postcode", "AB12CD");
-            Type(app, "PassportNumber", "p1234");
-            Type(app, "Dependants", "2");
-            Type(app, "AnnualIncome", "50000");
+            app.Fill("FullName", "Jane  Doe");
+            app.Fill("ContactEmail", "jane@example.com");
+            app.Fill("DateOfBirth", "01/02/1990");
+            app.Fill("Postcode", "AB12CD");
+            app.Fill("PassportNumber", "p1234");
+            app.Fill("Dependants", "2");
+            app.Fill("AnnualIncome", "50000");
             PickCountry(app, "CountryOfResidence", "Fra", "France");
             PickCountry(app, "Nationality", "Fre", "French");
             Tap(app, "ConfirmAccurate");
@@ -186,11 +186,11 @@ namespace KnowYourCustomer.Tests
             Tap(app, "IsPep", isPep ? "Yes" : "No");
             if (isPep)
             {
-                Type(app, "PepPosition", "Minister");
+                app.Fill("PepPosition", "Minister");
             }
 
             Choose(app, "Employment", "Employed");
-            Type(app, "EmployerName", "Acme");
+            app.Fill("EmployerName", "Acme");
             Choose(app, "IncomeSource", "Salary");
             Tap(app, "Interests", "Savings account");
         }
@@ -200,25 +200,12 @@ namespace KnowYourCustomer.Tests
             return app.Phone.FindAll<MyValidationEntryBase>(x => x.FieldModel?.Identifier == id).First();
         }
 
-        private static bool IsShown(Element element)
-        {
-            return element is Page || (element is VisualElement v && v.IsVisible && IsShown(element.Parent));
-        }
-
-        /// <summary>
-        /// Types into the field's input the user sees (the "Other" free text of a list).
-        /// </summary>
-        internal static void Type(AppDriver app, string id, string text)
-        {
-            app.Phone.EnterText(((IElementController)Field(app, id)).Descendants().OfType<Entry>().Last(IsShown), text);
-        }
-
         /// <summary>
         /// Taps the field's first tappable view, or the one showing the text: a switch, Yes or No, an option, the country.
         /// </summary>
         internal static void Tap(AppDriver app, string id, string text = null)
         {
-            app.Phone.Tap(((IElementController)Field(app, id)).Descendants().OfType<View>().First(x => x.GestureRecognizers.Count > 0 && IsShown(x)
+            app.Phone.Tap(((IElementController)Field(app, id)).Descendants().OfType<View>().First(x => x.GestureRecognizers.Count > 0 && AppDriver.IsShown(x)
                 && (text == null || new[] { x }.Concat(((IElementController)x).Descendants()).OfType<Label>().Any(l => l.Text == text))));
         }
 

@@ -22,7 +22,7 @@ namespace KnowYourCustomer.Tests
             using var app = AppDriver.Start();
             app.LogIn("DOCS01");
             app.WaitForPage<FormDataDocumentPage>();
-            Type(app, "TaxFullName", "Jane Doe");
+            app.Fill("TaxFullName", "Jane Doe");
             PickCountry(app, "TaxCountry", "Ger", "Germany");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
 
