@@ -28,10 +28,6 @@ namespace KnowYourCustomer.Tests
             app.WaitForPage<FormDataDocumentPage>();
             Tap(app, "UsPerson");
             app.Fill("Tin", "123-456-789");
-            // The user waits a moment for the TIN check; Next does not wait for it.
-            var paused = false;
-            app.Phone.Dispatcher.StartTimer(System.TimeSpan.FromSeconds(2), () => { paused = true; return false; });
-            app.WaitFor(() => paused);
             app.Phone.Click(app.Find<Button>("ButtonNext"));
 
             app.WaitForPage<FormDocumentPage>();

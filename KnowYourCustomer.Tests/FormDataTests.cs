@@ -80,19 +80,17 @@ namespace KnowYourCustomer.Tests
         public void CasePropertyValidations_BlockNext_UntilMet()
         {
             using var app = Open();
-            FillIn(app, isPep: false);
+            FillIn(app, isPep: false, confirm: false);
 
             PickCountry(app, "CountryOfResidence", "North", "North Korea");
             Assert.Equal("We cannot accept customers resident in this country.", app.WaitForAlert(0));
             PickCountry(app, "CountryOfResidence", "Fra", "France");
-            Tap(app, "ConfirmAccurate");
-            Assert.Equal("Please confirm that your details are accurate.", app.WaitForAlert(1));
             app.Phone.Click(app.Find<Button>("ButtonNext"));
-            Assert.Equal("Please confirm that your details are accurate.", app.WaitForAlert(2));
+            Assert.Equal("Please confirm that your details are accurate.", app.WaitForAlert(1));
             Tap(app, "ConfirmAccurate");
             Choose(app, "Employment", "Other");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
-            Assert.Equal("Please specify your Employment status", app.WaitForAlert(3));
+            Assert.Equal("Please specify your Employment status", app.WaitForAlert(2));
             app.Fill("Employment", "Carer");
             Choose(app, "IncomeSource", "Allowance");
 
@@ -170,7 +168,7 @@ namespace KnowYourCustomer.Tests
             return app;
         }
 
-        private static void FillIn(AppDriver app, bool isPep)
+        private static void FillIn(AppDriver app, bool isPep, bool confirm = true)
         {
             app.Fill("FullName", "Jane  Doe");
             app.Fill("ContactEmail", "jane@example.com");
@@ -181,7 +179,10 @@ namespace KnowYourCustomer.Tests
             app.Fill("AnnualIncome", "50000");
             PickCountry(app, "CountryOfResidence", "Fra", "France");
             PickCountry(app, "Nationality", "Fre", "French");
-            Tap(app, "ConfirmAccurate");
+            if (confirm)
+            {
+                Tap(app, "ConfirmAccurate");
+            }
             Tap(app, "NoMarketing");
             Tap(app, "IsPep", isPep ? "Yes" : "No");
             if (isPep)

@@ -46,12 +46,12 @@ namespace KnowYourCustomer.Tests
             var entry = app.Find<Entry>("EntryAccessCode");
 
             app.Phone.EnterText(entry, "LV2024");
-            app.WaitFor(() => logo.Source != null);
+            app.WaitFor(() => logo.Source != null && logo.Opacity == 1);
             Assert.Equal(app.Server.BaseUrl + "/images/logos/lorvara-lv.png", ((UriImageSource)logo.Source).Uri.ToString());
             app.Phone.EnterText(entry, "XY2024");
-            app.WaitFor(() => logo.Source == null);
+            app.WaitFor(() => logo.Source == null && logo.Opacity == 0);
             app.Phone.EnterText(entry, " +LV2024 ");
-            app.WaitFor(() => logo.Source != null);
+            app.WaitFor(() => logo.Source != null && logo.Opacity == 1);
             Assert.Equal("+LV2024", entry.Text);
             Assert.Equal("DEV", app.ViewModel<LoginViewModel>().Environment);
 

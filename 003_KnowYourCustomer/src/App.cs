@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Common.XamarinForms.Platform;
+using Common.XamarinForms.Toolkit;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
 using KnowYourCustomer.Infrastructure.AppResources.Countries;
@@ -12,6 +13,8 @@ using KnowYourCustomer.ViewModels.Wizard;
 using KnowYourCustomer.Views;
 using KnowYourCustomer.Views.Modular;
 using Newtonsoft.Json;
+using Plugin.Media;
+using Plugin.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -6,6 +6,7 @@ using Plugin.Permissions;
 using KnowYourCustomer.Infrastructure;
 using System.Linq;
 using System;
+using Common.XamarinForms.Toolkit;
 
 namespace KnowYourCustomer.Helpers
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using KnowYourCustomer.Views.Modal;
+using Plugin.FileUploader.Abstractions;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using TALNEVEX.Mobile.Modules;
@@ -96,6 +97,7 @@ namespace KnowYourCustomer.Helpers
                     if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                     {
                         await NotifyHelper.TryNotifyErrorNoCamera();
+                        return;
                     }
 
                     var camera = new CameraPhotoPage(model, fileFullName, isFront, max);

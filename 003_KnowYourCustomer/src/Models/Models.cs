@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using KnowYourCustomer.Helpers;
+using Common.XamarinForms.Platform;
 using Common.XamarinForms.Toolkit;
 using Xamarin.Forms;
 using TALNEVEX.Mobile.Core.Models;

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Views.Modal;
 using Xamarin.Forms;
+using Common.XamarinForms.Toolkit;
 using TALNEVEX.Mobile.Modules;
 using TALNEVEX.Mobile.Core.Models;
 

@@ -1,4 +1,5 @@
 using System;
+using Common.XamarinForms.Platform;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,4 +1,5 @@
 using System;
+using Common.XamarinForms.Platform;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure.Behaviors;
 using Xamarin.Forms;

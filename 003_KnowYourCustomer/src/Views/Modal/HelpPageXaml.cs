@@ -4,6 +4,7 @@ using KnowYourCustomer.Helpers;
 using KnowYourCustomer.ViewModels.Control;
 using TALNEVEX.Mobile.Modules;
 using KnowYourCustomer.Views.Control;
+using Common.XamarinForms.Toolkit;
 using KnowYourCustomer.Infrastructure;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

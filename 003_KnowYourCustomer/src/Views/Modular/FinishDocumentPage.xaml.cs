@@ -5,6 +5,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Common.XamarinForms.Toolkit;
 using FormsVideoLibrary;
+using Plugin.Settings;
+using Plugin.Settings.Abstractions;
 using KnowYourCustomer.Businesses;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
@@ -15,6 +17,7 @@ using TALNEVEX.Mobile.Core.Models;
 using TALNEVEX.Mobile.Modules;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Plugin.Media.Abstractions;
 using Newtonsoft.Json;
 using KnowYourCustomer.Views.Modular;
 

@@ -356,6 +356,10 @@ namespace KnowYourCustomer.Views.Modular
 			// Opt-out is inferred from the hidden body, so validation is skipped entirely when the
 			// customer opts out.
 			var isOptOut = !StackLayoutBody.IsVisible;
+			while (CheckIsValidating())
+			{
+				await Task.Delay(1500);
+			}
 
 			if (!isOptOut && !Validate())
 			{

@@ -421,6 +421,7 @@ namespace KnowYourCustomer.Views.Modular
                 await Task.Delay(1500);
             }
 
+            await ProcessCasePropertyValidations(false);
             if (!Validate())
             {
                 // Error priority: a missing mandatory field first, then a behaviour-specific

@@ -132,6 +132,7 @@ namespace KnowYourCustomer.Views.Modular.LORVARA
                     ImageAdditionalLogo.Source = !string.IsNullOrEmpty(isAdditionalLogoExisted)
                         ? ImageSource.FromUri(new Uri(ModuleHelper.TryConcateImagePath(ViewModel.AccessCode, isAdditionalLogoExisted)))
                         : null;
+                    ImageAdditionalLogo.Opacity = ImageAdditionalLogo.Source != null ? 1 : 0;
                 }
             }
             catch (Exception exception)
