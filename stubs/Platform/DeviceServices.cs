@@ -57,7 +57,12 @@ namespace KnowYourCustomer.Stubs.Platform
         public Task WriteTextAsync(string folder, string file, string text)
         {
             var path = GetFilePath(folder, file);
-            return Task.Run(() => File.WriteAllText(path, text));
+            var tmp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
+            return Task.Run(() =>
+            {
+                File.WriteAllText(tmp, text);
+                File.Move(tmp, path, overwrite: true);
+            });
         }
 
         public async Task<byte[]> ReadAsync(string folder, string file)
@@ -69,7 +74,12 @@ namespace KnowYourCustomer.Stubs.Platform
         public Task WriteAsync(string folder, string file, byte[] bytes)
         {
             var path = GetFilePath(folder, file);
-            return Task.Run(() => File.WriteAllBytes(path, bytes));
+            var tmp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
+            return Task.Run(() =>
+            {
+                File.WriteAllBytes(tmp, bytes);
+                File.Move(tmp, path, overwrite: true);
+            });
         }
 
         public Task DeleteAsync(string folder, string file)

@@ -12,8 +12,8 @@ using System.Threading.Tasks;
 namespace KnowYourCustomer.Stubs.Platform
 {
     /// <summary>
-    /// The headless "UI thread": a FIFO queue plus timers, pumped by <see cref="Run"/>, <see cref="Invoke"/>,
-    /// <see cref="RunUntil"/>, <see cref="RunPending"/> and <see cref="AdvanceBy"/> on the calling thread,
+    /// The headless "UI thread": a FIFO queue plus timers, pumped by <see cref="Run"/>, <see cref="Invoke"/> and
+    /// <see cref="RunUntil"/> on the calling thread,
     /// which becomes the main thread. Time is virtual by default: when nothing has been runnable for
     /// <see cref="Grace"/> of wall-clock time, no HttpClient request is in flight and no work started from a pump
     /// runs on another thread (so that real I/O and background work complete first), the clock jumps to the next timer.
@@ -204,41 +204,6 @@ namespace KnowYourCustomer.Stubs.Platform
         public void RunUntil(Func<bool> condition)
         {
             Pump(() => () => condition() ? Task.CompletedTask : null);
-        }
-
-        /// <summary>Runs everything runnable now (queued work and due timers) without moving the clock.</summary>
-        public void RunPending()
-        {
-            Pump(() => () => Task.CompletedTask);
-        }
-
-        /// <summary>Moves the virtual clock forward by <paramref name="span"/>, firing the timers due on the way.</summary>
-        public void AdvanceBy(TimeSpan span)
-        {
-            TimeSpan target = Now + span;
-            if (!VirtualTime)
-            {
-                Pump(() => () => Now >= target ? Task.CompletedTask : null);
-                return;
-            }
-            Pump(() => () =>
-            {
-                lock (_lock)
-                {
-                    if (_queue.Count > 0)
-                    {
-                        return null;
-                    }
-                    TimerEntry next = NextTimer();
-                    if (next != null && next.Due <= target)
-                    {
-                        _virtualNow = next.Due > _virtualNow ? next.Due : _virtualNow;
-                        return null;
-                    }
-                    _virtualNow = target;
-                    return Task.CompletedTask;
-                }
-            });
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace KnowYourCustomer.Stubs.Platform
         public Application Application { get; private set; }
 
         /// <summary>
-        /// Answers each dialog when it opens; by default it dismisses (alert false, action sheet cancel, prompt null).
+        /// Answers each dialog when it opens; by default it dismisses (alert false).
         /// Set a responder that leaves a dialog unanswered (or null) to keep dialogs pending.
         /// </summary>
         public Action<Dialog> Responder { get; set; } = dialog => dialog.Dismiss();
@@ -81,9 +81,6 @@ namespace KnowYourCustomer.Stubs.Platform
         /// <summary>Every dialog opened, oldest first.</summary>
         public IReadOnlyList<Dialog> Dialogs => _dialogs.ToList();
 
-        /// <summary>The dialogs not answered yet, oldest first.</summary>
-        public IReadOnlyList<Dialog> PendingDialogs => _pending.ToList();
-
         /// <summary>The URIs handed to Device.OpenUri, oldest first.</summary>
         public IReadOnlyList<Uri> OpenedUris
         {
@@ -95,9 +92,6 @@ namespace KnowYourCustomer.Stubs.Platform
                 }
             }
         }
-
-        /// <summary>True once the app called Application.Quit().</summary>
-        public bool QuitRequested { get; internal set; }
 
         /// <summary>
         /// Installs a fresh headless platform (disposing the previous one): platform services, device info, idiom,
@@ -120,15 +114,8 @@ namespace KnowYourCustomer.Stubs.Platform
             DependencyService.Register<IDeserializer, HeadlessDeserializer>();
             DeviceServices.Register();
             MessagingCenter.Subscribe<Page, AlertArguments>(platform, Page.AlertSignalName, (page, a) =>
-                platform.Open(new Dialog(DialogKind.Alert, page, a.Title, a.Message, a.Accept, a.Cancel,
-                    new[] { a.Accept, a.Cancel }, null, (d, answer) => platform.Answer(d, () => a.SetResult((bool)answer)))));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(platform, Page.ActionSheetSignalName, (page, a) =>
-                platform.Open(new Dialog(DialogKind.ActionSheet, page, a.Title, null, null, a.Cancel,
-                    new[] { a.Destruction }.Concat(a.Buttons ?? Enumerable.Empty<string>()).Append(a.Cancel), null,
-                    (d, answer) => platform.Answer(d, () => a.SetResult((string)answer)))));
-            MessagingCenter.Subscribe<Page, PromptArguments>(platform, Page.PromptSignalName, (page, a) =>
-                platform.Open(new Dialog(DialogKind.Prompt, page, a.Title, a.Message, a.Accept, a.Cancel,
-                    new[] { a.Accept, a.Cancel }, a.InitialValue, (d, answer) => platform.Answer(d, () => a.SetResult((string)answer)))));
+                platform.Open(new Dialog(DialogKind.Alert, page, a.Title, a.Message,
+                    new[] { a.Accept, a.Cancel }, (d, answer) => platform.Answer(d, () => a.SetResult((bool)answer)))));
             Current = platform;
             return platform;
         }
@@ -189,8 +176,6 @@ namespace KnowYourCustomer.Stubs.Platform
         public void Dispose()
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
-            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
             if (Application != null)
             {
                 Application.PropertyChanged -= OnAppPropertyChanged;

@@ -74,7 +74,9 @@ namespace KnowYourCustomer.Stubs.Platform
 
         public void OpenUriAction(Uri uri) => _platform.RecordOpenedUri(uri);
 
-        public void QuitApplication() => _platform.QuitRequested = true;
+        public void QuitApplication()
+        {
+        }
 
         /// <summary>A crude size: text at about half the font size per character, else 40x40.</summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
