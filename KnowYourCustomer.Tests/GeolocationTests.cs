@@ -21,7 +21,6 @@ namespace KnowYourCustomer.Tests
             var position = app.Server.Store.Case("GEOSKP").Position;
             Assert.Equal(51.5m, position.Lat);
             Assert.Equal(-0.12m, position.Lng);
-            Assert.InRange(position.DistanceMetres.Value, 300, 400);
         }
 
         [Fact]

@@ -34,11 +34,6 @@ namespace KycServer
         public string StateFolder { get; }
 
         /// <summary>
-        /// Cases by normalised access code (opened at the first call that names a known code).
-        /// </summary>
-        public IReadOnlyDictionary<string, CaseState> Cases => _cases;
-
-        /// <summary>
         /// Sign-up cases by CaseCommonId.
         /// </summary>
         public IReadOnlyDictionary<long, SignUpCase> SignUps => _signUps;
@@ -273,26 +268,19 @@ namespace KycServer
         public bool Finished { get; set; }
 
         /// <summary>
-        /// The terms flag document/finish was sent.
-        /// </summary>
-        public bool IgnoreTermAndCondtion { get; set; }
-
-        /// <summary>
         /// document/upload's temp files by TempFilePath, until upload-process moves them.
         /// </summary>
         internal Dictionary<string, string> TempUploads { get; } = new Dictionary<string, string>();
     }
 
     /// <summary>
-    /// A device position and, when the code declares a home, the distance to it.
+    /// A device position.
     /// </summary>
     public sealed class DevicePosition
     {
         public decimal Lat { get; init; }
 
         public decimal Lng { get; init; }
-
-        public double? DistanceMetres { get; init; }
     }
 
     /// <summary>
@@ -314,8 +302,6 @@ namespace KycServer
         public string Kind { get; init; }
 
         public string Path { get; init; }
-
-        public long Size { get; init; }
 
         public int PackageId { get; init; }
 

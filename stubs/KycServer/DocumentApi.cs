@@ -66,7 +66,7 @@ namespace KycServer
                 return Wire.Fail<BaseResponseModel>(bytes.Length == 0 ? "The file is empty." : "The file is not a JPEG, PNG, PDF or MP4 file.");
             }
 
-            Keep(store, c, model, kind, bytes.Length, x => File.WriteAllBytes(x, bytes), false);
+            Keep(store, c, model, kind, x => File.WriteAllBytes(x, bytes), false);
             return Wire.Ok(new BaseResponseModel());
         }
 
@@ -123,7 +123,7 @@ namespace KycServer
                 return Wire.Fail<BaseResponseModel>(messages.ToArray());
             }
 
-            Keep(store, c, model, kind, bytes.Length, x => File.WriteAllBytes(x, bytes), true);
+            Keep(store, c, model, kind, x => File.WriteAllBytes(x, bytes), true);
             return Wire.Ok(new BaseResponseModel());
         }
 
@@ -209,8 +209,7 @@ namespace KycServer
         }
 
         /// <summary>
-        /// Moves the uploaded video into the package once it is an MP4 and its messages are ones
-        /// tele-prompter-video-get-data issued.
+        /// Moves the uploaded video into the package once it is an MP4.
         /// </summary>
         private static async Task<IResult> UploadProcess(HttpContext context, CaseStore store)
         {
@@ -222,11 +221,9 @@ namespace KycServer
             }
 
             string temp;
-            List<long> unknown;
             lock (c.Sync)
             {
                 temp = c.TempUploads.GetValueOrDefault(model.TempFilePath ?? string.Empty);
-                unknown = (model.Messages ?? new List<DocumentSubmitMessageModel>()).Select(x => x.JourneyVideoMessageId).Where(x => !c.IssuedMessages.ContainsKey(x)).ToList();
             }
 
             if (temp == null || !File.Exists(temp))
@@ -245,12 +242,7 @@ namespace KycServer
                 return Wire.Fail<BaseResponseModel>("The video is not an MP4 file.");
             }
 
-            if (unknown.Count > 0)
-            {
-                return Wire.Fail<BaseResponseModel>($"These video messages were never issued: {string.Join(", ", unknown)}.");
-            }
-
-            Keep(store, c, model, "mp4", new FileInfo(temp).Length, x => File.Move(temp, x), false);
+            Keep(store, c, model, "mp4", x => File.Move(temp, x), false);
             lock (c.Sync)
             {
                 c.TempUploads.Remove(model.TempFilePath);
@@ -295,7 +287,6 @@ namespace KycServer
                 }
 
                 c.Finished = true;
-                c.IgnoreTermAndCondtion = model.IgnoreTermAndCondtion;
             }
 
             return Wire.Ok(new BaseResponseModel());
@@ -329,7 +320,7 @@ namespace KycServer
         /// Writes a file under {code}/files/{package}/{module}/{guid}.{kind} once per Guid and
         /// records it (with its video messages).
         /// </summary>
-        private static void Keep(CaseStore store, CaseState c, DocumentSubmitModel model, string kind, long size, Action<string> write, bool verified)
+        private static void Keep(CaseStore store, CaseState c, DocumentSubmitModel model, string kind, Action<string> write, bool verified)
         {
             lock (c.Sync)
             {
@@ -355,7 +346,6 @@ namespace KycServer
                     FileName = model.FileName,
                     Kind = kind,
                     Path = path,
-                    Size = size,
                     PackageId = c.PackageId,
                     CaseStepId = model.CaseStepId,
                     NeedSign = model.NeedSign,

@@ -356,7 +356,7 @@ namespace KycServer
             {
                 FormDocumentSpecialFieldAction.RemoveIfEmpty => string.IsNullOrWhiteSpace(value),
                 FormDocumentSpecialFieldAction.RemoveIfTrue => isBool && flag,
-                _ => isBool && !flag
+                _ => value == string.Empty || isBool && !flag
             };
         }
     }

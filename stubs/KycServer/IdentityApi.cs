@@ -1,5 +1,5 @@
-// Stand-in for the KYC backend: the identity calls (login-init, co-brand logo, login, progress
-// reports and device position).
+// Stand-in for the KYC backend: the identity calls (login-init, co-brand logo and its image, login,
+// progress reports and device position).
 using System.Globalization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -16,6 +16,11 @@ namespace KycServer
     {
         private const string LoginInitSuffix = "login-init";
 
+        /// <summary>
+        /// A 1x1 PNG, the image of every co-brand logo.
+        /// </summary>
+        private static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR42mNgAAAAAgAB5Sfe/AAAAABJRU5ErkJggg==");
+
         public static void Map(WebApplication app, CaseStore store)
         {
             app.Post("/api/identity/login-init", x => LoginInit(x, store));
@@ -23,6 +28,10 @@ namespace KycServer
             app.Post("/api/identitycommon/login", x => Login(x, store));
             app.Post("/api/identitycommon/update-status", x => UpdateStatus(x, store));
             app.Post("/api/identitycommon/update-device-address", x => UpdateDeviceAddress(x, store));
+            foreach (var logo in store.Data.Customers.Values.SelectMany(x => x.Logos.Values).Distinct())
+            {
+                app.MapGet(logo, () => Results.Bytes(BlankPng, "image/png"));
+            }
         }
 
         /// <summary>
@@ -142,7 +151,7 @@ namespace KycServer
         }
 
         /// <summary>
-        /// Keeps the device position and its distance to the code's declared home, if any.
+        /// Keeps the device position.
         /// </summary>
         private static async Task<IResult> UpdateDeviceAddress(HttpContext context, CaseStore store)
         {
@@ -153,16 +162,12 @@ namespace KycServer
                 return Wire.Fail<BaseResponseModel>(error);
             }
 
-            var home = c.Record;
             lock (c.Sync)
             {
                 c.Position = new DevicePosition
                 {
                     Lat = model.DeviceLat,
-                    Lng = model.DeviceLng,
-                    DistanceMetres = home.AddressLat.HasValue && home.AddressLng.HasValue
-                        ? Distance((double)model.DeviceLat, (double)model.DeviceLng, home.AddressLat.Value, home.AddressLng.Value)
-                        : null
+                    Lng = model.DeviceLng
                 };
             }
 
@@ -213,17 +218,6 @@ namespace KycServer
             }
 
             return false;
-        }
-
-        /// <summary>
-        /// Great-circle distance in metres (haversine).
-        /// </summary>
-        private static double Distance(double lat1, double lng1, double lat2, double lng2)
-        {
-            const double EarthRadius = 6371000;
-            double Rad(double d) => d * Math.PI / 180;
-            var h = Math.Pow(Math.Sin(Rad(lat2 - lat1) / 2), 2) + Math.Cos(Rad(lat1)) * Math.Cos(Rad(lat2)) * Math.Pow(Math.Sin(Rad(lng2 - lng1) / 2), 2);
-            return 2 * EarthRadius * Math.Asin(Math.Sqrt(h));
         }
     }
 }

@@ -136,13 +136,6 @@ namespace KycServer
         /// The person the identity check compares the photo's details with.
         /// </summary>
         public IdentityRecord Identity { get; set; }
-
-        /// <summary>
-        /// The declared home position, to which update-device-address measures the distance.
-        /// </summary>
-        public double? AddressLat { get; set; }
-
-        public double? AddressLng { get; set; }
     }
 
     /// <summary>

@@ -85,8 +85,8 @@ namespace KycServer
         }
 
         /// <summary>
-        /// Makes (once) the ready case's access code, whose login opens the follow-up journey, and
-        /// answers the "no mobile session" return code.
+        /// Makes (once) the ready case's access code, whose login opens the follow-up journey, writes
+        /// the email that would carry it to standard output, and answers the "no mobile session" return code.
         /// </summary>
         private static async Task<IResult> GenerateAccessCode(HttpContext context, CaseStore store)
         {
@@ -99,7 +99,11 @@ namespace KycServer
 
             lock (signUp)
             {
-                signUp.GeneratedAccessCode ??= store.NewCode(signUp);
+                if (signUp.GeneratedAccessCode == null)
+                {
+                    signUp.GeneratedAccessCode = store.NewCode(signUp);
+                    Console.WriteLine($"Email to {signUp.Answers.GetValueOrDefault("Email")}: your access code is {signUp.GeneratedAccessCode}");
+                }
             }
 
             return Wire.Ok(new GenerateAccessCodeResponseModel { ReturnCode = ReturnCodes.NoMobileSession });
