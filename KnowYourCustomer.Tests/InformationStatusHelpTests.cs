@@ -108,6 +108,8 @@ namespace KnowYourCustomer.Tests
         {
             try
             {
+                // A brand started earlier in this process may have fixed the language to English.
+                TranslateExtension.SetCultureInfo(string.Empty);
                 using var app = AppDriver.Start();
                 app.Phone.EnterText(app.Find<Entry>("EntryAccessCode"), "short1");
                 var firstLoginPage = app.Page;
