@@ -41,10 +41,7 @@ namespace KnowYourCustomer.Tests
         [Fact]
         public void FinishDocumentPage_UploadsTheRequiredRows_AndFinishes()
         {
-            var camera = Path.Combine(Path.GetTempPath(), "kyc-camera", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(camera);
-            File.WriteAllBytes(Path.Combine(camera, "0.png"), PhotoTests.Png(300, 300));
-            Environment.SetEnvironmentVariable("KYC_CAMERA_DIR", camera);
+            var camera = PhotoTests.Folder(PhotoTests.Png(300, 300));
             var videos = VideoTests.VideoFolder();
             try
             {
@@ -53,14 +50,14 @@ namespace KnowYourCustomer.Tests
                 app.WaitForPage<FinishDocumentPage>();
                 app.Phone.Click(app.Phone.FindAll<Button>(b => b.Text == "View acceptable document types").Single());
                 var grid = app.Phone.FindAll<Grid>(g => g.Children.OfType<MyCircleView>().Any()).Single();
-                Assert.True(Shown(grid));
+                Assert.True(AppDriver.IsShown(grid));
                 string Cell(int row, int column) => grid.Children.OfType<Label>().Single(l => Grid.GetRow(l) == row && Grid.GetColumn(l) == column).Text;
                 var ticks = grid.Children.OfType<MyCircleView>().Select(x => $"{Cell(Grid.GetRow(x), 0)}: {Cell(0, Grid.GetColumn(x))}");
                 Assert.Equal(new[] { "Passport: Your Identification", "National identity card: Your Identification", "Driving licence: Your Identification", "Driving licence: Your address", "Utility bill: Your address", "Bank statement: Your address" }, ticks);
                 app.Phone.Click(app.Phone.FindAll<Button>(b => b.Text == "Close").Single());
-                Assert.False(Shown(grid));
+                Assert.False(AppDriver.IsShown(grid));
 
-                var upload = app.Phone.FindAll<Button>(b => b.Text == "Submit" && Shown(b)).Single();
+                var upload = app.Phone.FindAll<Button>(b => b.Text == "Submit" && AppDriver.IsShown(b)).Single();
                 Assert.False(upload.IsEnabled);
                 Agree(app);
                 app.Phone.Click(upload);
@@ -126,19 +123,6 @@ namespace KnowYourCustomer.Tests
             app.WaitFor(() => vm.ShowUse);
             app.Phone.Click(app.Phone.FindAll<Button>(b => b.Command == vm.UseCommand).Single());
             app.WaitForPage<FinishDocumentPage>();
-        }
-
-        internal static bool Shown(Element e)
-        {
-            for (; e != null; e = e.Parent)
-            {
-                if (e is VisualElement v && !v.IsVisible)
-                {
-                    return false;
-                }
-            }
-
-            return true;
         }
 
         /// <summary>

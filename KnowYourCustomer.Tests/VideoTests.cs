@@ -128,7 +128,7 @@ namespace KnowYourCustomer.Tests
         {
             app.Phone.Tap(RecordButton(app, row));
             var consent = app.Phone.FindAll<Button>(b => b.Text == "Agree and start").Single();
-            app.WaitFor(() => FinishTests.Shown(consent));
+            app.WaitFor(() => AppDriver.IsShown(consent));
             var text = ((StackLayout)consent.Parent).Children.OfType<Label>().Select(l => l.FormattedText?.ToString());
             Assert.Contains("I agree to be recorded on video for the purpose of verifying my identity.", text);
             app.Phone.Click(consent);

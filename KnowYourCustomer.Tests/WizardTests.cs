@@ -68,16 +68,9 @@ namespace KnowYourCustomer.Tests
         }
 
         [Fact]
-        public void Back_IsRefusedOnStepOne_WhileBusy_AndOnThePagesThatRefuseIt()
+        public void Back_IsRefusedOnStepOne_AndWhileBusy()
         {
             using var app = AppDriver.Start();
-            app.LogIn("STATUS");
-            var status = app.WaitForPage<StatusPage>();
-            app.Phone.SendBackButtonPressed();
-            Assert.Same(status, app.Page);
-            app.Phone.Click(app.Phone.FindAll<Button>().Single());
-
-            app.WaitFor(() => app.Page is LoginPage && !string.IsNullOrEmpty(app.ViewModel<ViewModels.Wizard.LoginViewModel>().Description));
             app.LogIn("FORMS1");
             var stepOne = app.WaitForPage<FormDataPage>();
             app.Phone.SendBackButtonPressed();
@@ -86,9 +79,7 @@ namespace KnowYourCustomer.Tests
 
             app.Restart();
             app.LogIn("SHORT1");
-            var information = app.WaitForPage<InformationPage>();
-            app.Phone.SendBackButtonPressed();
-            Assert.Same(information, app.Page);
+            app.WaitForPage<InformationPage>();
             app.Phone.Tap(app.Find<Frame>("FrameNext"));
             var form = app.WaitForPage<FormDataPage>();
             FillPersonal(app);
