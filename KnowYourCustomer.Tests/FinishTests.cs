@@ -62,6 +62,10 @@ namespace KnowYourCustomer.Tests
                 Agree(app);
                 app.Phone.Click(upload);
                 Assert.Equal("Please upload document", app.WaitForAlert(0));
+                Environment.SetEnvironmentVariable("KYC_CAMERA_DIR", null);
+                app.Phone.Tap(Row(app, "selfie").FindByName<View>("ButtonTakePhoto"));
+                Assert.Equal("No camera available", app.WaitForAlert(1));
+                Environment.SetEnvironmentVariable("KYC_CAMERA_DIR", camera);
 
                 InAppPhoto(app, "selfie");
                 app.WaitFor(() => Row(app, "selfie").ViewModel.ShowStatusSuccess);
@@ -70,7 +74,7 @@ namespace KnowYourCustomer.Tests
                 VideoTests.RecordStatement(app);
 
                 app.Phone.Click(upload);
-                Assert.Equal("You need to upload 1 of this documents: Your address, Additional proof of address.", app.WaitForAlert(1));
+                Assert.Equal("You need to upload 1 of this documents: Your address, Additional proof of address.", app.WaitForAlert(2));
                 app.Phone.Tap(Row(app, "poa").FindByName<View>("ButtonLibrary"));
                 app.WaitFor(() => Row(app, "poa").ViewModel.ShowStatusSuccess);
 
@@ -81,7 +85,7 @@ namespace KnowYourCustomer.Tests
                 Assert.Equal(new[] { "photoid", "poa", "selfie", "video" }, c.Documents.Select(x => x.ModuleIdentifier).OrderBy(x => x));
                 Assert.True(c.Documents.Single(x => x.ModuleIdentifier == "photoid").Verified);
                 Assert.False(Directory.Exists(Path.Combine(app.DataFolder, "FINDOC")));
-                Assert.Equal(2, app.Phone.Dialogs.Count);
+                Assert.Equal(3, app.Phone.Dialogs.Count);
             }
             finally
             {
