@@ -56,13 +56,7 @@ namespace KnowYourCustomer.Stubs.Platform
 
         public Task WriteTextAsync(string folder, string file, string text)
         {
-            var path = GetFilePath(folder, file);
-            var tmp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
-            return Task.Run(() =>
-            {
-                File.WriteAllText(tmp, text);
-                File.Move(tmp, path, overwrite: true);
-            });
+            return Replace(GetFilePath(folder, file), x => File.WriteAllText(x, text));
         }
 
         public async Task<byte[]> ReadAsync(string folder, string file)
@@ -73,11 +67,18 @@ namespace KnowYourCustomer.Stubs.Platform
 
         public Task WriteAsync(string folder, string file, byte[] bytes)
         {
-            var path = GetFilePath(folder, file);
+            return Replace(GetFilePath(folder, file), x => File.WriteAllBytes(x, bytes));
+        }
+
+        /// <summary>
+        /// Replaces the file whole, as a phone's file system does: a reader meets the old file or the new one.
+        /// </summary>
+        private static Task Replace(string path, Action<string> write)
+        {
             var tmp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
             return Task.Run(() =>
             {
-                File.WriteAllBytes(tmp, bytes);
+                write(tmp);
                 File.Move(tmp, path, overwrite: true);
             });
         }

@@ -8,32 +8,23 @@ using Xamarin.Forms;
 
 namespace KnowYourCustomer.Stubs.Platform
 {
-    /// <summary>The kind of dialog a page asked for.</summary>
-    public enum DialogKind
-    {
-        Alert,
-    }
-
     /// <summary>
-    /// A dialog a page opened, as the user sees it, until it is answered with <see cref="Accept"/> or
+    /// An alert a page opened, as the user sees it, until it is answered with <see cref="Accept"/> or
     /// <see cref="Dismiss"/>. The answer reaches the page's awaiting code on the next turn of the dispatcher's queue.
     /// </summary>
     public sealed class Dialog
     {
-        private readonly Action<Dialog, object> _answer;
+        private readonly Action<Dialog, bool> _answer;
 
-        internal Dialog(DialogKind kind, Page page, string title, string message,
-            IEnumerable<string> buttons, Action<Dialog, object> answer)
+        internal Dialog(Page page, string title, string message,
+            IEnumerable<string> buttons, Action<Dialog, bool> answer)
         {
-            Kind = kind;
             Page = page;
             Title = title;
             Message = message;
             Buttons = buttons.Where(b => b != null).ToList();
             _answer = answer;
         }
-
-        public DialogKind Kind { get; }
 
         /// <summary>The page that opened the dialog.</summary>
         public Page Page { get; }
@@ -47,19 +38,19 @@ namespace KnowYourCustomer.Stubs.Platform
 
         public bool IsAnswered { get; private set; }
 
-        /// <summary>The answer given: a bool for an alert.</summary>
-        public object Answer { get; private set; }
+        /// <summary>The answer given: true for the accept button.</summary>
+        public bool Answer { get; private set; }
 
-        /// <summary>Presses the accept button: an alert answers true.</summary>
+        /// <summary>Presses the accept button.</summary>
         public void Accept() => Give(true);
 
-        /// <summary>Dismisses: an alert answers false.</summary>
+        /// <summary>Dismisses.</summary>
         public void Dismiss() => Give(false);
 
         public override string ToString() =>
-            $"{Kind} '{Title}': {Message} [{string.Join(", ", Buttons)}]" + (IsAnswered ? $" -> {Answer}" : "");
+            $"Alert '{Title}': {Message} [{string.Join(", ", Buttons)}]" + (IsAnswered ? $" -> {Answer}" : "");
 
-        private void Give(object answer)
+        private void Give(bool answer)
         {
             if (IsAnswered)
             {

@@ -114,8 +114,8 @@ namespace KnowYourCustomer.Stubs.Platform
             DependencyService.Register<IDeserializer, HeadlessDeserializer>();
             DeviceServices.Register();
             MessagingCenter.Subscribe<Page, AlertArguments>(platform, Page.AlertSignalName, (page, a) =>
-                platform.Open(new Dialog(DialogKind.Alert, page, a.Title, a.Message,
-                    new[] { a.Accept, a.Cancel }, (d, answer) => platform.Answer(d, () => a.SetResult((bool)answer)))));
+                platform.Open(new Dialog(page, a.Title, a.Message,
+                    new[] { a.Accept, a.Cancel }, (d, answer) => platform.Answer(d, () => a.SetResult(answer)))));
             Current = platform;
             return platform;
         }
