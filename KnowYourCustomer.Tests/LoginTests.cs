@@ -22,11 +22,11 @@ namespace KnowYourCustomer.Tests
             Assert.Equal(6, slots.Children.Count);
             Assert.Equal(new[] { "A", "B" }, slots.Children.Select(x => ((ContentView)x).Content).OfType<Label>().Select(x => x.Text));
 
-            // The endpoint prefix does not count towards the six characters; a seventh is refused.
+            // The endpoint prefix takes no slot of the six; a seventh character is refused.
             app.Phone.EnterText(entry, "+short1");
             app.Phone.EnterText(entry, "+SHORT12");
             Assert.Equal("+SHORT1", entry.Text);
-            Assert.Equal(7, slots.Children.Count);
+            Assert.Equal(6, slots.Children.Count);
 
             app.Phone.Tap(app.Tappable("Login"));
 

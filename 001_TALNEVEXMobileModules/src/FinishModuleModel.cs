@@ -130,6 +130,18 @@ namespace TALNEVEX.Mobile.Modules
                 }
             }
 
+            // progressing
+            if (Progressing?.Texts.Count > 0)
+            {
+                foreach (var text in Progressing.Texts)
+                {
+                    if (!string.IsNullOrEmpty(text.TextKey))
+                    {
+                        text.Text = LocalizeHelper.Translate(ResourceManagerType.Common, language, text.TextKey);
+                    }
+                }
+            }
+
             // document config
             if (!string.IsNullOrEmpty(DocumentConfig?.TextKey))
             {

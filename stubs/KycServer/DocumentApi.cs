@@ -71,8 +71,9 @@ namespace KycServer
         }
 
         /// <summary>
-        /// Checks that the photo is an image of at least the minimum size and that the name and
-        /// date of birth sent are the code's holder's; keeps the photo when both pass.
+        /// Checks that the photo is an image of at least the minimum size, that the code has an
+        /// identity on record, and that a name or date of birth sent is the holder's; keeps the
+        /// photo when all pass.
         /// </summary>
         private static async Task<IResult> IdentityUploadAndVerifyAndSubmit(HttpContext context, CaseStore store)
         {
@@ -102,12 +103,12 @@ namespace KycServer
             }
             else
             {
-                if (!Same(model.FirstName, person.FirstName) || !Same(model.LastName, person.LastName))
+                if ((model.FirstName != null || model.LastName != null) && (!Same(model.FirstName, person.FirstName) || !Same(model.LastName, person.LastName)))
                 {
                     messages.Add("The name on the document does not match our records.");
                 }
 
-                if (!Wire.TryParseDate(person.DateOfBirth, out var birthDate) || model.DateOfBirth.Date != birthDate)
+                if (model.DateOfBirth != default && (!Wire.TryParseDate(person.DateOfBirth, out var birthDate) || model.DateOfBirth.Date != birthDate))
                 {
                     messages.Add("The date of birth on the document does not match our records.");
                 }

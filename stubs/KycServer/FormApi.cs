@@ -28,12 +28,17 @@ namespace KycServer
 
         /// <summary>
         /// The group's fields (or the fields sent, when no group is named) with the values the
-        /// code already holds. Never fails: the app retries without end.
+        /// code already holds; fails for a group it does not hold.
         /// </summary>
         private static async Task<IResult> GetData(HttpContext context, CaseStore store)
         {
             var model = await Wire.Read<FormDataGetDataModel>(context.Request);
             var c = Wire.Authenticate(store, context.Request, model.AccessCode, out _);
+            if (!string.IsNullOrEmpty(model.GroupIdentifier) && !store.Data.FormGroups.ContainsKey(model.GroupIdentifier))
+            {
+                return Wire.Fail<FormDataGetDataResponseModel>($"There is no form group '{model.GroupIdentifier}'.");
+            }
+
             return Wire.Ok(new FormDataGetDataResponseModel { Fields = GroupFields(store, model, c) });
         }
 

@@ -185,12 +185,11 @@ namespace KycServer
         }
 
         /// <summary>
-        /// A login error as the app reads it: LoginErrorType set and Success left out (a false
-        /// Success would hide the type).
+        /// A login error: Success false with its LoginErrorType.
         /// </summary>
         private static IResult LoginError(IdentityLoginResponseErrorType type, string message)
         {
-            return Wire.Reply(new IdentityLoginResponseModel { LoginErrorType = type, ReturnCode = ReturnCodes.ServerError, Messages = new List<string> { message } });
+            return Wire.Reply(new IdentityLoginResponseModel { LoginErrorType = type, Success = false, ReturnCode = ReturnCodes.ServerError, Messages = new List<string> { message } });
         }
 
         /// <summary>

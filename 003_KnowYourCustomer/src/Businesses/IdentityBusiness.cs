@@ -27,7 +27,7 @@ namespace KnowYourCustomer.Businesses
             if (!string.IsNullOrEmpty(result))
             {
                 return JsonConvert.DeserializeObject<IdentityLoginResponseModel>(result,
-                    new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All });
+                    new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All, SerializationBinder = new ModuleTypesBinder() });
             }
 
             return null;

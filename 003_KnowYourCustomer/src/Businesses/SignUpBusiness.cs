@@ -19,7 +19,7 @@ namespace KnowYourCustomer.Businesses
             if (!String.IsNullOrEmpty(result))
             {
                 return JsonConvert.DeserializeObject<IdentityLoginResponseModel>(result,
-                    new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All });
+                    new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All, SerializationBinder = new ModuleTypesBinder() });
             }
 
             return null;

@@ -105,7 +105,7 @@ namespace KnowYourCustomer.Helpers
 
             CurrentPages.Clear();
 
-            PreviousTasks.Clear();
+            lock (PreviousTasks) PreviousTasks.Clear();
 
             // When the finish module carries a document config, DocumentUpload and FormDocument
             // modules are shown inside the finish page rather than as their own steps. The
@@ -254,7 +254,7 @@ namespace KnowYourCustomer.Helpers
             // The filtered order must match ModulePrevious and InitProgressHeader, otherwise
             // back/next and the progress header would disagree. A null return means there is no
             // further module, which Next treats as the end of the journey.
-            var temp = model.MobileConfigDto.Modules.Where(x => !_processDocumentsInFinish || !FinishPageIncludeModules.Contains(x.ModuleType)).ToList();
+            var temp = model.MobileConfigDto.Modules.Where(x => !_processDocumentsInFinish || !FinishPageIncludeModules.Contains(x.ModuleType)).Where(x => x.ModuleType != ModuleType.Error).ToList();
             var modules = FilterModulesWithCaseProperties(temp, CurrentModuleSharedInfoModel.CasePropertiesDic, _current.MobileConfigDto.CasePropertyRules).ToList();
             for (int i = 0; i < modules.Count; i++)
             {
@@ -315,23 +315,9 @@ namespace KnowYourCustomer.Helpers
                 var dataModel = new DataViewModel
                 {
                     AccessCode = CurrentAccessCode,
-                    FirstName = "Alex",
-                    LastName = "Sample",
-                    Title = "Mr.",
                     AccountId = _current.AccountId,
-                    AddressLine1 = "111",
-                    AddressLine2 = "222",
-                    Birthday = new DateTime(1987, 1, 1),
-                    Cellphone = "1234",
-                    City = "Yangzhou",
-                    Country = "CHN",
                     CustomerId = _current.CustomerId,
-                    Email = "test.user@example.com",
-                    Gender = "M",
-                    Nationality = "CHN",
                     TransactionId = _current.TransactionId,
-                    Postcode = "11122",
-                    StateProvince = "Jiangsu"
                 };
                 var dataModel2 = dataModel.To();
                 await business.InfoDataSave(dataModel2, CurrentAccessCode);
@@ -461,6 +447,8 @@ namespace KnowYourCustomer.Helpers
             }
             catch (Exception e)
             {
+                // A failed build of the previous page still hides the busy indicator.
+                currentPage.ProcessEnd(null, false);
                 LogHelper.LogError(e);
             }
         }
@@ -566,7 +554,7 @@ namespace KnowYourCustomer.Helpers
                         GroupStatuses.Add(key, new List<string>());
                     }
 
-                    if (dataFilled)
+                    if (dataFilled && !GroupStatuses[key].Contains(identifier))
                     {
                         GroupStatuses[key].Add(identifier);
                     }
@@ -866,7 +854,7 @@ namespace KnowYourCustomer.Helpers
         private static IList<ModuleModel> FilterModulesWithCaseProperties(IList<ModuleModel> modules, IDictionary<string, string> casePropertyDic, IList<ModuleModelCasePropertyRule> casePropertyRules)
         {
             // get rule
-            var rules = casePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideModule).ToList();
+            var rules = casePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideModule && x.Targets != null).ToList();
             if (rules.Count == 0)
             {
                 return modules;
@@ -1065,11 +1053,15 @@ namespace KnowYourCustomer.Helpers
 
         /// <summary>
         /// Waits for every queued request and the current file task before the next ordered request
-        /// starts.
+        /// starts. Requests are queued from the UI and from background uploads, so the list is
+        /// only touched under its lock, and a request queued during the wait stays queued.
         /// </summary>
         public static async Task PreviousTasksWaitFinish()
         {
-            foreach (var item in PreviousTasks)
+            List<Task> previousTasks;
+            lock (PreviousTasks) previousTasks = PreviousTasks.ToList();
+
+            foreach (var item in previousTasks)
             {
                 if (!item.IsCompleted)
                 {
@@ -1082,7 +1074,7 @@ namespace KnowYourCustomer.Helpers
                 await _previousFileTask;
             }
 
-            PreviousTasks.Clear();
+            lock (PreviousTasks) previousTasks.ForEach(x => PreviousTasks.Remove(x));
         }
 
         public static void SetPreviousFileTask(Task task)
@@ -1120,7 +1112,7 @@ namespace KnowYourCustomer.Helpers
                     CaseStepId = moduleModel.CaseStepId,
                 });
 
-                PreviousTasks.Add(task);
+                lock (PreviousTasks) PreviousTasks.Add(task);
                 resModel = await task;
 
                 if (resModel.ReturnCode == ReturnCodes.Success)
@@ -1148,21 +1140,21 @@ namespace KnowYourCustomer.Helpers
 
             var task = ProcessDocumentSubmit(wizardBusiness, documentBusiness, model, successAction, errorAction);
 
-            PreviousTasks.Add(task);
+            lock (PreviousTasks) PreviousTasks.Add(task);
 
             return await task;
         }
 
         public static void DocumentSubmitStart(WizardBusiness wizardBusiness, DocumentBusiness documentBusiness, DocumentSubmitModel model, Action successAction = null, Action errorAction = null)
         {
-            // Submits are chained after the current file task, so background document submits run
-            // one at a time in call order.
-            _previousFileTask.ContinueWith((task1) =>
+            // Submits are chained after the current file task, which is replaced at once, so
+            // background document submits run one at a time in call order.
+            _previousFileTask = _previousFileTask.ContinueWith((task1) =>
             {
-                _previousFileTask = Task.Run(async () => { await ProcessDocumentSubmit(wizardBusiness, documentBusiness, model, successAction, errorAction); });
+                return Task.Run(async () => { await ProcessDocumentSubmit(wizardBusiness, documentBusiness, model, successAction, errorAction); });
+            }).Unwrap();
 
-                PreviousTasks.Add(_previousFileTask);
-            });
+            lock (PreviousTasks) PreviousTasks.Add(_previousFileTask);
         }
 
         private static async Task<BaseResponseModel> ProcessDocumentSubmit(WizardBusiness wizardBusiness, DocumentBusiness documentBusiness, DocumentSubmitModel model, Action successAction, Action errorAction)
@@ -1244,9 +1236,9 @@ namespace KnowYourCustomer.Helpers
 
         public static void DocumentSubmitStartForBigFile(WizardBusiness wizardBusiness, DocumentBusiness documentBusiness, DocumentSubmitModel model, Action successAction = null, Action errorAction = null, Action<double> progressAction = null)
         {
-            _previousFileTask.ContinueWith((task1) =>
+            _previousFileTask = _previousFileTask.ContinueWith((task1) =>
             {
-                _previousFileTask = Task.Run(async () =>
+                return Task.Run(async () =>
                 {
                     try
                     {
@@ -1307,11 +1299,11 @@ namespace KnowYourCustomer.Helpers
                         }
                     }
                 });
+            }).Unwrap();
 
-                // The new file task is added to the wait list so ordered requests wait for this
-                // upload to start.
-                PreviousTasks.Add(_previousFileTask);
-            });
+            // The new file task is added to the wait list so ordered requests wait for this
+            // upload to start.
+            lock (PreviousTasks) PreviousTasks.Add(_previousFileTask);
         }
 
         public static async Task ProcessUpdateDeviceAddress(IdentityBusiness identityBusiness, IdentityUpdateDeviceAddressModel model)
@@ -1322,7 +1314,7 @@ namespace KnowYourCustomer.Helpers
 
                 var task = identityBusiness.UpdateDeviceAddress(model);
 
-                PreviousTasks.Add(task);
+                lock (PreviousTasks) PreviousTasks.Add(task);
 
                 await task;
             }
@@ -1343,7 +1335,7 @@ namespace KnowYourCustomer.Helpers
                 await PreviousTasksWaitFinish();
 
                 var task = formDataBusiness.Submit(model);
-                PreviousTasks.Add(task);
+                lock (PreviousTasks) PreviousTasks.Add(task);
 
                 res = await task;
             }
@@ -1366,7 +1358,7 @@ namespace KnowYourCustomer.Helpers
                 await PreviousTasksWaitFinish();
 
                 var task = formDataDocumentBusiness.Submit(model);
-                PreviousTasks.Add(task);
+                lock (PreviousTasks) PreviousTasks.Add(task);
 
                 res = await task;
             }

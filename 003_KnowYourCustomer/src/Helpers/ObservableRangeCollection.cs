@@ -70,6 +70,9 @@ namespace KnowYourCustomer.Helpers
 			foreach (var i in collection)
 				Items.Remove(i);
 
+			OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+
 			// Reset is used because the removed items need not be contiguous. Items that are not
 			// present are skipped.
 			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));

@@ -66,7 +66,12 @@ namespace KnowYourCustomer.Helpers
 
                     // The stream is rotated to the image's orientation, so the stored bytes are
                     // upright.
-                    var bytes = file.GetStreamWithImageRotatedForExternalStorage().ReadToEnd();
+                    byte[] bytes;
+                    using (file)
+                    using (var stream = file.GetStreamWithImageRotatedForExternalStorage())
+                    {
+                        bytes = stream.ReadToEnd();
+                    }
                     await FileHelper.WriteAsync(ModuleHelper.CurrentAccessCodeAsPath, fileFullName, bytes);
                     return true;
                 }
@@ -144,7 +149,12 @@ namespace KnowYourCustomer.Helpers
                     if (file == null)
                         return false;
 
-                    var bytes = file.GetStreamWithImageRotatedForExternalStorage().ReadToEnd();
+                    byte[] bytes;
+                    using (file)
+                    using (var stream = file.GetStreamWithImageRotatedForExternalStorage())
+                    {
+                        bytes = stream.ReadToEnd();
+                    }
                     await FileHelper.WriteAsync(ModuleHelper.CurrentAccessCodeAsPath, fileFullName, bytes);
                     return true;
                 }

@@ -36,8 +36,8 @@ namespace KnowYourCustomer.Helpers
                 {
                     var position = LocationCache.Default.LatestPosition;
                     // Stored as "latitude, longitude", or null when no position is cached yet. The
-                    // numbers use the current culture's format.
-                    res.GeographyInfo = position == null ? null : $"{position.Latitude}, {position.Longitude}";
+                    // numbers use the invariant format, so a decimal comma cannot split them.
+                    res.GeographyInfo = position == null ? null : System.FormattableString.Invariant($"{position.Latitude}, {position.Longitude}");
                 }
                 catch (System.Exception ex)
                 {

@@ -23,14 +23,16 @@ namespace KnowYourCustomer.Infrastructure.Behaviors
 
         private string _lastValidNumber;
 
+        private EventHandler<FocusEventArgs> _unfocused;
+
         #endregion Fields
 
         protected override void OnAttachedTo(MyValidationEntry control)
         {
             control.MyEntryText.TextChanged += OnEntryTextChanged;
 
-            // Reformats only on focus loss; this lambda is never unsubscribed in OnDetachingFrom.
-            control.MyEntryText.Unfocused += (sender, args) =>
+            // Reformats only on focus loss; the handler is kept so OnDetachingFrom can remove it.
+            control.MyEntryText.Unfocused += _unfocused = (sender, args) =>
             {
                 var myEntryText = (Entry)sender;
 
@@ -50,6 +52,7 @@ namespace KnowYourCustomer.Infrastructure.Behaviors
         protected override void OnDetachingFrom(MyValidationEntry control)
         {
             control.MyEntryText.TextChanged -= OnEntryTextChanged;
+            control.MyEntryText.Unfocused -= _unfocused;
 
             base.OnDetachingFrom(control);
         }
@@ -68,10 +71,11 @@ namespace KnowYourCustomer.Infrastructure.Behaviors
                 return;
             }
 
-            // Skips re-validation when the text equals the last accepted value, which is what the
-            // revert below sets it back to.
+            // The last accepted value, which is what the revert below sets the text back to, is
+            // valid without matching it again.
             if (text.Equals(_lastValidNumber))
             {
+                IsValid = true;
                 return;
             }
 

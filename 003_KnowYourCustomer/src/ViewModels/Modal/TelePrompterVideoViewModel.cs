@@ -187,7 +187,7 @@ namespace KnowYourCustomer.ViewModels.Modal
                     if (_recordSeconds < 0)
                         return false;
                     _recordSeconds += Interval;
-                    RecordingSecondText = _recordSeconds.ToString();
+                    RecordingSecondText = _recordSeconds.ToString("0.0");
                     if (ShowProgress)
                     {
                         // For example, 15 seconds into a 60 second limit gives a progress of 0.25.

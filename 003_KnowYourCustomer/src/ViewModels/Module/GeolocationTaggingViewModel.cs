@@ -24,7 +24,7 @@ namespace KnowYourCustomer.ViewModels.Module
 
 		public GeolocationTaggingViewModel ()
 		{
-			CommandImHome = new Command (CommandImHomeHandler);
+			CommandImHome = new Command (async sender => await CommandImHomeHandler ( sender ));
 			CommandVerifyLater = new Command (CommandVerifyLaterHandler);
 		}
 
@@ -67,7 +67,7 @@ namespace KnowYourCustomer.ViewModels.Module
 		/// location is enabled or the user declines. On a skippable module, declining moves on to
 		/// the next step. On a non-skippable one, the settings are opened with no choice.
 		/// </summary>
-		private async void CommandImHomeHandler (object sender)
+		private async Task CommandImHomeHandler (object sender)
 		{
 			IsBusy = true;
 			try
@@ -79,14 +79,14 @@ namespace KnowYourCustomer.ViewModels.Module
 						if ( await NotifyHelper.TryNotifyYesOrNo ( "MessageConfirmLocationSetting" ) )
 						{
 							await PermissionHelper.OpenLocationSetting ( "MessagePermissionLocationEnabledHomeLocation" );
-							CommandImHomeHandler ( sender );
+							await CommandImHomeHandler ( sender );
 							return;
 						}
 						await ProcessNextAsync ();
 						return;
 					}
 					await PermissionHelper.OpenLocationSetting ( "MessagePermissionLocationEnabledHomeLocation" );
-					CommandImHomeHandler ( sender );
+					await CommandImHomeHandler ( sender );
 					return;
 				}
 				var permissions = CrossPermissions.Current;
@@ -104,7 +104,7 @@ namespace KnowYourCustomer.ViewModels.Module
 					if ( await NotifyHelper.TryNotifyYesOrNo ( "MessageConfirmPermissionSetting" ) )
 					{
 						await PermissionHelper.OpenAppPermissionSetting ( "MessagePermissionApproveLocation" );
-						CommandImHomeHandler ( sender );
+						await CommandImHomeHandler ( sender );
 						return;
 					}
 					if ( ModuleModel.IsSkipable )
@@ -153,20 +153,30 @@ namespace KnowYourCustomer.ViewModels.Module
 		private async void CommandVerifyLaterHandler ( object sender )
 		{
 			IsBusy = true;
-			if ( ModuleModel.IsSkipable )
+			try
 			{
-				await ProcessNextAsync ();
+				if ( ModuleModel.IsSkipable )
+				{
+					await ProcessNextAsync ();
+				}
+				else if ( IsModal )
+				{
+					await ProcessNextAsync ();
+				}
+				else
+				{
+					App.GoToRoot ( goBackOnBack:true );
+				}
 			}
-			else if ( IsModal )
+			catch ( Exception ex )
 			{
-				await ProcessNextAsync ();
+				await NotifyHelper.TryNotifyError ();
+				LogHelper.LogError ( ex );
 			}
-			else
+			finally
 			{
-				App.GoToRoot ( goBackOnBack:true );
+				IsBusy = false;
 			}
-
-			IsBusy = false;
 		}
 
 		/// <summary>

@@ -584,11 +584,10 @@ namespace KnowYourCustomer.Views.Control
                 bool locationEnabled = true;
                 bool? permissionLocationEnabled = await PermissionHelper.CheckLocation();
                 // A null permission result ends the save without uploading; false lets the user
-                // choose to continue without location.
+                // choose to continue without location. Both early returns hide the activity
+                // indicator shown by CommonActivityIndicatorShow.
                 if (!permissionLocationEnabled.HasValue)
                 {
-                    // This early return leaves the activity indicator shown by
-                    // CommonActivityIndicatorShow in place.
                     _page.ProcessEnd(this, false);
                     return false;
                 }
@@ -601,6 +600,7 @@ namespace KnowYourCustomer.Views.Control
                     }
                     else
                     {
+                        _page.ProcessEnd(this, false);
                         return false;
                     }
                 }
@@ -790,10 +790,12 @@ namespace KnowYourCustomer.Views.Control
                 {
                     bool locationEnabled = true;
                     bool? permissionLocationEnabled = await PermissionHelper.CheckLocation();
-                    // These early returns leave navigation disabled and the confirming animation
-                    // shown.
+                    // These early returns hide the confirming animation and enable navigation
+                    // again.
                     if (!permissionLocationEnabled.HasValue)
                     {
+                        _page.IdentityVerifyAnimationHide();
+                        App.NavigationEnable();
                         _page.ProcessEnd(sender, false);
                         return false;
                     }
@@ -806,6 +808,9 @@ namespace KnowYourCustomer.Views.Control
                         }
                         else
                         {
+                            _page.IdentityVerifyAnimationHide();
+                            App.NavigationEnable();
+                            _page.ProcessEnd(sender, false);
                             return false;
                         }
                     }

@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Common.XamarinForms.Platform;
+using Common.XamarinForms.Toolkit;
 
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Infrastructure;
@@ -17,6 +19,7 @@ namespace KnowYourCustomer.Views.Control
 
         private readonly string _text;
         private bool _timerShouldStop = false;
+        private bool _rotating;
 
         public MyProgress(string text = null)
         {
@@ -29,8 +32,17 @@ namespace KnowYourCustomer.Views.Control
 
             _text = text;
 
-            // This timer always returns true, so the icon keeps turning for the life of the
-            // control, even while hidden.
+            StartRotating();
+        }
+
+        /// <summary>
+        /// Turns the icon while the control is shown on a page of the navigation stack. The timer
+        /// stops once the control is hidden or its page is closed, so the control is not kept
+        /// alive; Report starts it again when the control is shown.
+        /// </summary>
+        private void StartRotating()
+        {
+            _rotating = true;
             Device.StartTimer(TimeSpan.FromSeconds(0.5), () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
@@ -38,7 +50,8 @@ namespace KnowYourCustomer.Views.Control
                     ImageIdentityVerifyLoop.RotateTo(ImageIdentityVerifyLoop.Rotation - 60.0, 490, Easing.Linear);
                 });
 
-                return true;
+                _rotating = IsVisible && Application.Current?.MainPage?.Navigation.NavigationStack.Contains(this.Closest<Page>()) == true;
+                return _rotating;
             });
         }
 
@@ -56,6 +69,11 @@ namespace KnowYourCustomer.Views.Control
                 LabelDefault.Text = _text;
 
                 this.IsVisible = true;
+
+                if (!_rotating)
+                {
+                    StartRotating();
+                }
             }
 
             ProgressBarDefault.Progress = progress;

@@ -33,8 +33,8 @@ namespace KnowYourCustomer.Views.Control
 				ContentViewBack.IsVisible = false;
 			}
 
-			// The help icon stays in the layout at opacity 0, so it still receives taps when help
-			// is off.
+			// The help icon stays in the layout at opacity 0 when help is off; its taps are then
+			// ignored.
 			if (ModuleHelper.CurrentHelpConfigModel?.Enabled == true)
 			{
 				ImageHelpIcon.Opacity = 1;

@@ -29,6 +29,12 @@ namespace KnowYourCustomer.Views.Control
 
         protected async void ImageHelpIcon_OnTapped(object sender, EventArgs e)
         {
+            // The icon keeps its place at opacity 0 when help is off, so its taps are ignored then.
+            if (ModuleHelper.CurrentHelpConfigModel?.Enabled != true)
+            {
+                return;
+            }
+
             await Navigation.PushModalAsync(HelpPageXaml.Build());
         }
 

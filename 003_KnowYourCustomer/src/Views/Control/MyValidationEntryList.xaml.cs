@@ -203,7 +203,8 @@ namespace KnowYourCustomer.Views.Control
         public override void Refresh(string key)
         {
             //数据源为空,或重复加载时，直接跳过
-            if (_optionGroup == key || _optionModels == null)
+            // A grouped list starts empty with a null group, so a first null key still fills it.
+            if ((_optionGroup == key && PickerDisplay.Items.Count > 0) || _optionModels == null)
                 return;
 
             // The group key is stored before filling the picker, because the "other" lookups in

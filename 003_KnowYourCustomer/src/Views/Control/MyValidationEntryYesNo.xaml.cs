@@ -166,11 +166,11 @@ namespace KnowYourCustomer.Views.Control
             base.SetValue(val, isInitial);
 
             bool boolVal;
-            // TryParse leaves boolVal false on null, empty or unparseable input, so such values
-            // still end up as "False" and highlight No instead of clearing both boxes.
+            // TryParse leaves boolVal false on unparseable input, which ends up as "False" and
+            // highlights No; a null or empty value stays unanswered and clears both boxes.
             bool.TryParse(val, out boolVal);
 
-            Value = boolVal.ToString();
+            Value = string.IsNullOrEmpty(val) ? null : boolVal.ToString();
         }
 
         #endregion

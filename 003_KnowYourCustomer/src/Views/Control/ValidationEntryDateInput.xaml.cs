@@ -147,9 +147,9 @@ namespace KnowYourCustomer.Views.Control {
       // "1/2". Slashes left side by side after stripping, as in "1/a/2" becoming "1//2", are not
       // merged here; the split below drops their empty entry.
       str = Regex.Replace(str, "/+", "/");
-      // Keeps only digits, '/' and '^' (the caret inside the class is literal). A change here
-      // writes back to EntryDate, which raises this handler again with the cleaned text.
-      str = Regex.Replace(str, @"[^0-9^/]", "");
+      // Keeps only digits and '/'. A change here writes back to EntryDate, which raises this
+      // handler again with the cleaned text.
+      str = Regex.Replace(str, @"[^0-9/]", "");
       return str;
     }
 

@@ -68,13 +68,15 @@ namespace KnowYourCustomer.Views.Modular
                                     continue;
                                 }
 
+                                // The total is taken again, as a module in progress may have
+                                // added photos since the wait began.
+                                totalSize = photoDics.Sum(x => x.Value.TotalSize);
                                 uploadedSize = photoDics.Sum(x => x.Value.UploadedSize);
                                 // Maps uploaded bytes onto the 0.15–0.50 band of the bar: with
                                 // totalSize 200 and uploadedSize 100 the value is 0.15 + 0.35 *
-                                // 0.5 = 0.325. totalSize is positive here once no module is in
-                                // progress, since the loop is entered only when something is in
-                                // progress or totalSize > 0.
-                                currentProgress = globalStart + (globalRun * uploadedSize / (double)totalSize);
+                                // 0.5 = 0.325. A zero total, when a module was in progress but no
+                                // photo is tracked, counts as all uploaded.
+                                currentProgress = globalStart + (totalSize > 0 ? globalRun * uploadedSize / (double)totalSize : globalRun);
                                 CommonProgressBarReport(currentProgress);
 
                                 if (uploadedSize >= totalSize)
@@ -132,7 +134,8 @@ namespace KnowYourCustomer.Views.Modular
                         // failed finish can be retried with the same data.
                         WizardBusiness.InfoDataDelete();
                         CommonProgressBarReport(1);
-                        await Task.Delay(1000, cancelToken);
+                        // The finish has succeeded, so a cancel in this pause no longer counts.
+                        await Task.Delay(1000);
 
                         return true;
                     }

@@ -254,8 +254,7 @@ namespace KnowYourCustomer.Views.Modular
 
                                 // Waits when any module is still in progress or any photo bytes
                                 // exist; with nothing in progress and a zero total the wait is
-                                // skipped, so the division below is never reached with a zero
-                                // total from this path.
+                                // skipped. A zero total after the wait counts as all uploaded.
                                 if (ModuleHelper.ModuleStatusGetInProgress().Count > 0 || totalSize > 0)
                                 {
                                     while (true)
@@ -269,15 +268,18 @@ namespace KnowYourCustomer.Views.Modular
 
                                         // Upload progress is read only once no module is in
                                         // progress; until then the bar stays at the data share.
+                                        // The total is taken again then, as a module in progress
+                                        // may have added photos since the wait began.
                                         if (ModuleHelper.ModuleStatusGetInProgress().Count <= 0)
                                         {
+                                            totalSize = dic.Sum(x => x.Value.TotalSize);
                                             var uploadedSize = dic.Sum(x => x.Value.UploadedSize);
 
-                                            // The bar runs from 0.15 up to 0.2 as photos upload,
-                                            // because the 0.05 remainder is scaled by the uploaded
-                                            // fraction. With 3 of 6 MB sent it shows 0.15 + 0.05 ×
-                                            // 0.5 = 0.175.
-                                            CommonProgressBarReport(dataPart + anotherPart * uploadedSize / totalSize);
+                                            // The bar runs from 0.15 up to 0.95 as photos upload,
+                                            // the 0.8 photo share scaled by the uploaded fraction.
+                                            // With 3 of 6 MB sent it shows 0.15 + 0.8 × 0.5 =
+                                            // 0.55.
+                                            CommonProgressBarReport(totalSize > 0 ? dataPart + photoPart * uploadedSize / totalSize : dataPart + photoPart);
 
                                             // Leaves the loop only when every tracked byte has
                                             // been reported as uploaded; otherwise it polls once a

@@ -74,8 +74,13 @@ namespace KnowYourCustomer.Views.Modular
 
 				if (null == data || data.ReturnCode != ReturnCodes.Success)
 				{
-					// Any failed or null response retries immediately and without limit; Init only
-					// completes once GetData returns Success.
+					// Any failed or null response retries once the user has closed the error (a null
+					// response has had its error shown by the call); Init only completes once GetData
+					// returns Success.
+					if (null != data)
+					{
+						await NotifyHelper.TryNotifyError(details: data.Messages);
+					}
 					await Init();
 
 					return;
@@ -536,8 +541,14 @@ namespace KnowYourCustomer.Views.Modular
 				NeedFillData = false
 			});
 
-			// Unlike Init, a null response here is not handled; refreshed values overwrite both
-			// the model and the visible text.
+			// Refreshed values overwrite both the model and the visible text; a failed or null
+			// response leaves them as they are.
+			if (null == resultData || resultData.ReturnCode != ReturnCodes.Success)
+			{
+				await base.RefreshData();
+				return;
+			}
+
 			foreach (var fieldVal in resultData.FieldVals)
 			{
 				var field = ViewModel.ModuleModel.Fields.FirstOrDefault(x => x.Identifier == fieldVal.Key);

@@ -106,10 +106,14 @@ namespace KnowYourCustomer.Views.Modular
                     : await _formDataBusiness.GetData(formDataGetDataModel);
 
                 // On a null or failed response the whole of Init runs again, including the button
-                // text and the cache lookup. There is no delay and no limit on how many times it
-                // retries.
+                // text and the cache lookup, once the user has closed the error: a null response
+                // has had its error shown by the call, a failed one shows the server's messages.
                 if (responseModel == null || responseModel.ReturnCode != ReturnCodes.Success)
                 {
+                    if (responseModel != null)
+                    {
+                        await NotifyHelper.TryNotifyError(details: responseModel.Messages);
+                    }
                     await Init();
                     return;
                 }
@@ -128,7 +132,7 @@ namespace KnowYourCustomer.Views.Modular
             var alwaysOptionalList = ModuleHelper.CurrentMobileConfigDto.CasePropertyValidations.Where(x => x.ActionType == ModuleModelCasePropertyValidationActionType.AlwaysOptional).SelectMany(x => x.Sources).ToList();
             // Fields targeted by any visibility rule start hidden (see below). The rules then
             // decide whether to show them.
-            var optionallyTargets = ModuleHelper.CurrentMobileConfigDto.CasePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideTarget).SelectMany(x => x.Targets).ToList();
+            var optionallyTargets = ModuleHelper.CurrentMobileConfigDto.CasePropertyRules.Where(x => x.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideTarget && x.Targets != null).SelectMany(x => x.Targets).ToList();
             // Sources of a forbidden-combination check become required, except those that are
             // always optional.
             var mandatoryConditionTargets = ModuleHelper.CurrentMobileConfigDto.CasePropertyValidations.Where(x => x.ActionType == ModuleModelCasePropertyValidationActionType.ExpectAtLeastOneFieldHasGivenValue).SelectMany(x => x.Sources).Where(x => alwaysOptionalList.All(y => !y.EqualsIngoreCase(x))).ToList();
@@ -640,7 +644,7 @@ namespace KnowYourCustomer.Views.Modular
             base.ProcessCasePropertyRule(rule);
 
             var controls = new List<MyValidationEntryBase>();
-            if (rule.Targets.Count > 0)
+            if (rule.Targets?.Count > 0)
             {
                 controls = _controls.Where(x => rule.Targets.Contains(x.FieldModel.Identifier)).ToList();
             }

@@ -230,7 +230,7 @@ namespace KnowYourCustomer.Views.Modular
                             AccessCode = ViewModel.AccessCode,
                             QualityCheckModel = qualityCheckModel,
                             Documents = ViewModel.ModuleModel.Documents,
-                            NeedSign = ViewModel.ModuleModel.Config.NeedSign,
+                            NeedSign = ViewModel.ModuleModel.Config?.NeedSign ?? true,
                             CustomerIdentifier = App.MyConfig.CustomerIdentifier,
                             SpecialFields = ViewModel.ModuleModel.SpecialFields,
                             StepId = ModuleHelper.CurrentCaseStepId,

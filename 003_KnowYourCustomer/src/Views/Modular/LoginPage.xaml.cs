@@ -46,7 +46,7 @@ namespace KnowYourCustomer.Views.Modular {
 
                 StackLayoutAccessCode.Children.Clear();
 
-                foreach (var c in input) {
+                foreach (var c in accessCode) {
                     StackLayoutAccessCode.Children.Add(new Xamarin.Forms.ContentView {
                         Content = new Xamarin.Forms.Label {
                             Margin = 0,
@@ -59,7 +59,7 @@ namespace KnowYourCustomer.Views.Modular {
                 }
 
                 // Pads up to six slots with dots, e.g. "AB1" shows three labels and three dots.
-                // The count comes from the cleaned code, while the labels come from the raw input.
+                // Both the labels and the count come from the cleaned code.
                 for (var i = 0; i < length - accessCode.Length; i++) {
                     StackLayoutAccessCode.Children.Add(new Xamarin.Forms.ContentView {
                         Content = new Views.Control.MyCircleView() {

@@ -91,11 +91,13 @@ namespace KnowYourCustomer.Views.Modular
                     // NOTE: Check Geo Permission first
                     if (!await PermissionHelper.ProcessLocationEnabled())
                     {
+                        LoginInitPerforming = false;
                         return;
                     }
 
                     if (!await PermissionHelper.ProcessAll())
                     {
+                        LoginInitPerforming = false;
                         return;
                     }
 
@@ -209,9 +211,9 @@ namespace KnowYourCustomer.Views.Modular
                         Language = TranslateExtension.GetTranlationLanguage()
                     });
 
-                    // Any response with Success == false is forced into the error branch below,
-                    // even when the service sent no error type.
-                    if (loginResponse != null && loginResponse.Success == false)
+                    // Any response with Success == false goes to the error branch below; one that
+                    // sent no error type shows the generic login error.
+                    if (loginResponse != null && loginResponse.Success == false && loginResponse.LoginErrorType == null)
                     {
                         loginResponse.LoginErrorType = IdentityLoginResponseErrorType.Undefined;
                     }

@@ -145,6 +145,7 @@ namespace KnowYourCustomer.Views.Modular
                     bool res = await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null);
                     if (!res)
                     {
+                        this.ProcessEnd(sender, false);
                         return;
                     }
                     // The user agreed to go on without location, so the quality check is built
@@ -243,6 +244,8 @@ namespace KnowYourCustomer.Views.Modular
                     bool? isLocationAuthorized = await PermissionHelper.CheckLocation();
                     if (!isLocationAuthorized.HasValue)
                     {
+                        this.IdentityVerifyAnimationHide();
+                        App.NavigationEnable();
                         this.ProcessEnd(sender, false);
                         return;
                     }
@@ -251,6 +254,9 @@ namespace KnowYourCustomer.Views.Modular
                         bool res = await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null);
                         if (!res)
                         {
+                            this.IdentityVerifyAnimationHide();
+                            App.NavigationEnable();
+                            this.ProcessEnd(sender, false);
                             return;
                         }
                         locationEnabled = false;

@@ -129,7 +129,7 @@ namespace KnowYourCustomer.Views.Modular.Zallenor
                 }
 
                 StackLayoutAccessCode.Children.Clear();
-                foreach (var character in input)
+                foreach (var character in cleanedInput)
                 {
                     StackLayoutAccessCode.Children.Add(
                         new ContentView
