@@ -2,6 +2,7 @@ using System.Linq;
 using KnowYourCustomer.Helpers;
 using KnowYourCustomer.Views.Modal;
 using KnowYourCustomer.Views.Modular;
+using TALNEVEX.Mobile.Modules;
 using Xamarin.Forms;
 using Xunit;
 using static KnowYourCustomer.Tests.FormDataTests;
@@ -56,6 +57,16 @@ namespace KnowYourCustomer.Tests
                 new[] { ("TaxOptOut", "True"), ("TaxFullName", ""), ("TaxCountry", ""), ("UsPerson", ""), ("Tin", "") },
                 app.Server.Store.Case("DOCS01").DocumentValues["TAX"].Select(x => (x.Key, x.Value)));
             Assert.Equal("TaxOptOut", ModuleHelper.CurrentModuleSharedInfoModel.DocumentFieldsDic["TAX"].Single().Identifier);
+        }
+
+        [Fact]
+        public void AFormTheServerCannotSend_ShowsItsMessage_AndLoadsWhenTheUserClosesIt()
+        {
+            using var app = AppDriver.Start();
+            LogInWhileTheServerLacks<FormDataDocumentPage, FormDataDocumentModuleModel>(app, app.Server.Store.Data.FormDataDocuments, "tax_form", "DOCS01");
+
+            Assert.EndsWith("This journey has no form for a document.", app.Phone.Dialogs.Single().Message);
+            Assert.Contains(app.Phone.FindAll<Label>(), x => x.Text == "If you are a US person, we also need your tax identification number.");
         }
 
         private static AppDriver Open()

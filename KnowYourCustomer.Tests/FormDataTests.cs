@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using Common.XamarinForms.Platform;
 using KnowYourCustomer.Infrastructure.AppResources.Countries;
@@ -5,6 +8,7 @@ using KnowYourCustomer.ViewModels.Control;
 using KnowYourCustomer.Views.Control;
 using KnowYourCustomer.Views.Modal;
 using KnowYourCustomer.Views.Modular;
+using TALNEVEX.Mobile.Modules;
 using Xamarin.Forms;
 using Xunit;
 
@@ -22,17 +26,20 @@ namespace KnowYourCustomer.Tests
             using var app = Open();
 
             FillIn(app, isPep: true);
+            // A stray letter in the amount is taken back, and the amount stays valid.
+            app.Fill("AnnualIncome", "50000.00x");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
 
             // IsPep "True" enables the information module on the PEP rules.
             app.WaitForPage<InformationPage>();
+            // PepFamily, shown by IsPep "True" and left unanswered, goes empty.
             var c = app.Server.Store.Case("FORMS1");
             var expected = new[]
             {
                 ("FullName", "Jane Doe"), ("ContactEmail", "jane@example.com"), ("DateOfBirth", "01/02/1990"),
                 ("Postcode", "AB12CD"), ("PassportNumber", "P1234"), ("NationalIdNumber", ""), ("Dependants", "2"),
                 ("AnnualIncome", "50000.00"), ("CountryOfResidence", "FRA"), ("Nationality", "FRA"),
-                ("ConfirmAccurate", "True"), ("NoMarketing", "True"), ("IsPep", "True"), ("PepPosition", "Minister"),
+                ("ConfirmAccurate", "True"), ("NoMarketing", "True"), ("IsPep", "True"), ("PepPosition", "Minister"), ("PepFamily", ""),
                 ("Employment", "Employed"), ("EmployerName", "Acme"), ("IncomeSource", "Salary"),
                 ("Interests", "Savings account"), ("CustomerSegment", "Retail"),
             };
@@ -107,6 +114,7 @@ namespace KnowYourCustomer.Tests
             using var app = Open();
             Assert.False(Field(app, "EmployerName").IsVisible);
             Assert.False(Field(app, "PepPosition").IsVisible);
+            Assert.Equal(new[] { "Not stated" }, Options(app, "IncomeSource"));
 
             Choose(app, "Employment", "Employed");
             app.Fill("EmployerName", "Acme");
@@ -127,6 +135,16 @@ namespace KnowYourCustomer.Tests
             Choose(app, "Employment", "Student");
             app.Phone.Click(app.Find<Button>("ButtonNext"));
             app.WaitForPage<InformationPage>();
+        }
+
+        [Fact]
+        public void AFormTheServerCannotSend_ShowsItsMessage_AndLoadsWhenTheUserClosesIt()
+        {
+            using var app = AppDriver.Start();
+            LogInWhileTheServerLacks<FormDataPage, List<FormDataFieldModel>>(app, app.Server.Store.Data.FormGroups, "ALLTYPES", "FORMS1");
+
+            Assert.EndsWith("There is no form group 'ALLTYPES'.", app.Phone.Dialogs.Single().Message);
+            Assert.Contains(app.Phone.FindAll<MyValidationEntryBase>(), x => x.FieldModel?.Identifier == "FullName");
         }
 
         [Fact]
@@ -158,6 +176,24 @@ namespace KnowYourCustomer.Tests
             {
                 ClearCountryCache();
             }
+        }
+
+        /// <summary>
+        /// Logs in while the server lacks the page's data under the key; it has it again once the
+        /// user closes the first error. Waits for the page, or ten seconds.
+        /// </summary>
+        internal static void LogInWhileTheServerLacks<TPage, T>(AppDriver app, IDictionary<string, T> data, string key, string accessCode)
+        {
+            var value = data[key];
+            data.Remove(key);
+            app.Phone.Responder = dialog =>
+            {
+                data[key] = value;
+                dialog.Dismiss();
+            };
+            var clock = Stopwatch.StartNew();
+            app.LogIn(accessCode);
+            app.WaitFor(() => app.Page is TPage || clock.Elapsed > TimeSpan.FromSeconds(10));
         }
 
         private static AppDriver Open()

@@ -4,6 +4,7 @@ using Common.XamarinForms.Platform;
 using KnowYourCustomer.Views.Control;
 using KnowYourCustomer.Views.Modal;
 using KnowYourCustomer.Views.Modular;
+using TALNEVEX.Mobile.Modules;
 using UglyToad.PdfPig;
 using Xamarin.Forms;
 using Xunit;
@@ -20,13 +21,7 @@ namespace KnowYourCustomer.Tests
         public void UserAgreesToTheDocuments_PreviewsOne_AndSubmits()
         {
             using var app = AppDriver.Start();
-            app.LogIn("DOCS01");
-            app.WaitForPage<FormDataDocumentPage>();
-            app.Fill("TaxFullName", "Jane Doe");
-            PickCountry(app, "TaxCountry", "Ger", "Germany");
-            app.Phone.Click(app.Find<Button>("ButtonNext"));
-
-            app.WaitForPage<FormDocumentPage>();
+            ToDocuments(app);
             Assert.Contains(app.Phone.FindAll<Label>(), x => x.Text == "Please read and agree to each document.");
             Assert.Equal("By agreeing you sign these documents electronically.", app.Find<Label>("LabelTermAndCondtion").Text);
             var next = app.Find<Button>("ButtonNext");
@@ -56,6 +51,36 @@ namespace KnowYourCustomer.Tests
             Assert.All(c.Pdfs, x => Assert.True(x.NeedSign && x.StepName == "Your documents" && x.CaseStepId == 2));
             Assert.Contains("Customer: Jane Doe", PdfText(File.ReadAllBytes(c.Pdfs[1].Path)));
             Assert.False(File.Exists(path));
+        }
+
+        [Fact]
+        public void AStepWithoutConfig_StillSubmitsItsDocumentsForSigning()
+        {
+            using var app = AppDriver.Start();
+            app.Server.Store.Data.Customers["TALNEVEX"].Journeys["documents"].Modules.OfType<FormDocumentModuleModel>().Single().Config = null;
+            ToDocuments(app);
+            foreach (var agreeSwitch in app.Phone.FindAll<MySwitchWithView>())
+            {
+                app.Phone.Tap(Box(agreeSwitch));
+            }
+
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+
+            app.WaitForPage<FinishPage>();
+            Assert.All(app.Server.Store.Case("DOCS01").Pdfs, x => Assert.True(x.NeedSign));
+        }
+
+        /// <summary>
+        /// DOCS01: the tax form filled in for Jane Doe of Germany, then on to the documents.
+        /// </summary>
+        private static void ToDocuments(AppDriver app)
+        {
+            app.LogIn("DOCS01");
+            app.WaitForPage<FormDataDocumentPage>();
+            app.Fill("TaxFullName", "Jane Doe");
+            PickCountry(app, "TaxCountry", "Ger", "Germany");
+            app.Phone.Click(app.Find<Button>("ButtonNext"));
+            app.WaitForPage<FormDocumentPage>();
         }
 
         private static View Box(MySwitchWithView agreeSwitch)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TALNEVEX.Mobile.Modules;
 using Xunit;
 
@@ -23,6 +24,22 @@ namespace KnowYourCustomer.Tests
             Assert.Equal("Proof of Address", module.Title);
             Assert.Equal("given", module.Description);
             Assert.Equal("Passport", module.Text);
+        }
+
+        [Fact]
+        public void FinishModule_Localize_FillsTheProgressTextsThatHaveAKey()
+        {
+            var module = new FinishModuleModel
+            {
+                Progressing = new FinishModuleThankYouModel
+                {
+                    Texts = new List<FinishModuleTextModel> { new FinishModuleTextModel { TextKey = "StatusDenied" }, new FinishModuleTextModel { Text = "given" } },
+                },
+            };
+
+            module.Localize("fr");
+
+            Assert.Equal(new[] { "Denied", "given" }, module.Progressing.Texts.Select(x => x.Text));
         }
 
         [Fact]
