@@ -144,7 +144,7 @@ namespace KnowYourCustomer.Tests
         /// <summary>
         /// Switches the terms on: the finish page's Switch, or the finish-document page's MySwitch.
         /// </summary>
-        internal static void Agree(AppDriver app)
+        private static void Agree(AppDriver app)
         {
             var box = app.Phone.FindAll<MySwitch>().SingleOrDefault();
             if (box != null)
