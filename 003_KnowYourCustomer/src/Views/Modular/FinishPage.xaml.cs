@@ -239,7 +239,6 @@ namespace KnowYourCustomer.Views.Modular
                             {
                                 var dataPart = 0.15;
                                 var photoPart = 0.8;
-                                var anotherPart = 1 - photoPart - dataPart;
 
                                 //load data
 
