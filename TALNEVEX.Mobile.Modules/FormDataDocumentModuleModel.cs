@@ -47,7 +47,7 @@ namespace TALNEVEX.Mobile.Modules
             string optOut = null,
             IList<string> saveFieldIdentifiers = null,
             IList<FormDataFieldModel> fields = null,
-            IList < FormDataDocumentConfigHelpModel > fieldModels = null)
+            IList < FormDataDocumentConfigHelpModel > fieldHelpModels = null)
         {
             // NeedSign defaults to true through the parameter.
             return new FormDataDocumentModuleModel()
@@ -62,7 +62,7 @@ namespace TALNEVEX.Mobile.Modules
                 OptOutField = optOut,
                 SaveFieldIdentifiers = saveFieldIdentifiers,
                 Fields = fields,
-                FieldHelpModels = fieldModels
+                FieldHelpModels = fieldHelpModels
             };
         }
     }

@@ -42,8 +42,8 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         }
 
         /// <summary>
-        /// Photo-ID step that accepts a passport or a driving licence. OCR is enabled only on this
-        /// main variant.
+        /// Photo-ID step that accepts a passport or a driving licence. The identification is verified
+        /// immediately only on this main variant.
         /// </summary>
         public static DocumentUploadModuleModel GenerateProofOfIdentityModule(string title = "Proof of Identity", string descriptiveText = null)
         {
@@ -53,7 +53,7 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         }
 
         /// <summary>
-        /// Additional photo-ID step. OCR is turned off, and no accepted-document list is set.
+        /// Additional photo-ID step. It is not verified immediately, and no accepted-document list is set.
         /// </summary>
         public static DocumentUploadModuleModel GenerateAdditionalProofOfIdentityModule(string title = "Proof of Identity", string descriptiveText = null)
         {
@@ -78,8 +78,8 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         }
 
         /// <summary>
-        /// Shared builder for the main and additional proof-of-address steps. Only the main step
-        /// enables the back camera.
+        /// Shared builder for the main and additional proof-of-address steps. Both get the same
+        /// capture settings.
         /// </summary>
         private static DocumentUploadModuleModel GenerateProofOfAddressModule(bool isAdditionalModule, string title, string descriptiveHtml)
         {
@@ -93,8 +93,8 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         }
 
         /// <summary>
-        /// Photo-ID capture uses the front camera or gallery but never the back camera. OCR runs
-        /// only when isAdditionalModule is false.
+        /// Photo-ID capture allows the camera and the gallery. The identification is verified
+        /// immediately only when isAdditionalModule is false.
         /// </summary>
         private static DocumentUploadModuleModel GenerateProofOfIdentityModule(bool isAdditionalModule, string title, string descriptiveHtml)
         {
@@ -126,8 +126,8 @@ namespace TALNEVEX.Mobile.Modules.Helpers
         }
 
         /// <summary>
-        /// Key-based photo-ID step. It uses the same camera, gallery and OCR settings as the main
-        /// text-based step.
+        /// Key-based photo-ID step. It uses the same camera, gallery and verification settings as the
+        /// main text-based step.
         /// </summary>
         public static DocumentUploadModuleModel KeyGenerateProofOfIdentityModule()
         {
