@@ -1,7 +1,7 @@
 // Stand-in for the Android head's main activity: it starts the headless platform (stubs/Platform),
 // hands the app its config through App.MyConfigStr, creates App and runs it until standard input
 // closes, printing each page shown, the description its view model receives, and each alert with
-// the answer given. The config is 003_KnowYourCustomer/MyConfig.json unless a path is given.
+// the answer given. The config is KnowYourCustomer/MyConfig.json unless a path is given.
 using System;
 using System.ComponentModel;
 using System.IO;
