@@ -175,7 +175,7 @@ namespace KnowYourCustomer
         var mainNavigation = Current.MainPage.Navigation;
         // A page shown modally is closed with a modal pop; any other page goes back one wizard
         // step.
-        if (mainNavigation.ModalStack.Any(x => x == (Page)currentPage))
+        if (mainNavigation.ModalStack.Any(x => x == currentPage))
         {
           await mainNavigation.PopModalAsync();
         }

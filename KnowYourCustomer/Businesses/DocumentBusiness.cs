@@ -20,12 +20,12 @@ namespace KnowYourCustomer.Businesses
 
         public async Task<BaseResponseModel> Submit(byte[] bytes, DocumentSubmitModel model)
         {
-            return await FilePost<BaseResponseModel>(model.AccessCode, "document", "submit", model.Guid, bytes, model, model.IsVideo ? 600 : 360);
+            return await FilePost<BaseResponseModel>(model.AccessCode, "document", "submit", model.Guid, bytes, model, model.IsVideo ? WebApiHelper.TimeoutVideo : WebApiHelper.TimeoutFile);
         }
 
         public async Task<BaseResponseModel> IdentityUploadAndVerifyAndSubmit(byte[] bytes, DocumentIdentityUploadAndVerifyModel model)
         {
-            return await FilePost<BaseResponseModel>(model.AccessCode, "document", "identity-upload-and-verify-and-submit", model.Guid, bytes, model, 360);
+            return await FilePost<BaseResponseModel>(model.AccessCode, "document", "identity-upload-and-verify-and-submit", model.Guid, bytes, model, WebApiHelper.TimeoutFile);
         }
 
         public async Task<BaseResponseModel> Finish(DocumentFinishModel model)

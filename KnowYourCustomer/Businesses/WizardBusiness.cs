@@ -23,7 +23,7 @@ namespace KnowYourCustomer.Businesses
 
             if (isVideo)
             {
-                fileName = $"{fileName}.{"MP4"}";
+                fileName = $"{fileName}.{ConstantHelper.VideoExtension}";
             }
 
             return await FileGetStream(fileName);
@@ -70,7 +70,7 @@ namespace KnowYourCustomer.Businesses
                 DateOfBirth = birthDate
             };
 
-            return await FilePost<BaseResponseModel>(accessCode, "document", "identity-upload-and-verify", guid, bytes, model, 360);
+            return await FilePost<BaseResponseModel>(accessCode, "document", "identity-upload-and-verify", guid, bytes, model, WebApiHelper.TimeoutFile);
         }
 
         public async Task<string> InfoPhotoStatusGet(string accessCode, string type)

@@ -254,8 +254,8 @@ namespace KnowYourCustomer.Helpers
             // The filtered order must match ModulePrevious and InitProgressHeader, otherwise
             // back/next and the progress header would disagree. A null return means there is no
             // further module, which Next treats as the end of the journey.
-            var temp = model.MobileConfigDto.Modules.Where(x => !_processDocumentsInFinish || !FinishPageIncludeModules.Contains(x.ModuleType)).Where(x => x.ModuleType != ModuleType.Error).ToList();
-            var modules = FilterModulesWithCaseProperties(temp, CurrentModuleSharedInfoModel.CasePropertiesDic, _current.MobileConfigDto.CasePropertyRules).ToList();
+            var navigableModules = model.MobileConfigDto.Modules.Where(x => !_processDocumentsInFinish || !FinishPageIncludeModules.Contains(x.ModuleType)).Where(x => x.ModuleType != ModuleType.Error).ToList();
+            var modules = FilterModulesWithCaseProperties(navigableModules, CurrentModuleSharedInfoModel.CasePropertiesDic, _current.MobileConfigDto.CasePropertyRules).ToList();
             for (int i = 0; i < modules.Count; i++)
             {
                 if (modules[i].ModuleIdentifier.EqualsIngoreCase(type))
@@ -275,8 +275,8 @@ namespace KnowYourCustomer.Helpers
 
         private static ModuleModel ModulePrevious(this IdentityLoginResponseModel model, string type)
         {
-            var temp = model.MobileConfigDto.Modules.Where(x => !_processDocumentsInFinish || !FinishPageIncludeModules.Contains(x.ModuleType)).Where(x => x.ModuleType != ModuleType.Error).ToList();
-            var modules = FilterModulesWithCaseProperties(temp, CurrentModuleSharedInfoModel.CasePropertiesDic, _current.MobileConfigDto.CasePropertyRules).ToList();
+            var navigableModules = model.MobileConfigDto.Modules.Where(x => !_processDocumentsInFinish || !FinishPageIncludeModules.Contains(x.ModuleType)).Where(x => x.ModuleType != ModuleType.Error).ToList();
+            var modules = FilterModulesWithCaseProperties(navigableModules, CurrentModuleSharedInfoModel.CasePropertiesDic, _current.MobileConfigDto.CasePropertyRules).ToList();
             for (int i = 0; i < modules.Count; i++)
             {
                 if (modules[i].ModuleIdentifier.EqualsIngoreCase(type))
@@ -319,8 +319,7 @@ namespace KnowYourCustomer.Helpers
                     CustomerId = _current.CustomerId,
                     TransactionId = _current.TransactionId,
                 };
-                var dataModel2 = dataModel.To();
-                await business.InfoDataSave(dataModel2, CurrentAccessCode);
+                await business.InfoDataSave(dataModel.To(), CurrentAccessCode);
             }
 
             var nextModule = await ModuleNext(_current, previous);
@@ -523,8 +522,7 @@ namespace KnowYourCustomer.Helpers
                     {
                         try
                         {
-                            var t = new IdentityBusiness();
-                            await t.UpdateStatus(statusModel);
+                            await new IdentityBusiness().UpdateStatus(statusModel);
                         }
                         catch (Exception e)
                         {
@@ -829,8 +827,8 @@ namespace KnowYourCustomer.Helpers
             all = new List<int>();
             int res = 0;
             int current = 0;
-            var temp = _current.MobileConfigDto.Modules.Where(x => x.ModuleType != ModuleType.Error && x.ModuleType != ModuleType.Status && !(_processDocumentsInFinish && FinishPageIncludeModules.Contains(x.ModuleType))).ToList();
-            foreach (var item in FilterModulesWithCaseProperties(temp, CurrentModuleSharedInfoModel.CasePropertiesDic, _current.MobileConfigDto.CasePropertyRules).ToList())
+            var progressModules = _current.MobileConfigDto.Modules.Where(x => x.ModuleType != ModuleType.Error && x.ModuleType != ModuleType.Status && !(_processDocumentsInFinish && FinishPageIncludeModules.Contains(x.ModuleType))).ToList();
+            foreach (var item in FilterModulesWithCaseProperties(progressModules, CurrentModuleSharedInfoModel.CasePropertiesDic, _current.MobileConfigDto.CasePropertyRules).ToList())
             {
                 current++;
 
@@ -863,31 +861,31 @@ namespace KnowYourCustomer.Helpers
             List<ModuleModel> res = new List<ModuleModel>();
             foreach (var module in modules)
             {
-                var rules2 = rules.Where(x => x.Targets.Contains(module.ModuleIdentifier) || x.Targets.Contains(module.Title)).ToList();
-                if (rules2.Count > 0)
+                var moduleRules = rules.Where(x => x.Targets.Contains(module.ModuleIdentifier) || x.Targets.Contains(module.Title)).ToList();
+                if (moduleRules.Count > 0)
                 {
                     // Within one rule the first matching action detail decides. When several rules
                     // target the same module, the last rule with a match wins, because add is
                     // overwritten.
                     bool add = false;
-                    foreach (var rule2 in rules2)
+                    foreach (var rule in moduleRules)
                     {
-                        foreach (var pair in rule2.ActionDetails)
+                        foreach (var pair in rule.ActionDetails)
                         {
                             var actions = pair.Key.ToStringArray("||||");
                             // A key with a different number of parts than the rule's sources never
                             // matches.
-                            bool equal = actions.Length == rule2.Sources.Count;
+                            bool equal = actions.Length == rule.Sources.Count;
                             if (equal)
                             {
-                                for (int i = 0; i < rule2.Sources.Count; i++)
+                                for (int i = 0; i < rule.Sources.Count; i++)
                                 {
-                                    var k = rule2.Sources[i];
-                                    var val = actions[i];
+                                    var propertyName = rule.Sources[i];
+                                    var expectedValue = actions[i];
                                     // "*" matches any value, including a missing property.
-                                    if (val != "*")
+                                    if (expectedValue != "*")
                                     {
-                                        if (!casePropertyDic.ContainsKey(k) || !casePropertyDic[k].EqualsIngoreCase(val))
+                                        if (!casePropertyDic.ContainsKey(propertyName) || !casePropertyDic[propertyName].EqualsIngoreCase(expectedValue))
                                         {
                                             equal = false;
                                         }
@@ -897,10 +895,9 @@ namespace KnowYourCustomer.Helpers
 
                             if (equal)
                             {
-                                if (rule2.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideModule)
+                                if (rule.ActionType == ModuleModelCasePropertyRuleActionType.ShowHideModule)
                                 {
-                                    bool.TryParse(pair.Value, out var add2);
-                                    add = add2;
+                                    bool.TryParse(pair.Value, out add);
                                 }
 
                                 break;
@@ -932,11 +929,11 @@ namespace KnowYourCustomer.Helpers
             return false;
         }
 
-        public static void AutoCropingSet(string type, bool val)
+        public static void AutoCropingSet(string type, bool autoCrop)
         {
             if (ModuleFind(_current, type) is DocumentUploadModuleModel module)
             {
-                module.Config.AutoCrop = val;
+                module.Config.AutoCrop = autoCrop;
             }
         }
 
@@ -1279,7 +1276,7 @@ namespace KnowYourCustomer.Helpers
                             if (model.IsVideo)
                             {
                                 // Video is uploaded from the .MP4 file beside the stored path.
-                                model.FileName = $"{filePath}.MP4";
+                                model.FileName = $"{filePath}.{ConstantHelper.VideoExtension}";
                                 filePath = wizardBusiness.FilePathGet(model.FileName);
                             }
 

@@ -99,12 +99,11 @@ namespace KnowYourCustomer.Infrastructure
                 return "";
             }
 
-            var resourceManager = ResourceManager;
-            var value = resourceManager.GetString(Text, _currentCultureInfo ?? _ci);
+            var value = ResourceManager.GetString(Text, _currentCultureInfo ?? _ci);
             if (string.IsNullOrWhiteSpace(value))
             {
                 //Default value
-                value = resourceManager.GetString(Text, CultureInfoDefault);
+                value = ResourceManager.GetString(Text, CultureInfoDefault);
             }
             return value;
         }
@@ -114,12 +113,11 @@ namespace KnowYourCustomer.Infrastructure
         /// </summary>
         public static string Translate(string key)
         {
-            var resourceManager = ResourceManager;
-            var value = resourceManager.GetString(key, _currentCultureInfo ?? _ci);
+            var value = ResourceManager.GetString(key, _currentCultureInfo ?? _ci);
             if (string.IsNullOrWhiteSpace(value))
             {
                 //Default value
-                value = resourceManager.GetString(key, CultureInfoDefault);
+                value = ResourceManager.GetString(key, CultureInfoDefault);
             }
             return value;
         }

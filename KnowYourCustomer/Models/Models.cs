@@ -127,33 +127,33 @@ namespace KnowYourCustomer.Models
 
         public string DocumentGet(string type)
         {
-            var obj = Documents
+            var entry = Documents
                 .FirstOrDefault(x => x.Key.EqualsIngoreCase(type));
-            if (!string.IsNullOrEmpty(obj.Value))
+            if (!string.IsNullOrEmpty(entry.Value))
             {
-                return obj.Value;
+                return entry.Value;
             }
 
             return null;
         }
 
-        public void DocumentSave(string type, string val)
+        public void DocumentSave(string type, string fileName)
         {
             // Empty types or values are ignored, so a document cannot be cleared through this
             // method.
-            if (string.IsNullOrEmpty(type) || string.IsNullOrEmpty(val))
+            if (string.IsNullOrEmpty(type) || string.IsNullOrEmpty(fileName))
                 return;
 
-            var obj = Documents
+            var entry = Documents
                 .FirstOrDefault(x => x.Key.EqualsIngoreCase(type));
             // A default pair has a null key, which means no match was found and nothing is
             // removed.
-            if (!string.IsNullOrEmpty(obj.Key))
+            if (!string.IsNullOrEmpty(entry.Key))
             {
-                Documents.Remove(obj);
+                Documents.Remove(entry);
             }
 
-            Documents.Add(new KeyValuePair<string, string>(type, val));
+            Documents.Add(new KeyValuePair<string, string>(type, fileName));
         }
 
         public DocumentCreatePackageModel To(QualityCheckModel qualityCheckModel)
@@ -165,9 +165,9 @@ namespace KnowYourCustomer.Models
                 AccountID = AccountId,
                 AddressLine1 = AddressLine1 ?? string.Empty,
                 AddressLine2 = AddressLine2 ?? string.Empty,
-                Birthdate_Year = Convert.ToInt32(Birthday.Year),
-                Birthdate_Month = Convert.ToInt32(Birthday.Month),
-                Birthdate_Day = Convert.ToInt32(Birthday.Day),
+                Birthdate_Year = Birthday.Year,
+                Birthdate_Month = Birthday.Month,
+                Birthdate_Day = Birthday.Day,
                 Cellphone = Cellphone,
                 City = City ?? string.Empty,
                 CountryISO = Country,

@@ -23,17 +23,17 @@ namespace KnowYourCustomer.Infrastructure.Behaviors
 
         protected override void OnAttachedTo(MyValidationEntry control)
         {
-            control.MyEntryText.Unfocused += OnEntryTextChanged;
+            control.MyEntryText.Unfocused += OnEntryUnfocused;
             base.OnAttachedTo(control);
         }
 
         protected override void OnDetachingFrom(MyValidationEntry control)
         {
-            control.MyEntryText.Unfocused -= OnEntryTextChanged;
+            control.MyEntryText.Unfocused -= OnEntryUnfocused;
             base.OnDetachingFrom(control);
         }
 
-        private async void OnEntryTextChanged(object sender, EventArgs args)
+        private async void OnEntryUnfocused(object sender, EventArgs args)
         {
             var entry = (Entry)sender;
             var value = entry.Text;
@@ -86,7 +86,7 @@ namespace KnowYourCustomer.Infrastructure.Behaviors
                 return;
             }
 
-            OnEntryTextChanged(sender, null);
+            OnEntryUnfocused(sender, null);
         }
     }
 }

@@ -177,7 +177,7 @@ namespace KnowYourCustomer.ViewModels.Modal
                     {
                         // Only the selfie step skips the confirm screen on this platform; other
                         // documents still wait for Use.
-                        if (_model.ModuleIdentifier == "selfie")
+                        if (_model.ModuleIdentifier == ModuleHelper.TypeSelfie)
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {

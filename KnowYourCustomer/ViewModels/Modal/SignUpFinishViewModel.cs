@@ -32,7 +32,7 @@ namespace KnowYourCustomer.ViewModels.Modal
             Subtitle = finishModuleModel.ThankYou?.TitleSub;
             RetryCommand = new Command(() => Process());
             // A timeout of zero or less falls back to 120 seconds.
-            _timeoutSeconds = finishModuleModel.TimeoutSeconds > 0 ? finishModuleModel.TimeoutSeconds : 120;
+            _timeoutSeconds = finishModuleModel.TimeoutSeconds > 0 ? finishModuleModel.TimeoutSeconds : ConstantHelper.DefaultTimeoutSeconds;
             IsBusy = true;
         }
 

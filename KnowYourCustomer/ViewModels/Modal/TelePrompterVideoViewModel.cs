@@ -191,7 +191,7 @@ namespace KnowYourCustomer.ViewModels.Modal
                     if (ShowProgress)
                     {
                         // For example, 15 seconds into a 60 second limit gives a progress of 0.25.
-                        Progress = 1 * _recordSeconds / _model.VideoConfig.LimitSeconds;
+                        Progress = _recordSeconds / _model.VideoConfig.LimitSeconds;
                     }
 
                     if (ShowProgress && _recordSeconds >= _model.VideoConfig.LimitSeconds)

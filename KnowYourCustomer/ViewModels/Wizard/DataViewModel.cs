@@ -182,7 +182,7 @@ namespace KnowYourCustomer.ViewModels.Wizard
                 StateProvince = model.province,
                 Email = model.email,
                 Birthday = model.birthdate_Year > 0 && model.birthdate_Month > 0 && model.birthdate_Day > 0
-                                ? new DateTime(model.birthdate_Year, model.birthdate_Month, (int)model.birthdate_Day)
+                                ? new DateTime(model.birthdate_Year, model.birthdate_Month, model.birthdate_Day)
                                 : new DateTime(1900, 1, 1),
                 Nationality = ProcessIso(model.nationalityISO),
                 AccountId = model.accountID,

@@ -375,7 +375,7 @@ namespace KnowYourCustomer.Views.Control
 
                     // The video file shares the base name with photos for this page type but uses
                     // an MP4 extension.
-                    string file = $"{FileNameConcate()}.{"MP4"}";
+                    string file = $"{FileNameConcate()}.{ConstantHelper.VideoExtension}";
                     string field = WizardBusiness.FilePathGet(file);
 
                     TelePrompterVideoPage videoPage =

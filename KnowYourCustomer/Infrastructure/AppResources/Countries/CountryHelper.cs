@@ -55,10 +55,10 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
             // Runs once per app domain. If the meta resource is missing or malformed, the error is
             // logged and an empty Meta is used, so the alpha-2/alpha-3 conversions simply return
             // their input.
-            var a = typeof(CountryHelper).GetTypeInfo().Assembly;
+            var assembly = typeof(CountryHelper).GetTypeInfo().Assembly;
             try
             {
-                using (Stream stream = a.GetManifestResourceStream(Concate("_meta")))
+                using (Stream stream = assembly.GetManifestResourceStream(Concate("_meta")))
                 using (StreamReader reader = new StreamReader(stream))
                 {
                     MetaObject = new XmlSerializer(typeof(Meta)).Deserialize(reader) as Meta;
@@ -146,14 +146,14 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
                 {
                     return _cache.Value.Value;
                 }
-                var a = typeof(CountryHelper).GetTypeInfo().Assembly;
+                var assembly = typeof(CountryHelper).GetTypeInfo().Assembly;
                 List<Territory> list = new List<Territory>();
                 Stream stream = null;
                 try
                 {
                     if (!string.IsNullOrEmpty(culture))
                     {
-                        stream = a.GetManifestResourceStream(Concate(culture));
+                        stream = assembly.GetManifestResourceStream(Concate(culture));
                     }
                 }
                 catch (Exception ex)
@@ -167,21 +167,21 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
                     {
                         try
                         {
-                            stream = a.GetManifestResourceStream(Concate(info.Value.Key));
+                            stream = assembly.GetManifestResourceStream(Concate(info.Value.Key));
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            LogHelper.LogError(ex2);
+                            LogHelper.LogError(ex);
                         }
                         if (stream == null)
                         {
                             try
                             {
-                                stream = a.GetManifestResourceStream(Concate(info.Value.Value));
+                                stream = assembly.GetManifestResourceStream(Concate(info.Value.Value));
                             }
-                            catch (Exception ex3)
+                            catch (Exception ex)
                             {
-                                LogHelper.LogError(ex3);
+                                LogHelper.LogError(ex);
                             }
                         }
                     }
@@ -199,9 +199,9 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
                         }
                     }
                 }
-                catch (Exception ex4)
+                catch (Exception ex)
                 {
-                    LogHelper.LogError(ex4);
+                    LogHelper.LogError(ex);
                 }
                 var dictionary = new Dictionary<string, Territory>();
                 IList<Territory> items;
@@ -264,18 +264,18 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
             {
                 if (!isNationality || AllowedListCountry.Contains(item.Key))
                 {
-                    string alpha = null;
+                    string name = null;
                     if (isNationality)
                     {
-                        alpha = item.Value.Nationality;
+                        name = item.Value.Nationality;
                     }
-                    if (string.IsNullOrEmpty(alpha))
+                    if (string.IsNullOrEmpty(name))
                     {
-                        alpha = item.Value.Value;
+                        name = item.Value.Value;
                     }
-                    if (!string.IsNullOrEmpty(alpha))
+                    if (!string.IsNullOrEmpty(name))
                     {
-                        countries[item.Key] = alpha;
+                        countries[item.Key] = name;
                     }
                 }
             }
@@ -311,14 +311,14 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
                     if (!isNationality || AllowedListCountry.Contains(alpha))
                     {
                         string name = null;
-                        var t = dictionary[alpha];
+                        var territory = dictionary[alpha];
                         if (isNationality)
                         {
-                            name = t.Nationality;
+                            name = territory.Nationality;
                         }
                         if (string.IsNullOrEmpty(name))
                         {
-                            name = t.Value;
+                            name = territory.Value;
                         }
                         if (!string.IsNullOrEmpty(name))
                         {
@@ -341,14 +341,14 @@ namespace KnowYourCustomer.Infrastructure.AppResources.Countries
         /// </summary>
         private static IList<string> AllowedList()
         {
-            var customers = App.MyConfig.AllowedCountries?.ToList();
-            if (customers == null || customers.Count == 0)
+            var allowedCountries = App.MyConfig.AllowedCountries?.ToList();
+            if (allowedCountries == null || allowedCountries.Count == 0)
             {
-                customers = new List<string>();
-                customers.AddRange(AllowedListCountry);
-                customers.AddRange(AllowedListJurisdiction);
+                allowedCountries = new List<string>();
+                allowedCountries.AddRange(AllowedListCountry);
+                allowedCountries.AddRange(AllowedListJurisdiction);
             }
-            return customers;
+            return allowedCountries;
         }
 
         [XmlRoot("territories")]
