@@ -35,7 +35,7 @@ namespace KnowYourCustomer.Views.Modular
 		private QualityCheckModel _qualityCheckModel;
 		private bool _timeEnd;
 		private MyDocumentUploadXaml _tipMyDocumentUpload;
-		private bool _isfirstTime;
+		private bool _hasAppeared;
 
 		/// <summary>
 		/// Recomputed on every access. An upload counts as required when its module cannot be
@@ -68,15 +68,15 @@ namespace KnowYourCustomer.Views.Modular
 
 			// The flag is set on the first appearance, so the selfie tip only shows once. Later
 			// returns to this page, such as after a modal closes, do not show it again.
-			if (!_isfirstTime)
+			if (!_hasAppeared)
 			{
-				_isfirstTime = true;
+				_hasAppeared = true;
 
 				if (_myDocumentUploads.Count > 0)
 				{
 					MyDocumentUploadXaml myDocumentUploadXaml = _myDocumentUploads[0];
 
-					if (myDocumentUploadXaml.ViewModel.PageType.StartsWithIgnoreCase("selfie"))
+					if (myDocumentUploadXaml.ViewModel.PageType.StartsWithIgnoreCase(ModuleHelper.TypeSelfie))
 					{
 						RefreshTip(myDocumentUploadXaml.ViewModel, myDocumentUploadXaml);
 					}
@@ -235,7 +235,7 @@ namespace KnowYourCustomer.Views.Modular
 				// Worked example: with two modules listing types, columnCount is 3 and width is
 				// 100 / 4 = 25. The type-name column gets 50 star and each module column gets 25.
 				// Row 0 holds module titles from column 1; type rows start at row 1.
-				List<string> result2 = acceptableDocumentTypesDic.SelectMany(x => x.Value).Distinct().ToList();
+				List<string> documentTypes = acceptableDocumentTypesDic.SelectMany(x => x.Value).Distinct().ToList();
 				int columnCount = acceptableDocumentTypesDic.Count + 1;
 				double width = 100d / (columnCount + 1);
 
@@ -267,9 +267,9 @@ namespace KnowYourCustomer.Views.Modular
 					Grid.SetColumn(label, i + 1);
 				}
 
-				for (int i = 0; i < result2.Count; i++)
+				for (int i = 0; i < documentTypes.Count; i++)
 				{
-					string documentType = result2[i];
+					string documentType = documentTypes[i];
 
 					Label label = new Label
 					{
@@ -318,14 +318,14 @@ namespace KnowYourCustomer.Views.Modular
 				// Uploads still in Warning are saved before anything else. If any save returns
 				// false, the submit stops before the progress bar starts.
 				if (myDocumentUploadXaml.Status == CommonStatus.Warning &&
-					await myDocumentUploadXaml.SharedSave(true) == false)
+					!await myDocumentUploadXaml.SharedSave(true))
 				{
 					return;
 				}
 			}
 
 			// The upload time limit in seconds, handed to the progress bar.
-			int timeLimitationSeconds = 120;
+			int timeLimitationSeconds = ConstantHelper.DefaultTimeoutSeconds;
 			bool success = false;
 
 			ProcessStart(sender, true);

@@ -133,7 +133,7 @@ namespace KnowYourCustomer.Views.Modular
                 return;
             }
 
-            const int timeLimitationSeconds = 120;
+            const int timeLimitationSeconds = ConstantHelper.DefaultTimeoutSeconds;
             var success = false;
             ProcessStart(sender);
 
@@ -306,7 +306,7 @@ namespace KnowYourCustomer.Views.Modular
 
                                 // Only a return code of -1 counts as success; any other code is
                                 // raised as an exception so the handler shows the generic error.
-                                if ((int) finishResult.Result.ReturnCode != -1)
+                                if (finishResult.Result.ReturnCode != TALNEVEX.Mobile.Core.ReturnCodes.Success)
                                 {
                                     throw new Exception();
                                 }

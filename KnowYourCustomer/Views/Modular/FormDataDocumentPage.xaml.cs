@@ -157,43 +157,43 @@ namespace KnowYourCustomer.Views.Modular
 				// the body, so it stays visible while the body is hidden.
 				var hasOptOutField = ViewModel.ModuleModel.OptOutField == fieldModel.Identifier;
 
-				MyValidationEntryBase val;
+				MyValidationEntryBase entry;
 				switch (fieldModel.FieldType)
 				{
 					case FormDataFieldType.Email:
-						val = new MyValidationEntry
+						entry = new MyValidationEntry
 						{
 							MyEntryText = { Keyboard = Xamarin.Forms.Keyboard.Email }
 						};
 						validations.Add(new ValidationEntryEmailBehavior());
 						break;
 					case FormDataFieldType.Date:
-						val = new ValidationEntryDateInput();
+						entry = new ValidationEntryDateInput();
 						break;
 					case FormDataFieldType.Country:
 						// "none" becomes empty before the alpha-2 to alpha-3 conversion; the
 						// converted value is written back to the field model, so later submits
 						// carry the alpha-3 code.
 						fieldModel.Value = CountryHelper.Alpha2ToAlpha3(ProcessIso(fieldModel.Value));
-						val = new MyValidationEntryCountry
+						entry = new MyValidationEntryCountry
 						{
 							CountryName = await CountryHelper.GetName(fieldModel.Value)
 						};
 						break;
 					case FormDataFieldType.Nationality:
 						fieldModel.Value = CountryHelper.Alpha2ToAlpha3(ProcessIso(fieldModel.Value));
-						val = new MyValidationEntryNationality
+						entry = new MyValidationEntryNationality
 						{
 							NationalityName = await CountryHelper.GetName(fieldModel.Value, true)
 						};
 						break;
 					case FormDataFieldType.Number:
-						val = new MyValidationEntry(true);
+						entry = new MyValidationEntry(true);
 						validations.Add(new ValidationEntryNumberBehavior());
 						break;
 					case FormDataFieldType.Monetary:
 						var myValidationEntry = new MyValidationEntry(true);
-						val = myValidationEntry;
+						entry = myValidationEntry;
 						if (!string.IsNullOrEmpty(fieldModel.Tag))
 						{
 							myValidationEntry.Tag = fieldModel.Tag;
@@ -206,8 +206,8 @@ namespace KnowYourCustomer.Views.Modular
 					case FormDataFieldType.Bool:
 						if (hasOptOutField)
 						{
-							val = new MyValidationEntryBoolText();
-							((MyValidationEntryBoolText)val).MyEntryBool.CheckedChanged += (sender, args) =>
+							entry = new MyValidationEntryBoolText();
+							((MyValidationEntryBoolText)entry).MyEntryBool.CheckedChanged += (sender, args) =>
 							{
 								// Checking the opt-out switch hides StackLayoutBody;
 								// ButtonNext_OnClicked reads that visibility as the opt-out state,
@@ -217,27 +217,27 @@ namespace KnowYourCustomer.Views.Modular
 						}
 						else
 						{
-							val = new MyValidationEntryBool();
+							entry = new MyValidationEntryBool();
 						}
 
 						break;
 					case FormDataFieldType.BoolReverse:
-						val = new MyValidationEntryBoolReverse();
+						entry = new MyValidationEntryBoolReverse();
 						break;
 					case FormDataFieldType.YesNo:
-						val = new MyValidationEntryYesNo();
+						entry = new MyValidationEntryYesNo();
 						break;
 					case FormDataFieldType.List:
-						val = new MyValidationEntryList(fieldModel.ValueList.Select(x => x.Option).ToList());
+						entry = new MyValidationEntryList(fieldModel.ValueList.Select(x => x.Option).ToList());
 						break;
 					default:
 						if (fieldModel.IsReadonly)
 						{
-							val = new MyValidationEntryDisabled();
+							entry = new MyValidationEntryDisabled();
 						}
 						else
 						{
-							val = new MyValidationEntry();
+							entry = new MyValidationEntry();
 						}
 						break;
 				}
@@ -249,7 +249,7 @@ namespace KnowYourCustomer.Views.Modular
 					foreach (var validationEntryBaseBehavior in validations)
 					{
 						validationEntryBaseBehavior.Name = fieldModel.Identifier;
-						val.AddBehaviour(validationEntryBaseBehavior);
+						entry.AddBehaviour(validationEntryBaseBehavior);
 						// Each behavior is also registered with the page, which Validate() in
 						// ButtonNext_OnClicked relies on.
 						ValidationAdd(validationEntryBaseBehavior);
@@ -257,18 +257,18 @@ namespace KnowYourCustomer.Views.Modular
 				}
 				else
 				{
-					val.IsReadonly = true;
+					entry.IsReadonly = true;
 				}
 
-				val.Title = fieldModel.Name;
-				val.Description = fieldModel.LabelSub;
-				val.FieldModel = fieldModel;
+				entry.Title = fieldModel.Name;
+				entry.Description = fieldModel.LabelSub;
+				entry.FieldModel = fieldModel;
 
 				if (fieldModel.FieldType == FormDataFieldType.Date)
 				{
 					if (!string.IsNullOrEmpty(fieldModel.Value))
 					{
-						((ValidationEntryDateInput)val).Date = fieldModel.Value;
+						((ValidationEntryDateInput)entry).Date = fieldModel.Value;
 					}
 				}
 				else if (fieldModel.FieldType == FormDataFieldType.Bool)
@@ -276,11 +276,11 @@ namespace KnowYourCustomer.Views.Modular
 					// A missing or unparsable value leaves tmpVal false, so the switch starts
 					// unchecked.
 					bool.TryParse(fieldModel.Value, out var tmpVal);
-					if (val is MyValidationEntryBool myValidationEntryBool)
+					if (entry is MyValidationEntryBool myValidationEntryBool)
 					{
 						myValidationEntryBool.Value = tmpVal;
 					}
-					else if (val is MyValidationEntryBoolText myValidationEntryBoolText)
+					else if (entry is MyValidationEntryBoolText myValidationEntryBoolText)
 					{
 						myValidationEntryBoolText.Value = tmpVal;
 					}
@@ -290,7 +290,7 @@ namespace KnowYourCustomer.Views.Modular
 					// BoolReverse shows the inverse of the stored value: a stored "true" displays
 					// as false.
 					bool.TryParse(fieldModel.Value, out var tmpVal);
-					((MyValidationEntryBoolReverse)val).Value = !tmpVal;
+					((MyValidationEntryBoolReverse)entry).Value = !tmpVal;
 				}
 				else if (fieldModel.FieldType == FormDataFieldType.YesNo)
 				{
@@ -299,24 +299,24 @@ namespace KnowYourCustomer.Views.Modular
 					if (!string.IsNullOrEmpty(fieldModel.Value))
 					{
 						bool.TryParse(fieldModel.Value, out var tmpVal);
-						((MyValidationEntryYesNo)val).Value = tmpVal.ToString();
+						((MyValidationEntryYesNo)entry).Value = tmpVal.ToString();
 					}
 				}
 				else if (fieldModel.FieldType == FormDataFieldType.List)
 				{
-					((MyValidationEntryList)val).SetValue(fieldModel.Value, true);
+					((MyValidationEntryList)entry).SetValue(fieldModel.Value, true);
 				}
 
 				// Controls that set Text from their typed value above keep it; only the rest take
 				// the raw field value, with null shown as empty.
-				if (null == val.Text)
+				if (null == entry.Text)
 				{
-					val.Text = fieldModel.Value ?? string.Empty;
+					entry.Text = fieldModel.Value ?? string.Empty;
 				}
 
 				if (fieldModel.IsReadonly)
 				{
-					val.IsEnabled = false;
+					entry.IsEnabled = false;
 				}
 
 				var helpModel = ViewModel.ModuleModel.FieldHelpModels?.FirstOrDefault(x => x.FieldIdentifier == fieldModel.Identifier);
@@ -325,7 +325,7 @@ namespace KnowYourCustomer.Views.Modular
 				{
 					// Typing the help model's trigger value, compared case-insensitively, opens
 					// the help page as a modal.
-					val.AttacValueChangeEvent(async (sender, args) =>
+					entry.AttacValueChangeEvent(async (sender, args) =>
 					{
 						if (string.Equals(args.NewTextValue, helpModel.TriggerValue, StringComparison.OrdinalIgnoreCase))
 						{
@@ -336,14 +336,14 @@ namespace KnowYourCustomer.Views.Modular
 
 				if (hasOptOutField)
 				{
-					StackLayoutHead.Children.Add(val);
+					StackLayoutHead.Children.Add(entry);
 				}
 				else
 				{
-					StackLayoutBody.Children.Add(val);
+					StackLayoutBody.Children.Add(entry);
 				}
 
-				_controls.Add(val);
+				_controls.Add(entry);
 			}
 		}
 

@@ -198,11 +198,11 @@ namespace KnowYourCustomer.Views.Modular
                 }
                 else if (formDataFieldModel.FieldType == FormDataFieldType.Monetary)
                 {
-                    var myValidationEntryBase1 = new MyValidationEntry(true);
-                    myValidationEntryBase = myValidationEntryBase1;
+                    var monetaryEntry = new MyValidationEntry(true);
+                    myValidationEntryBase = monetaryEntry;
                     if (!string.IsNullOrEmpty(formDataFieldModel.Tag))
                     {
-                        myValidationEntryBase1.Tag = formDataFieldModel.Tag;
+                        monetaryEntry.Tag = formDataFieldModel.Tag;
                     }
 
                     validationEntryBaseBehaviors.Add(new ValidationEntryMonetaryBehavior());
@@ -368,7 +368,7 @@ namespace KnowYourCustomer.Views.Modular
                         {
                             if (formDataFieldModel.ValueList.Any(x => x.IsDefaultSelected))
                             {
-                                valueSelected = string.Join(" | ", formDataFieldModel.ValueList.Where(x => x.IsDefaultSelected).Select(x => x.Option));
+                                valueSelected = string.Join(ValidationEntryListCheckable.ValueSpliter, formDataFieldModel.ValueList.Where(x => x.IsDefaultSelected).Select(x => x.Option));
                             }
                         }
                         validationEntryListCheckable.SetValue(valueSelected, false);
@@ -493,7 +493,7 @@ namespace KnowYourCustomer.Views.Modular
                     return;
                 }
 
-                var isSkipSendingLocation = true;
+                var locationEnabled = true;
                 var checkLocation = await PermissionHelper.CheckLocation();
                 // A null permission result aborts silently. A false result asks the user whether
                 // to go on without location, and declining aborts.
@@ -506,7 +506,7 @@ namespace KnowYourCustomer.Views.Modular
                             ProcessEnd(sender, false);
                             return;
                         }
-                        isSkipSendingLocation = false;
+                        locationEnabled = false;
                     }
                 }
                 else
@@ -515,7 +515,7 @@ namespace KnowYourCustomer.Views.Modular
                     return;
                 }
 
-                var qualityCheckModel = await QualityCheckHelper.BuildDefault(isSkipSendingLocation);
+                var qualityCheckModel = await QualityCheckHelper.BuildDefault(locationEnabled);
                 var formDataSubmitResponseModel = await ModuleHelper.ProcessFormDataSubmit(_formDataBusiness, new FormDataSubmitModel
                 {
                     AccessCode = ViewModel.AccessCode,

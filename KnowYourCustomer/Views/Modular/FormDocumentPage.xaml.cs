@@ -120,10 +120,10 @@ namespace KnowYourCustomer.Views.Modular
         /// Records the switch value under its document identifier and re-evaluates whether Next can
         /// be enabled.
         /// </summary>
-        private void AgreeSwitch_MyToggled(object sender, bool val)
+        private void AgreeSwitch_MyToggled(object sender, bool doesAgree)
         {
             var agreeSwitch = (MyAgreeSwitchXaml)sender;
-            _agreeDic[agreeSwitch.Identifier] = val;
+            _agreeDic[agreeSwitch.Identifier] = doesAgree;
             ViewModel.EnableNext = _agreeDic.All(x => x.Value);
 
         }
@@ -239,15 +239,15 @@ namespace KnowYourCustomer.Views.Modular
                             TemplatesContainerName = ViewModel.ModuleModel.Config?.TemplatesContainerName
                         };
 
-                        var binaryList = await _formDocumentBusiness.Submit(formDocumentSubmitModel);
+                        var submitResponse = await _formDocumentBusiness.Submit(formDocumentSubmitModel);
                         // The returned case step id is stored even when the return code is a
                         // failure, as long as it is positive.
-                        if (binaryList.CaseStepId > 0)
+                        if (submitResponse.CaseStepId > 0)
                         {
-                            ModuleHelper.SetCurrentCaseStepId(binaryList.CaseStepId);
+                            ModuleHelper.SetCurrentCaseStepId(submitResponse.CaseStepId);
                         }
 
-                        if (binaryList.ReturnCode == ReturnCodes.Success)
+                        if (submitResponse.ReturnCode == ReturnCodes.Success)
                         {
                             ModuleHelper.ModuleStatusSetSuccess(moduleIdentifier);
                         }

@@ -292,7 +292,7 @@ namespace KnowYourCustomer.Views.Modular
 
             _cacheDataViewModel = await ModuleHelper.Next(
                 WizardBusiness,
-                "login",
+                ModuleHelper.TypeLogin,
                 _cacheDataViewModel) as DataViewModel;
 
             if (sender != null)

@@ -198,7 +198,7 @@ namespace KnowYourCustomer.Views.Modular
                 }
                 // Background submission runs only when no GUID is recorded yet for this page type
                 // and a photo was taken or picked during this visit.
-                if (false == ModuleHelper.PhotoGuidCheckExist(ViewModel.PageType) && CheckDataFilled() && _mediaFile != null)
+                if (!ModuleHelper.PhotoGuidCheckExist(ViewModel.PageType) && CheckDataFilled() && _mediaFile != null)
                 {
                     var model = new DocumentSubmitModel
                     {
@@ -441,7 +441,7 @@ namespace KnowYourCustomer.Views.Modular
         /// Page types starting with "selfie" ask PhotoHelper.Take for the front camera.
         /// </summary>
         bool CheckIsFront() {
-            return this.ViewModel.PageType.StartsWithIgnoreCase("selfie");
+            return this.ViewModel.PageType.StartsWithIgnoreCase(ModuleHelper.TypeSelfie);
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace KnowYourCustomer.Views.Modular
         /// </summary>
         bool CheckIsPhotoId()
         {
-            return this.ViewModel.PageType.StartsWithIgnoreCase("photoid");
+            return this.ViewModel.PageType.StartsWithIgnoreCase(ModuleHelper.TypePhotoId);
         }
 
         /// <summary>
@@ -481,17 +481,17 @@ namespace KnowYourCustomer.Views.Modular
             }
 
             var type = this.ViewModel.PageType;
-            if (type.StartsWithIgnoreCase("photoid"))
+            if (type.StartsWithIgnoreCase(ModuleHelper.TypePhotoId))
             {
-                return 2560;
+                return PhotoHelper.MaxId;
             }
-            if (type.StartsWithIgnoreCase("poa"))
+            if (type.StartsWithIgnoreCase(ModuleHelper.TypeAddressProof))
             {
-                return 1920;
+                return PhotoHelper.MaxAddress;
             }
-            if (type.StartsWithIgnoreCase("selfie"))
+            if (type.StartsWithIgnoreCase(ModuleHelper.TypeSelfie))
             {
-                return 1280;
+                return PhotoHelper.MaxSelfie;
             }
             return 1920;
         }

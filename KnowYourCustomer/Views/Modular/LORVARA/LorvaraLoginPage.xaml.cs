@@ -128,9 +128,9 @@ namespace KnowYourCustomer.Views.Modular.LORVARA
                 // change, e.g. typing "AB1" then "AB12" keeps hint "AB" and makes no request.
                 if (CheckAdditionalLogoHintChange(ViewModel.AccessCode))
                 {
-                    var isAdditionalLogoExisted = await IdentityBusiness.FindAdditionalLogo(_additionalLogoHint, ViewModel.AccessCode);
-                    ImageAdditionalLogo.Source = !string.IsNullOrEmpty(isAdditionalLogoExisted)
-                        ? ImageSource.FromUri(new Uri(ModuleHelper.TryConcateImagePath(ViewModel.AccessCode, isAdditionalLogoExisted)))
+                    var additionalLogoName = await IdentityBusiness.FindAdditionalLogo(_additionalLogoHint, ViewModel.AccessCode);
+                    ImageAdditionalLogo.Source = !string.IsNullOrEmpty(additionalLogoName)
+                        ? ImageSource.FromUri(new Uri(ModuleHelper.TryConcateImagePath(ViewModel.AccessCode, additionalLogoName)))
                         : null;
                     ImageAdditionalLogo.Opacity = ImageAdditionalLogo.Source != null ? 1 : 0;
                 }

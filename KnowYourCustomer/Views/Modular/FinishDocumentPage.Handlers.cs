@@ -30,9 +30,9 @@ namespace KnowYourCustomer.Views.Modular
             }
         }
 
-        private void SwitchDoesAgreeTerms_OnToggled(object sender, bool val)
+        private void SwitchDoesAgreeTerms_OnToggled(object sender, bool isChecked)
         {
-            ViewModel.DoesAgreeTerms = val;
+            ViewModel.DoesAgreeTerms = isChecked;
         }
 
         public override void AddProgressHeader(IList<int> all, int current)
@@ -135,7 +135,7 @@ namespace KnowYourCustomer.Views.Modular
                     // The photo tip overlay opens only for page types not starting with "selfie"
                     // (case ignored) and only when App.IsLorvara. Other cases fall through and return
                     // true even though the tip content was set.
-                    if (!viewModel.PageType.StartsWithIgnoreCase("selfie") && App.IsLorvara)
+                    if (!viewModel.PageType.StartsWithIgnoreCase(ModuleHelper.TypeSelfie) && App.IsLorvara)
                     {
                         // The upload is remembered so ButtonCloseTip_OnClicked can start its
                         // capture. That handler dereferences this field without a null check, so

@@ -18,7 +18,7 @@ namespace KnowYourCustomer.Views.Modular
         {
             return Task.Run(async () =>
             {
-                using (var cancelTokenSource = new BackgroundTask())
+                using (new BackgroundTask())
                 {
                     Action cancelFinish = async () =>
                     {
