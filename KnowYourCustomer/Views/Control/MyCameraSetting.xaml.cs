@@ -31,7 +31,7 @@ namespace KnowYourCustomer.Views.Control
         /// </summary>
         void SwitchAutoCroping_OnToggled(object sender, ToggledEventArgs e)
         {
-            ModuleHelper.AutoCropingSet(PageType,(bool) e.Value);
+            ModuleHelper.AutoCropingSet(PageType, e.Value);
         }
 
         public void Refresh()

@@ -33,14 +33,14 @@ namespace KnowYourCustomer.Views.Control
                 BindingMode.TwoWay,
                 propertyChanged: (bindable, oldValue, newValue) =>
                 {
-                    var dateTime = (MyDate)bindable;
-                    var entryDatl = dateTime.EntryDay;
-                    var entryMonth = dateTime.EntryMonth;
-                    var entryYear = dateTime.EntryYear;
+                    var control = (MyDate)bindable;
+                    var entryDay = control.EntryDay;
+                    var entryMonth = control.EntryMonth;
+                    var entryYear = control.EntryYear;
 
                     if (newValue is DateTime dateTimeNew)
                     {
-                        int.TryParse(entryDatl.Text, out var oldDay);
+                        int.TryParse(entryDay.Text, out var oldDay);
                         int.TryParse(entryMonth.Text, out var oldMonth);
                         int.TryParse(entryYear.Text, out var oldYear);
 
@@ -49,7 +49,7 @@ namespace KnowYourCustomer.Views.Control
                         // user types.
                         if (oldDay != dateTimeNew.Day)
                         {
-                            entryDatl.Text = Convert.ToString(dateTimeNew.Day);
+                            entryDay.Text = Convert.ToString(dateTimeNew.Day);
                         }
 
                         if (oldMonth != dateTimeNew.Month)
@@ -65,7 +65,7 @@ namespace KnowYourCustomer.Views.Control
                     else
                     {
                         // A null Date clears all three boxes.
-                        entryDatl.Text = null;
+                        entryDay.Text = null;
                         entryMonth.Text = null;
                         entryYear.Text = null;
                     }

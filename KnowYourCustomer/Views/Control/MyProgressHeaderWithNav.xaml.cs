@@ -39,7 +39,7 @@ namespace KnowYourCustomer.Views.Control
 			{
 				ImageHelpIcon.Opacity = 1;
 			}
-			LabelTitle.Text = LabelTitle.Text = title;
+			LabelTitle.Text = title;
 		}
 	}
 }

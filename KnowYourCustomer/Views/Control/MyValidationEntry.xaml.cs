@@ -166,7 +166,7 @@ namespace KnowYourCustomer.Views.Control
                     // Left padding grows with tag length so typed text starts after the overlaid
                     // LabelTag. With a named size of 14 on Android, 14 * 0.80 = 11.2 rounds to 11,
                     // and a three-character tag gives 33.
-                    myValidationEntry.EntryText.PaddingLeft = (((double)labelSize) * coefficient).ToInt32Safe() * tag.Length;
+                    myValidationEntry.EntryText.PaddingLeft = (labelSize * coefficient).ToInt32Safe() * tag.Length;
                 }
             });
 

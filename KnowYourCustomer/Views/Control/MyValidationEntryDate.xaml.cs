@@ -38,7 +38,7 @@ namespace KnowYourCustomer.Views.Control
             propertyChanged: (bindable, oldValue, newValue) =>
             {
                 var control = (MyValidationEntryDate)bindable;
-                ((DatePicker)control.DatePickerDisplay).Date = (DateTime)newValue;
+                control.DatePickerDisplay.Date = (DateTime)newValue;
             });
 
         public override string Title
@@ -83,10 +83,10 @@ namespace KnowYourCustomer.Views.Control
 
                     // Transparent text means the picker has never shown a date. It is made visible
                     // once and stays visible after that.
-                    if(((DatePicker)DatePickerDisplay).TextColor == Color.Transparent)
+                    if(DatePickerDisplay.TextColor == Color.Transparent)
                     {
 
-                        ((DatePicker)DatePickerDisplay).TextColor = App.ColorDark;
+                        DatePickerDisplay.TextColor = App.ColorDark;
                     }
                 }
                 else
@@ -120,7 +120,7 @@ namespace KnowYourCustomer.Views.Control
         {
             // The picker text is still transparent until first use. Assigning the default date on
             // first focus fills Text and reveals the picker text, even if the date is unchanged.
-            if (((DatePicker)DatePickerDisplay).TextColor == Color.Transparent)
+            if (DatePickerDisplay.TextColor == Color.Transparent)
             {
                 Date = ConstantHelper.DateDefault;
             }

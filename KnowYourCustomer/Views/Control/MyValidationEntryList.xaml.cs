@@ -194,7 +194,7 @@ namespace KnowYourCustomer.Views.Control
         {
             // While the box is shown, the free text is the effective value. Otherwise the picker
             // selection is.
-            return IsOtherFreeTextVisible ? OtherFreeText : Value; ;
+            return IsOtherFreeTextVisible ? OtherFreeText : Value;
         }
 
         /// <summary>

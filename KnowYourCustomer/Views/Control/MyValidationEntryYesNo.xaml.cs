@@ -42,7 +42,7 @@ namespace KnowYourCustomer.Views.Control
                 {
                     // Comparison ignores case, so "True", "true" and "TRUE" all select Yes; any
                     // other non-empty text selects No rather than clearing the choice.
-                    ProcessValue(new bool?(true.ToString().ToLower() == value.ToLower()), viewYes, viewNo);
+                    ProcessValue(true.ToString().ToLower() == value.ToLower(), viewYes, viewNo);
                 }
             });
 

@@ -214,12 +214,12 @@ namespace KnowYourCustomer.Views.Control
                     Text = string.Join(" - ", new[] { optionModel.Option, optionModel.OptionDescription }.Where(x => !string.IsNullOrEmpty(x)))
                 };
                 if (optionModel.IsDisabled) currentSwitch.IsEnabled = false;
-                currentSwitch.CheckedChanged += (sender, b) =>
+                currentSwitch.CheckedChanged += (sender, isChecked) =>
                 {
                     var mySwitch = (MySwitch) sender;
                     // Visibility follows the "other" switch even while values are being set
                     // programmatically, so this runs before the _isChangingValue check.
-                    if (_switchTextsDic[mySwitch].IsOtherFreeText) IsOtherFreeTextVisible = b;
+                    if (_switchTextsDic[mySwitch].IsOtherFreeText) IsOtherFreeTextVisible = isChecked;
 
                     if (_isChangingValue) return;
                     // In single-choice mode the other switches are unchecked under the flag, so

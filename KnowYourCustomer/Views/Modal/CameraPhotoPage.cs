@@ -32,8 +32,7 @@ namespace KnowYourCustomer.Views.Modal
             if (isFront)
                 MyCameraForPhoto.Camera = MyCameraForPhotoOptions.Front;
 
-            var v = new CameraPhotoViewModel(model, file, this, Navigation, max);
-            BindingContext = v;
+            BindingContext = new CameraPhotoViewModel(model, file, this, Navigation, max);
 
         }
 

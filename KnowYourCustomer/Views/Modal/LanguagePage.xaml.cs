@@ -23,13 +23,12 @@ namespace KnowYourCustomer.Views.Modal
             InitializeComponent();
             this.On<iOS>().SetUseSafeArea(true);
             // The empty Value stands for the system default and is always the first entry.
-            string text = "SystemDefault".Translate();
             _itemSource = new List<ItemsSourceItem>()
             {
                 new ItemsSourceItem()
                 {
                     Value = "",
-                    Text = text
+                    Text = "SystemDefault".Translate()
                 }
             };
             foreach (var item in TranslateExtension.GetCultureInfos())

@@ -67,7 +67,7 @@ namespace KnowYourCustomer.Views.Modal
                     for (var i = 0; i < parts.Length; i++)
                     {
                         var part = parts[i];
-                        if (part == "<strong>")
+                        if (part == ConstantHelper.HtmlStrongTag)
                         {
                             label.FormattedText.Spans.Add(new Span
                             {

@@ -58,7 +58,7 @@ namespace KnowYourCustomer.Views.Modal
                     if (textModel.IsBold)
                     {
                         label.FontAttributes = FontAttributes.Bold;
-                    };
+                    }
 
                     if (textModel.IsLarge)
                     {
