@@ -76,7 +76,7 @@ namespace KnowYourCustomer.Views.Modular
                                 // totalSize 200 and uploadedSize 100 the value is 0.15 + 0.35 *
                                 // 0.5 = 0.325. A zero total, when a module was in progress but no
                                 // photo is tracked, counts as all uploaded.
-                                currentProgress = globalStart + (totalSize > 0 ? globalRun * uploadedSize / (double)totalSize : globalRun);
+                                currentProgress = globalStart + (totalSize > 0 ? globalRun * uploadedSize / totalSize : globalRun);
                                 CommonProgressBarReport(currentProgress);
 
                                 if (uploadedSize >= totalSize)

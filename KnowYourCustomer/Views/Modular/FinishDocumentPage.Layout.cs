@@ -61,7 +61,7 @@ namespace KnowYourCustomer.Views.Modular
         {
             // Called with a null service provider, so the extension must not need one to resolve
             // the key.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         /// <summary>
