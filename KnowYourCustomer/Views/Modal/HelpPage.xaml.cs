@@ -8,7 +8,7 @@ namespace KnowYourCustomer.Views.Modal
     {
         public HelpPage()
         {
-            // Must run before the override above is read, or StackLayoutHelpItems is still null.
+            // Must run before the override below is read, or StackLayoutHelpItems is still null.
             InitializeComponent();
         }
 
