@@ -39,11 +39,11 @@ namespace KnowYourCustomer.Helpers
         public static void InitContainer(View content)
         {
             const string suffix = "CustomerContainer";
-            var customerContainer = App.MyConfig?.CustomerIdentifier + suffix;
-            var customerName = content.FindByName<View>(customerContainer) ?? content.FindByName<View>("Default" + suffix);
-            if (customerName != null)
+            var containerName = App.MyConfig?.CustomerIdentifier + suffix;
+            var container = content.FindByName<View>(containerName) ?? content.FindByName<View>("Default" + suffix);
+            if (container != null)
             {
-                customerName.IsVisible = true;
+                container.IsVisible = true;
             }
         }
     }

@@ -304,8 +304,7 @@ namespace KnowYourCustomer.Helpers
         /// </summary>
         public static async Task<object> Next(WizardBusiness business, string previous, object currentViewModel = null, bool dataFilled = true)
         {
-            var next = await ProcessGroup(previous, dataFilled);
-            if (!next)
+            if (!await ProcessGroup(previous, dataFilled))
             {
                 return null;
             }

@@ -90,14 +90,14 @@ namespace KnowYourCustomer.Helpers
         /// </summary>
         public static async Task<bool> ProcessAll()
         {
-            var permission = CrossPermissions.Current;
+            var permissions = CrossPermissions.Current;
             var res = true;
             var provider = TypeHelper.Create<PermissionProvider>();
             var allRequiredPermissions = provider.GetAllRequiredPermissions();
 
             if (DeviceHelper.IsAndroid())
             {
-                var re = await permission.RequestPermissionsAsync(allRequiredPermissions);
+                var re = await permissions.RequestPermissionsAsync(allRequiredPermissions);
                 res = re.All(x => x.Value == PermissionStatus.Granted);
             }
             else
@@ -107,18 +107,18 @@ namespace KnowYourCustomer.Helpers
                     // For location, an Unknown result is not treated as a denial.
                     if (requiredPermission == Permission.Location)
                     {
-                        if (await permission.CheckPermissionStatusAsync(requiredPermission) != PermissionStatus.Granted)
+                        if (await permissions.CheckPermissionStatusAsync(requiredPermission) != PermissionStatus.Granted)
                         {
-                            if ((await permission.RequestPermissionsAsync(requiredPermission))
+                            if ((await permissions.RequestPermissionsAsync(requiredPermission))
                                 .Any(x => x.Value != PermissionStatus.Granted && x.Value != PermissionStatus.Unknown))
                                 res = false;
                         }
                     }
                     else
                     {
-                        if (await permission.CheckPermissionStatusAsync(requiredPermission) != PermissionStatus.Granted)
+                        if (await permissions.CheckPermissionStatusAsync(requiredPermission) != PermissionStatus.Granted)
                         {
-                            if ((await permission.RequestPermissionsAsync(requiredPermission))
+                            if ((await permissions.RequestPermissionsAsync(requiredPermission))
                                 .Any(x => x.Value != PermissionStatus.Granted))
                                 res = false;
                         }

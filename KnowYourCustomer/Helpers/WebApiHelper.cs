@@ -59,8 +59,7 @@ namespace KnowYourCustomer.Helpers
 		{
 			// This call does not pass the response through ProcessResponse, unlike the other
 			// calls.
-			var responseString = await Client(accessCode).GetStringAsync(uri);
-			return responseString;
+			return await Client(accessCode).GetStringAsync(uri);
 		}
 
 		public async static Task<string> Post(string uri, IDictionary<string, string> vals, string accessCode)
