@@ -62,8 +62,8 @@ namespace KnowYourCustomer.Views.Control
         protected async void ButtonLocate_OnTapped(object sender, EventArgs e)
         {
             // If localization has already been acheived and the user wants to replace the existing location, seek their confirmation
-            bool doSeekConfirmation = ((ViewModel.CommonStatus == CommonStatus.Success) &&(!(await NotifyHelper.TryNotifyYesOrNo("LocationReplaceWarning"))));
-            if (doSeekConfirmation)
+            bool replaceDeclined = ((ViewModel.CommonStatus == CommonStatus.Success) &&(!(await NotifyHelper.TryNotifyYesOrNo("LocationReplaceWarning"))));
+            if (replaceDeclined)
             {
                 return;
             }

@@ -24,11 +24,11 @@ namespace KnowYourCustomer.Views.Control
         /// Forwards the inner switch's checked change with this control as sender, so listeners see
         /// the agree switch rather than the inner view.
         /// </summary>
-        protected void Switch_OnToggled_Changed(object sender, bool val)
+        protected void Switch_OnToggled_Changed(object sender, bool isChecked)
         {
             if (MyToggled != null)
             {
-                MyToggled(this, val);
+                MyToggled(this, isChecked);
             }
         }
 

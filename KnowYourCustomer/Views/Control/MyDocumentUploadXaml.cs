@@ -46,27 +46,27 @@ namespace KnowYourCustomer.Views.Control
             new Dictionary<string, KeyValuePair<string, string>>
             {
                 {
-                    "selfie",
+                    ModuleHelper.TypeSelfie,
                     new KeyValuePair<string, string>("YourFace".Translate(),
                         "DescriptionSelfie".Translate())
                 },
                 {
-                    "photoid",
+                    ModuleHelper.TypePhotoId,
                     new KeyValuePair<string, string>("YourIdentification".Translate(),
                         "DescriptionId".Translate())
                 },
                 {
-                    "photoid_additional",
+                    ModuleHelper.TypePhotoId2,
                     new KeyValuePair<string, string>("YourIdentification2".Translate(),
                         "DescriptionId2".Translate())
                 },
                 {
-                    "poa",
+                    ModuleHelper.TypeAddressProof,
                     new KeyValuePair<string, string>("YourAddress".Translate(),
                         "DescriptionAddressProof".Translate())
                 },
                 {
-                    "poa_additional",
+                    ModuleHelper.TypeAddressProof2,
                     new KeyValuePair<string, string>("YourAddress2".Translate(),
                         "DescriptionAddressProof2".Translate())
                 }
@@ -106,7 +106,7 @@ namespace KnowYourCustomer.Views.Control
             _page = page;
             string title = module.Title;
             string text = module.Text;
-            bool isSelfie = module.ModuleIdentifier.EqualsIngoreCase("selfie");
+            bool isSelfie = module.ModuleIdentifier.EqualsIngoreCase(ModuleHelper.TypeSelfie);
             // Server-provided title and text take priority; the translated defaults fill in only
             // empty values, and the default text is written back into the module.
             if (_titleTextDic.ContainsKey(module.ModuleIdentifier))
@@ -376,10 +376,10 @@ namespace KnowYourCustomer.Views.Control
                     // The video file shares the base name with photos for this page type but uses
                     // an MP4 extension.
                     string file = $"{FileNameConcate()}.{ConstantHelper.VideoExtension}";
-                    string field = WizardBusiness.FilePathGet(file);
+                    string filePath = WizardBusiness.FilePathGet(file);
 
                     TelePrompterVideoPage videoPage =
-                        new TelePrompterVideoPage(moduleModel, field);
+                        new TelePrompterVideoPage(moduleModel, filePath);
                     // Runs after recording finishes; the messages returned by the page go into the
                     // submit model built by Save.
                     videoPage.FinishEvent += async (o, args) =>
@@ -489,12 +489,12 @@ namespace KnowYourCustomer.Views.Control
 
         private bool CheckIsFront()
         {
-            return ViewModel.PageType.StartsWithIgnoreCase("selfie");
+            return ViewModel.PageType.StartsWithIgnoreCase(ModuleHelper.TypeSelfie);
         }
 
         private bool CheckIsPhotoId()
         {
-            return ViewModel.PageType.StartsWithIgnoreCase("photoid");
+            return ViewModel.PageType.StartsWithIgnoreCase(ModuleHelper.TypePhotoId);
         }
 
         /// <summary>
@@ -526,20 +526,20 @@ namespace KnowYourCustomer.Views.Control
             }
 
 
-            string str = ViewModel.PageType;
-            if (str.StartsWithIgnoreCase("photoid"))
+            string type = ViewModel.PageType;
+            if (type.StartsWithIgnoreCase(ModuleHelper.TypePhotoId))
             {
-                return 2560;
+                return PhotoHelper.MaxId;
             }
 
-            if (str.StartsWithIgnoreCase("poa"))
+            if (type.StartsWithIgnoreCase(ModuleHelper.TypeAddressProof))
             {
-                return 1920;
+                return PhotoHelper.MaxAddress;
             }
 
-            if (str.StartsWithIgnoreCase("selfie"))
+            if (type.StartsWithIgnoreCase(ModuleHelper.TypeSelfie))
             {
-                return 1280;
+                return PhotoHelper.MaxSelfie;
             }
 
             return 1920;
@@ -554,10 +554,10 @@ namespace KnowYourCustomer.Views.Control
         /// Setting data as filled cancels any pending extra save, since a fresh save will now
         /// upload normally.
         /// </summary>
-        private void SetDataFilled(bool val)
+        private void SetDataFilled(bool isFilled)
         {
-            ViewModel.DataAlreadyFilled = val;
-            if (val)
+            ViewModel.DataAlreadyFilled = isFilled;
+            if (isFilled)
             {
                 _needExtraSave = false;
             }
@@ -642,8 +642,7 @@ namespace KnowYourCustomer.Views.Control
                             NotifyHelper.TryNotifyYesOrNo("MessageIdentityPhotoTryAgain");
                     if (tryAgain)
                     {
-                        bool ok = await ProcessConfirm(this);
-                        rstConfirmOk = ok;
+                        rstConfirmOk = await ProcessConfirm(this);
                         // A retried confirmation replaces the extra save; if it fails again,
                         // ProcessConfirm re-arms _needExtraSave for skippable modules.
                         bNeedExtraSave = false;
@@ -703,7 +702,7 @@ namespace KnowYourCustomer.Views.Control
                             });
                     // A return code of -1 is the value this code treats as success; a null
                     // response counts as failure.
-                    bool validateOk = resModel != null && (int)resModel.ReturnCode == -1;
+                    bool validateOk = resModel != null && resModel.ReturnCode == TALNEVEX.Mobile.Core.ReturnCodes.Success;
 
                     if (!validateOk)
                     {
@@ -845,7 +844,7 @@ namespace KnowYourCustomer.Views.Control
 
             _cancelTokenSource = null;
 
-            if (resModel != null && (int)resModel.ReturnCode == -1)
+            if (resModel != null && resModel.ReturnCode == TALNEVEX.Mobile.Core.ReturnCodes.Success)
             {
                 if (CheckIsPhotoId())
                 {
@@ -911,12 +910,11 @@ namespace KnowYourCustomer.Views.Control
         /// </summary>
         protected virtual object CacheModelBuild()
         {
-            CacheModel ent = new CacheModel
+            return new CacheModel
             {
                 MediaFile = _mediaFile,
                 Status = Status
             };
-            return ent;
         }
 
         /// <summary>

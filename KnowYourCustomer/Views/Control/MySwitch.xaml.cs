@@ -79,7 +79,7 @@ namespace KnowYourCustomer.Views.Control
         }
 
         /// <summary>
-        /// CheckedState dependency property
+        /// IsChecked dependency property
         /// </summary>
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(
             "IsChecked",
@@ -103,7 +103,7 @@ namespace KnowYourCustomer.Views.Control
         public event EventHandler<bool> CheckedChanged;
         
         /// <summary>
-        /// CheckedState with get;set;
+        /// IsChecked with get;set;
         /// </summary>
         public bool IsChecked
         {

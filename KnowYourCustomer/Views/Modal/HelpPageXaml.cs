@@ -90,12 +90,12 @@ namespace KnowYourCustomer.Views.Modal
             Description = ModuleHelper.InitLoginModuleModel?.Config?.Description;
         }
 
-        protected void PhoneNumber_OnTapped(object obj)
+        protected void PhoneNumber_OnTapped(object parameter)
         {
             string phoneNumber = string.Empty;
-            if (obj is string str)
+            if (parameter is string text)
             {
-                foreach (var c in str)
+                foreach (var c in text)
                 {
                     // Keeps only numeric characters, so spaces, dashes, parentheses and a leading
                     // "+" are dropped: "+1 (555) 010-2" dials "15550102".

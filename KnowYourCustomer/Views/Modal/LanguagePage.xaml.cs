@@ -33,12 +33,11 @@ namespace KnowYourCustomer.Views.Modal
             };
             foreach (var item in TranslateExtension.GetCultureInfos())
             {
-                var itemsSourceItem = new ItemsSourceItem()
+                _itemSource.Add(new ItemsSourceItem()
                 {
                     Value = item.Key,
                     Text = item.Value
-                };
-                _itemSource.Add(itemsSourceItem);
+                });
             }
 
             ListViewLanguage.ItemsSource = _itemSource;
