@@ -503,12 +503,12 @@ namespace KnowYourCustomer.Views.Modular
 			return true;
 		}
 
-		private static bool CheckHasData(MyDocumentUploadXaml x)
+		private static bool CheckHasData(MyDocumentUploadXaml documentUpload)
 		{
 			// InProgress and Warning count as having data, so a capture that is still processing
 			// or only warned does not trigger the required-document error.
-			return x.Status == CommonStatus.Success || x.Status == CommonStatus.InProgress ||
-				   x.Status == CommonStatus.Warning;
+			return documentUpload.Status == CommonStatus.Success || documentUpload.Status == CommonStatus.InProgress ||
+				   documentUpload.Status == CommonStatus.Warning;
 		}
 	}
 }

@@ -155,7 +155,7 @@ namespace KnowYourCustomer.Views.Modular
 
 				// The field whose Identifier equals OptOutField is placed in StackLayoutHead, not
 				// the body, so it stays visible while the body is hidden.
-				var hasOptOutField = ViewModel.ModuleModel.OptOutField == fieldModel.Identifier;
+				var isOptOutField = ViewModel.ModuleModel.OptOutField == fieldModel.Identifier;
 
 				MyValidationEntryBase entry;
 				switch (fieldModel.FieldType)
@@ -204,7 +204,7 @@ namespace KnowYourCustomer.Views.Modular
 						fieldModel.Value = NumberHelper.FormatMonetaryEdit(fieldModel.Value);
 						break;
 					case FormDataFieldType.Bool:
-						if (hasOptOutField)
+						if (isOptOutField)
 						{
 							entry = new MyValidationEntryBoolText();
 							((MyValidationEntryBoolText)entry).MyEntryBool.CheckedChanged += (sender, args) =>
@@ -273,24 +273,24 @@ namespace KnowYourCustomer.Views.Modular
 				}
 				else if (fieldModel.FieldType == FormDataFieldType.Bool)
 				{
-					// A missing or unparsable value leaves tmpVal false, so the switch starts
+					// A missing or unparsable value leaves parsedValue false, so the switch starts
 					// unchecked.
-					bool.TryParse(fieldModel.Value, out var tmpVal);
+					bool.TryParse(fieldModel.Value, out var parsedValue);
 					if (entry is MyValidationEntryBool myValidationEntryBool)
 					{
-						myValidationEntryBool.Value = tmpVal;
+						myValidationEntryBool.Value = parsedValue;
 					}
 					else if (entry is MyValidationEntryBoolText myValidationEntryBoolText)
 					{
-						myValidationEntryBoolText.Value = tmpVal;
+						myValidationEntryBoolText.Value = parsedValue;
 					}
 				}
 				else if (fieldModel.FieldType == FormDataFieldType.BoolReverse)
 				{
 					// BoolReverse shows the inverse of the stored value: a stored "true" displays
 					// as false.
-					bool.TryParse(fieldModel.Value, out var tmpVal);
-					((MyValidationEntryBoolReverse)entry).Value = !tmpVal;
+					bool.TryParse(fieldModel.Value, out var parsedValue);
+					((MyValidationEntryBoolReverse)entry).Value = !parsedValue;
 				}
 				else if (fieldModel.FieldType == FormDataFieldType.YesNo)
 				{
@@ -298,8 +298,8 @@ namespace KnowYourCustomer.Views.Modular
 					// mandatory YesNo still needs an explicit answer.
 					if (!string.IsNullOrEmpty(fieldModel.Value))
 					{
-						bool.TryParse(fieldModel.Value, out var tmpVal);
-						((MyValidationEntryYesNo)entry).Value = tmpVal.ToString();
+						bool.TryParse(fieldModel.Value, out var parsedValue);
+						((MyValidationEntryYesNo)entry).Value = parsedValue.ToString();
 					}
 				}
 				else if (fieldModel.FieldType == FormDataFieldType.List)
@@ -334,7 +334,7 @@ namespace KnowYourCustomer.Views.Modular
 					});
 				}
 
-				if (hasOptOutField)
+				if (isOptOutField)
 				{
 					StackLayoutHead.Children.Add(entry);
 				}
@@ -513,9 +513,9 @@ namespace KnowYourCustomer.Views.Modular
 				// only valid input is cached.
 				foreach (var behavior in control.Behaviors)
 				{
-					var tmpBehavior = behavior as ValidationEntryBaseBehavior;
+					var validationEntryBaseBehavior = behavior as ValidationEntryBaseBehavior;
 
-					if (tmpBehavior != null && !tmpBehavior.IsValid)
+					if (validationEntryBaseBehavior != null && !validationEntryBaseBehavior.IsValid)
 					{
 						result = false;
 
@@ -557,11 +557,11 @@ namespace KnowYourCustomer.Views.Modular
 				{
 					field.Value = fieldVal.Value;
 
-					var controlVal = _controls.FirstOrDefault(x => x.FieldModel == field);
+					var control = _controls.FirstOrDefault(x => x.FieldModel == field);
 
-					if (null != controlVal)
+					if (null != control)
 					{
-						controlVal.Text = field.Value ?? string.Empty;
+						control.Text = field.Value ?? string.Empty;
 					}
 				}
 			}

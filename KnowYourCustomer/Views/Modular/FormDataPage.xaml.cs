@@ -313,15 +313,15 @@ namespace KnowYourCustomer.Views.Modular
                 }
                 else if (formDataFieldModel.FieldType == FormDataFieldType.Bool)
                 {
-                    bool.TryParse(formDataFieldModel.Value, out var bol);
-                    ((MyValidationEntryBool) myValidationEntryBase).Value = bol;
+                    bool.TryParse(formDataFieldModel.Value, out var parsedValue);
+                    ((MyValidationEntryBool) myValidationEntryBase).Value = parsedValue;
                 }
                 else if (formDataFieldModel.FieldType == FormDataFieldType.BoolReverse)
                 {
                     // The reverse checkbox shows the negation of the stored value. A missing or
                     // unparsable value becomes false, so the box shows as ticked.
-                    bool.TryParse(formDataFieldModel.Value, out var bol);
-                    ((MyValidationEntryBoolReverse) myValidationEntryBase).Value = !bol;
+                    bool.TryParse(formDataFieldModel.Value, out var parsedValue);
+                    ((MyValidationEntryBoolReverse) myValidationEntryBase).Value = !parsedValue;
                 }
                 else if (formDataFieldModel.FieldType == FormDataFieldType.YesNo)
                 {
@@ -329,8 +329,8 @@ namespace KnowYourCustomer.Views.Modular
                     // "False".
                     if (!string.IsNullOrEmpty(formDataFieldModel.Value))
                     {
-                        bool.TryParse(formDataFieldModel.Value, out var bol);
-                        ((MyValidationEntryYesNo) myValidationEntryBase).Value = bol.ToString();
+                        bool.TryParse(formDataFieldModel.Value, out var parsedValue);
+                        ((MyValidationEntryYesNo) myValidationEntryBase).Value = parsedValue.ToString();
                     }
                 }
                 else if (myValidationEntryBase is MyValidationEntryList myValidationEntryList)
@@ -353,7 +353,7 @@ namespace KnowYourCustomer.Views.Modular
                     }
                     else
                     {
-                        // Grouped lists depend on FieldOptionsReset rules for their options. Their
+                        // Grouped lists depend on UpdateTargetOptionGroup rules for their options. Their
                         // value is only applied after the rules have run, at the end of Init.
                         pairs[myValidationEntryBase] = valueSelected;
                     }
@@ -448,16 +448,16 @@ namespace KnowYourCustomer.Views.Modular
 
             // A control can still be in error, or report a custom error, even when Validate
             // passes. The first such control stops the submit.
-            foreach (var controlWrong in _controls)
+            foreach (var control in _controls)
             {
-                if (controlWrong.HasError)
+                if (control.HasError)
                 {
                     await NotifyHelper.TryNotifyError("ValidationFailed");
                     ProcessEnd(sender, false);
                     return;
                 }
 
-                var error = controlWrong.TryGetCustomizedError();
+                var error = control.TryGetCustomizedError();
                 if (!string.IsNullOrEmpty(error))
                 {
                     await NotifyHelper.TryNotifyErrorMessage(error);

@@ -88,7 +88,7 @@ namespace KnowYourCustomer.Views.Modular
 
                 for (int i = 0; i < documentUploadList.Count; i++)
                 {
-                    var x = documentUploadList[i];
+                    var documentUpload = documentUploadList[i];
                     // The last item gets no bottom margin so the list ends flush with the start
                     // button; with three items the margins are 10px, 10px, 0.
                     var marginBottom = i == documentUploadList.Count - 1 ? "0" : "10px";
@@ -97,8 +97,8 @@ namespace KnowYourCustomer.Views.Modular
                         $"<table style='margin-bottom: {marginBottom}'><tr>" +
                         "<td width='25' valign='top'><img height='20' src='icon_document.png' /></td>" +
                         "<td>" +
-                        $"<div style='margin-bottom: 5px; font-size: 16px; font-weight: bold; color: {ConstantHelper.ToRgbString(App.ColorPrimaryDark)};'>{x.Title}</div>" +
-                        $"<div style='font-size: 14px; color: {ConstantHelper.ToRgbString(App.ColorGrayLight)};'>{x.DescriptiveTextHtml}</div>" +
+                        $"<div style='margin-bottom: 5px; font-size: 16px; font-weight: bold; color: {ConstantHelper.ToRgbString(App.ColorPrimaryDark)};'>{documentUpload.Title}</div>" +
+                        $"<div style='font-size: 14px; color: {ConstantHelper.ToRgbString(App.ColorGrayLight)};'>{documentUpload.DescriptiveTextHtml}</div>" +
                         "</td>" +
                         "</tr></table>";
 
@@ -130,13 +130,11 @@ namespace KnowYourCustomer.Views.Modular
 
             // BaseUrl lets relative image sources such as icon_document.png resolve against the
             // platform's bundled assets.
-            var source = new HtmlWebViewSource
+            return new HtmlWebViewSource
             {
                 BaseUrl = DependencyService.Get<IBaseUrl>().Get(),
                 Html = html
             };
-
-            return source;
         }
 
         /// <summary>

@@ -251,14 +251,14 @@ namespace KnowYourCustomer.Views.Modular
                     // The service error type is carried as the last "--"-separated segment of the
                     // message; if it parses as an error type it maps to a localized message,
                     // otherwise the raw segment is shown as is.
-                    var param = ex.Message?.Split(new string[] { "--" }, StringSplitOptions.RemoveEmptyEntries)?.LastOrDefault();
-                    if (Enum.TryParse(param, true, out IdentityLoginResponseErrorType type))
+                    var errorTypeText = ex.Message?.Split(new string[] { "--" }, StringSplitOptions.RemoveEmptyEntries)?.LastOrDefault();
+                    if (Enum.TryParse(errorTypeText, true, out IdentityLoginResponseErrorType type))
                     {
                         await NotifyHelper.TryNotifyError("ErrorMessageLogin" + type);
                     }
                     else
                     {
-                        await NotifyHelper.TryNotifyErrorMessage(param);
+                        await NotifyHelper.TryNotifyErrorMessage(errorTypeText);
                     }
                 }
                 catch (Exception ex)

@@ -142,8 +142,7 @@ namespace KnowYourCustomer.Views.Modular
                 }
                 else if (false == isLocationAuthorized)
                 {
-                    bool res = await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null);
-                    if (!res)
+                    if (!await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null))
                     {
                         this.ProcessEnd(sender, false);
                         return;
@@ -251,8 +250,7 @@ namespace KnowYourCustomer.Views.Modular
                     }
                     else if (false == isLocationAuthorized)
                     {
-                        bool res = await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null);
-                        if (!res)
+                        if (!await NotifyHelper.TryNotifyYesOrNo(nameof(AppResource.MessageErrorNoLocation), null, null))
                         {
                             this.IdentityVerifyAnimationHide();
                             App.NavigationEnable();
